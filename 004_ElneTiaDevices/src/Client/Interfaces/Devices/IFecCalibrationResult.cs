@@ -1,0 +1,10 @@
+namespace ElneTia.Devices.Client.Interfaces.Devices
+{
+    /// <summary>
+    /// An offset result with CalibrationStatus, plus a float Time.
+    /// </summary>
+    public interface IFecCalibrationResult : IOffsetCalibrationResult<CalibrationStatus>
+    {
+        float Time { get;  }
+    }
+}

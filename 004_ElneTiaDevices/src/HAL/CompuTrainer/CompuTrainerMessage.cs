@@ -1,0 +1,10 @@
+namespace ElneTia.Devices.HAL.CompuTrainer
+{
+    /// <summary>
+    /// Holds one raw text message to or from the trainer.
+    /// </summary>
+    public class CompuTrainerMessage
+    {
+        public string Data { get; set; }
+    }
+}

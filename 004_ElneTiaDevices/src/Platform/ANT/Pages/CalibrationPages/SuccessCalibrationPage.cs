@@ -1,0 +1,19 @@
+using ElneTia.Devices.Client;
+using ElneTia.Devices.Client.Interfaces.Devices;
+using ElneTia.Devices.Platform.ANT.Handlers;
+
+namespace ElneTia.Devices.Platform.ANT.Pages.CalibrationPages
+{
+    public class SuccessCalibrationPage : ICalibrationPage
+    {
+        public bool CanHandle(byte calibrationId)
+        {
+            return 0xAC == calibrationId;
+        }
+
+        public void Handle(byte[] dataPayload, AbstractAntNonAndroidDevice device)
+        {
+            (device as PowerDevice)?.DoCalibrationSuccess(new ZeroCalibrationResult(dataPayload, CalibrationStatus.Success));
+        }
+    }
+}

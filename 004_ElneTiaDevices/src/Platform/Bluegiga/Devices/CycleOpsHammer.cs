@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Reactive.Linq;
+using ElneTia.Core;
+using ElneTia.Extensions;
+using ElneTia.Devices.Client;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces.Devices;
+using ElneTia.Devices.Platform.Bluegiga.Interfaces;
+
+namespace ElneTia.Devices.Platform.Bluegiga.Devices
+{
+	public class CycleOpsHammer : PowerBeamPro, ICadenceDevice
+	{
+		public CycleOpsHammer(string deviceId, string name, DeviceService deviceService, IBluegigaAdapter hardwareConnector, IDeviceScheduler deviceScheduler) 
+			: base(deviceId, name, deviceService, hardwareConnector, deviceScheduler)
+		{
+			// Cadence from the power measurement is passed on as a device update; the subscription
+			// ends together with LifetimeManager.
+			CyclingPowerMeasurement.CadenceUpdated
+				.Subscribe(cadence => CadenceUpdatedSubject.OnNext(DeviceController.GenerateCadenceUpdate(this, cadence)))
+				.RegisterWith(LifetimeManager);
+		}
+
+		protected override IEnumerable<IDisposable> SubscribeToSubjects(DeviceController deviceController)
+		{
+			// Trainer mode changes are applied on the task pool scheduler, so SetTrainerMode does
+			// not run on the thread that raised the change.
+			yield return deviceController.TrainerModeChanged.ObserveOn(_deviceScheduler.GetTaskPoolScheduler())
+				.Subscribe(_ => SetTrainerMode(deviceController.TrainerMode))
+				.RegisterWith(LifetimeManager);
+			
+			// Power, speed and cadence are all passed to the controller because this trainer
+			// reports each of them.
+			yield return PowerUpdated.Subscribe(deviceController.SendDevicePowerUpdate).RegisterWith(LifetimeManager);
+			yield return SpeedUpdated.Subscribe(deviceController.SendDeviceSpeedUpdate).RegisterWith(LifetimeManager);
+			yield return CadenceUpdated.Subscribe(deviceController.SendDeviceCadenceUpdate).RegisterWith(LifetimeManager);
+		}
+	}
+}

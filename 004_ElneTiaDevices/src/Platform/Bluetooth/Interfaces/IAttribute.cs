@@ -1,0 +1,10 @@
+namespace ElneTia.Devices.Platform.Bluetooth.Interfaces
+{
+    /// <summary>
+    /// Raw value of a received characteristic, decoded by ControlPointDecoder subclasses.
+    /// </summary>
+    public interface IAttribute
+    {
+        byte[] Value { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ElneTia.Shared.Services.TrackedActions
+{
+    /// <summary>
+    /// Event with no value; the class name becomes EventId through nameof.
+    /// </summary>
+    public class OnboardingWaitForAppClicked : TrackingAction
+    {
+        public OnboardingWaitForAppClicked()
+            : base(nameof(OnboardingWaitForAppClicked)) {}
+    }
+}

@@ -1,0 +1,11 @@
+namespace ElneTia.Shared.Services.TrackedActions
+{
+    /// <summary>
+    /// Event with no value; the class name becomes EventId through nameof.
+    /// </summary>
+    public class RideIntervalExtendedUndo : TrackingAction
+    {
+        public RideIntervalExtendedUndo()
+            : base(nameof(RideIntervalExtendedUndo)) {}
+    }
+}

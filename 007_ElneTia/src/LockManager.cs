@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using ElneTia.Extensions;
+using ElneTia.Interfaces;
+
+namespace ElneTia
+{
+    /// <summary>
+    /// One count-1 semaphore per key, created on first use. Keys stay until Dispose.
+    /// </summary>
+    public class LockManager : IDisposable
+    {
+        private readonly Dictionary<string, Sempahore> _semaphores = new Dictionary<string, Sempahore>();
+        private bool _isDisposed;
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!disposing)
+            {
+                return;
+            }
+
+            _isDisposed = true;
+            lock (_semaphores)
+            {
+                var semaphores = _semaphores.Values.ToArray();
+                _semaphores.Clear();
+
+                // Only semaphores free right now are disposed here. A held one is disposed when
+                // its handle is released.
+                semaphores.Where(x => x.Wait(TimeSpan.Zero)).ForEach(s => s.Dispose());
+            }
+        }
+
+        public IDisposable Lock(string key, LockOptions options = default)
+        {
+            if (_isDisposed)
+            {
+                throw new ObjectDisposedException(nameof(LockManager));
+            }
+
+            if (key == null)
+            {
+                throw new ArgumentNullException(nameof(key));
+            }
+
+            Sempahore sempaphore;
+            lock (_semaphores)
+            {
+                if (!_semaphores.ContainsKey(key))
+                {
+                    _semaphores.Add(key, new Sempahore());
+                }
+
+                sempaphore = _semaphores[key];
+                // A holder that took the lock with ThrowUntilReleased makes later calls for the
+                // key fail at once rather than wait.
+                if (sempaphore.Throw)
+                {
+                    throw new InvalidOperationException("Unable to acquire a lock for key '" + key + "'.");
+                }
+
+                // Set under the dictionary lock before waiting, so concurrent callers see it.
+                sempaphore.Throw = options.ThrowUntilReleased;
+            }
+
+            // With no timeout, the call waits indefinitely.
+            if (options.Timeout == null)
+            {
+                sempaphore.Wait();
+            }
+            else if (!sempaphore.Wait(options.Timeout.Value))
+            {
+                throw new TimeoutException("Unable to acquire a lock for key '" + key + "'.");
+            }
+
+            // Releasing runs under the dictionary lock so it cannot race Dispose. Dispose the
+            // handle once, since a second Release on a count-1 SemaphoreSlim throws
+            // SemaphoreFullException.
+            return new DelegateDisposable(() =>
+            {
+                lock (_semaphores)
+                {
+                    if (_isDisposed)
+                    {
+                        sempaphore.Dispose();
+                        return;
+                    }
+
+                    sempaphore.Release();
+                    sempaphore.Throw = false;
+                }
+            });
+        }
+
+        /// <summary>
+        /// SemaphoreSlim has no owning thread, so the handle may be released from another thread.
+        /// </summary>
+        private class Sempahore : SemaphoreSlim
+        {
+            public Sempahore()
+                : base(1, 1)
+            {
+                // Nothing to do.
+            }
+
+            public bool Throw { get; set; }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ElneTia.Interfaces
+{
+	public interface ITrackingAction
+	{
+		/// <summary>
+		/// Event identifier with an optional value.
+		/// </summary>
+		string EventId { get; }
+		string Value { get; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace ElneTia.Client.Messages
+{
+	/// <summary>
+	/// A message with no data; receiving it is the whole signal.
+	/// </summary>
+	public class FixedUpRidesMessage
+	{
+	}
+}

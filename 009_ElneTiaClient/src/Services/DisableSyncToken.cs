@@ -1,0 +1,12 @@
+namespace ElneTia.Client.Services
+{
+    /// <summary>
+    /// Carries no state; only its type is meaningful.
+    /// </summary>
+    public class DisableSyncToken
+    {
+        public DisableSyncToken()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ElneTia.Client
+{
+    /// <summary>
+    /// Volume level an icon shows.
+    /// </summary>
+    public enum VolumeIconVolume
+    {
+        Low,
+        Mid,
+        High
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElneTia.Client.Desktop.Models
+{
+    /// <summary>
+    /// Carries no state or behaviour.
+    /// </summary>
+    public class PlanSpecialtiesModel
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using ElneTia.Client.Desktop.Models;
+
+namespace ElneTia.Client.Desktop.Navigation {
+    /// <summary>
+    /// Exposes the record model and whether it came from a video workout.
+    /// </summary>
+    public interface IWorkoutRecordViewModel {
+        WorkoutRecordModel Model { get; }
+
+        bool IsVideo { get; }
+    }
+}
