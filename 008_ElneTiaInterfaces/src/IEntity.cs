@@ -3,6 +3,13 @@ using System;
 namespace ElneTia.Interfaces
 {
 	/// <summary>
+	/// Marker of every entity, whatever the type of its key.
+	/// </summary>
+	public interface IEntity
+	{
+	}
+
+	/// <summary>
 	/// Base Entity with an Id
 	/// </summary>
 	/// <typeparam name="TKey">Type of Entity Id field</typeparam>
