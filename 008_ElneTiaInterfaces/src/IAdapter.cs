@@ -3,6 +3,13 @@ using System;
 namespace ElneTia.Interfaces
 {
 	/// <summary>
+	/// Marker of every adapter, whatever its types.
+	/// </summary>
+	public interface IAdapter
+	{
+	}
+
+	/// <summary>
 	/// Adapts types of type TLeft to types of TRight and
 	/// types of type TRight to TLeft. Adapters presume
 	/// a 1:1 relationship between types.

@@ -27,4 +27,11 @@ namespace ElneTia.Interfaces
 		/// </summary>
 		TRepository Repository { get; set; }
 	}
+
+	/// <summary>
+	/// Entity change whose entity is keyed by TKey.
+	/// </summary>
+	public interface IChange<TEntity, TKey, TRepository> : IChange<TEntity, TRepository> where TEntity : IEntity<TKey> where TRepository : IRepository<TEntity>
+	{
+	}
 }
