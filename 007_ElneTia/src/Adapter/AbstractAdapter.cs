@@ -36,7 +36,7 @@ namespace ElneTia.Adapter
 
         #region Overrides (most can be ignored)
 
-        public virtual TLeft GetLeftFromRight(TRight right, ILookup<TRight, TLeft> lookup = null)
+        public virtual TLeft GetLeftFromRight(TRight right, Interfaces.ILookup<TRight, TLeft> lookup = null)
         {
             // The base class has no default lookup; lookup-aware subclasses override this and pass
             // one in.
@@ -52,7 +52,7 @@ namespace ElneTia.Adapter
             return left;
         }
 
-        public virtual TRight GetRightFromLeft(TLeft left, ILookup<TLeft, TRight> lookup = null)
+        public virtual TRight GetRightFromLeft(TLeft left, Interfaces.ILookup<TLeft, TRight> lookup = null)
         {
             if (lookup == null)
             {
@@ -84,12 +84,12 @@ namespace ElneTia.Adapter
 
             // Mappings marked RightToLeft are skipped; LeftToRight and two-way mappings run in
             // registration order.
-            Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.RightToLeft && !m.IsAsync).ToList().ForEach(m => m.MapLeftToRight(this as T, left, right));
+            Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.RightToLeftOnly && !m.IsAsync).ToList().ForEach(m => m.MapLeftToRight(this as T, left, right));
 
             // Blocks until every asynchronous mapping finishes, so the after-hooks never run
             // alongside them. A failed mapping surfaces as an AggregateException and the
             // after-hooks are skipped.
-            Task.WaitAll(Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.RightToLeft && m.IsAsync).Select(m => Dispatch.Async(() => m.MapLeftToRight(this as T, left, right))).ToArray());
+            Task.WaitAll(Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.RightToLeftOnly && m.IsAsync).Select(m => Dispatch.Async(() => m.MapLeftToRight(this as T, left, right))).ToArray());
 
             AfterLeftToRightActions.ForEach(x => x(left, right));
             AfterLeftToRightAdapterActions.ForEach(x => x(this as T, left, right));
@@ -111,9 +111,9 @@ namespace ElneTia.Adapter
             BeforeRightToLeftAdapterActions.ForEach(x => x(this as T, right, left));
 
             // Mirror of the left-to-right pass: mappings marked LeftToRight are skipped.
-            Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.LeftToRight && !m.IsAsync).ToList().ForEach(m => m.MapRightToLeft(this as T, right, left));
+            Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.LeftToRightOnly && !m.IsAsync).ToList().ForEach(m => m.MapRightToLeft(this as T, right, left));
 
-            Task.WaitAll(Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.LeftToRight && m.IsAsync).Select(m => Dispatch.Async(() => m.MapRightToLeft(this as T, right, left))).ToArray());
+            Task.WaitAll(Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.LeftToRightOnly && m.IsAsync).Select(m => Dispatch.Async(() => m.MapRightToLeft(this as T, right, left))).ToArray());
 
             AfterRightToLeftActions.ForEach(x => x(right, left));
             AfterRightToLeftAdapterActions.ForEach(x => x(this as T, right, left));

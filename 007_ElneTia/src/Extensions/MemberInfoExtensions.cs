@@ -5,7 +5,7 @@ namespace ElneTia.Extensions
 {
     public static class MemberInfoExtensions
     {
-        public static object DoGetValue(this MemberInfo item, object @object, object[] index)
+        public static object DoGetValue(this MemberInfo item, object @object, object[] index = null)
         {
             var field = item as FieldInfo;
             // For fields, index is ignored. A member that is neither field nor property gives null
@@ -18,7 +18,7 @@ namespace ElneTia.Extensions
             return null;
         }
 
-        public static void DoSetValue(this MemberInfo item, object @object, object value, object[] index)
+        public static void DoSetValue(this MemberInfo item, object @object, object value, object[] index = null)
         {
             var field = item as FieldInfo;
             if (null != field)

@@ -38,13 +38,13 @@ namespace ElneTia.Lookup
 		/// <summary>
 		/// Order matters: when several lookups fit, only the first in the list is used.
 		/// </summary>
-		public ILookup<TIn, TOut> GetLookup<TIn, TOut>() where TIn : class where TOut : class
+		public Interfaces.ILookup<TIn, TOut> GetLookup<TIn, TOut>() where TIn : class where TOut : class
 		{
-            var obj = lookups.OfType<ILookup<TIn, TOut>>().FirstOrDefault();
+            var obj = lookups.OfType<Interfaces.ILookup<TIn, TOut>>().FirstOrDefault();
             // Throws NotSupportedException when no lookup fits.
             if (obj == null)
                 throw new NotSupportedException(string.Format(Resources.NonExistentLookupMessage,
-                                                               typeof(ILookup<TIn, TOut>).FullName,
+                                                               typeof(Interfaces.ILookup<TIn, TOut>).FullName,
                                                                typeof(TIn).FullName, typeof(TOut).FullName));
             return obj;
 		}

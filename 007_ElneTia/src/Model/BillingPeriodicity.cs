@@ -14,7 +14,7 @@ namespace ElneTia.Model
         /// <summary>
         /// <para>Customer pays on an annual basis.</para>
         /// </summary>
-        Annual = 1,
+        Annually = 1,
 
         /// <summary>
         /// <para>Customer pays on a monthly basis.</para>

@@ -81,7 +81,7 @@ namespace ElneTia.Model
             new PlanCategoryDisplayModel(PlanCategoryPhase.Base),
             new PlanCategoryDisplayModel(PlanCategoryPhase.Build),
             new PlanCategoryDisplayModel(PlanCategoryPhase.Archive),
-            new PlanCategoryDisplayModel(PlanCategoryPhase.None),
+            new PlanCategoryDisplayModel(PlanCategoryPhase.Unknown),
         }.ToDictionary(m => m.Specialty == PlanCategorySpecialty.None ? (int)m.Phase : (int)m.Specialty);
 
         /// <summary>

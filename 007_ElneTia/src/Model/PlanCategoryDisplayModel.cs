@@ -41,7 +41,7 @@ namespace ElneTia.Model
         }
 
         /// <summary>
-        /// Phases that are not listed, including None, show as "Unknown". PhaseDisplayName is
+        /// Phases that are not listed, including Unknown, show as "Unknown". PhaseDisplayName is
         /// therefore never null, and PhaseDisplayNameUpper can call ToUpperInvariant safely.
         /// </summary>
         private static string GetPhaseDisplayName(PlanCategoryPhase phase) => phase switch

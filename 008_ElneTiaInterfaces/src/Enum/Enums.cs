@@ -44,10 +44,10 @@ namespace ElneTia.Interfaces.Enum
 	public enum PlanCategorySpecialty
 	{
 		None = 0,
-		Road = 18,
-		Triathlon = 44,
+		RoadRacer = 18,
+		Triathlete = 44,
 		OffRoad = 49,
-		GeneralFitness = 23
+		Enthusiast = 23
 	}
 
 	/// <summary>
@@ -67,7 +67,12 @@ namespace ElneTia.Interfaces.Enum
 	{
 		Initialized,
 		Synchronized,
-		Error
+		Error,
+		Unknown,
+		Create,
+		SyncPending,
+		NeedsPushing,
+		Finished
 	}
 
 	public enum TeamAccess

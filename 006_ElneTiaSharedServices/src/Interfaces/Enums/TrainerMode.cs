@@ -10,6 +10,7 @@ namespace ElneTia.Shared.Services.Interfaces.Enums
         Erg,
         Resistance,
         Standard,
-        Sim
+        Sim,
+        SmartResistance
     }
 }
