@@ -39,7 +39,7 @@ namespace ElneTia.Lookup
 
 		protected TKey GetEntityIdFromModel(TModel @in)
 		{
-			if (GetEntityId == null) throw new Exception(string.Format(Resources.GetEntityIdNotRegistered, GetType().Name));
+			if (GetEntityId == null) throw new Exception(string.Format(Resources.GetEntityIdNotRegistered, typeof(TEntity).Name, GetType().Name));
 
 			return GetEntityId(@in);
 		}
