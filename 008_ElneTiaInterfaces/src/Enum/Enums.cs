@@ -8,13 +8,15 @@ namespace ElneTia.Interfaces.Enum
 	}
 
 	/// <summary>
-	/// Explicit values; gaps such as 3 and 4 are unused, so members must not be renumbered.
+	/// Explicit values, so members must not be renumbered; callers compare levels by order.
 	/// </summary>
 	public enum ClientSupportLevel
 	{
 		Default = 0,
 		RampTest = 1,
 		ExtendIntervalsAdded = 2,
+		Partial = 3,
+		NotSupported = 4,
 		Outside = 5
 	}
 

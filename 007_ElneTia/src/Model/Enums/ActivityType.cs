@@ -7,7 +7,7 @@ namespace ElneTia.Model.Enums
     {
         Unknown = 0x0000,
 
-        Cycling = 0x0001,
+        Outside = 0x0001,
         Run = 0x0002,
         Swim = 0x0003,
         CrossTraining = 0x0004,

@@ -7,6 +7,6 @@ namespace ElneTia.Model.Enums
     {
         None = 0x00,
         Tss = 0x01,
-        Uir = 0x02,
+        Rpe = 0x02,
     }
 }

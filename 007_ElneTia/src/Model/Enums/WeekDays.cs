@@ -8,6 +8,7 @@ namespace ElneTia.Model.Enums
     [Flags]
     public enum WeekDays
     {
+        None = 0x000,
         Monday = 0x001,
         Tuesday = 0x002,
         Wednesday = 0x004,
