@@ -7,7 +7,6 @@ using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Devices.Extensions;
 using ElneTia.Interfaces.Attributes;
-using ElneTia.Interfaces.Extensions;
 using ElneTia.Shared.Services.Interfaces.Enums;
 
 namespace ElneTia.Devices.Client

@@ -1,5 +1,4 @@
 using System;
-using LibArrowheadRecorder.Events;
 
 namespace ElneTia.Devices.Studio
 {

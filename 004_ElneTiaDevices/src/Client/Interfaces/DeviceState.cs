@@ -10,6 +10,8 @@ namespace ElneTia.Devices.Client.Interfaces
         Connected,
         Interrupted,
         Disconnecting,
-        Disconnected
+        Disconnected,
+        Invalid, Initial, RequestingConnection, ResumingNormalScanning, NotConnected, ConnectionLost,
+        Lost, Forgotten, Enabled, NotEligible, UsingCompetingDevice, Seized, Muted
     }
 }

@@ -12,6 +12,12 @@ namespace ElneTia.Shared.Services.Interfaces.Enums
         Speed,
         SpeedCadence,
         Trainer,
-        VirtualPower
+        VirtualPower,
+        // The names the device classes and views give their sensors.
+        PowerMeter, SpeedAndCadence, HeartRateMonitor, Other, Unknown, All,
+        CyclingPower, CyclingSpeed, CyclingSpeedCadence, SmartTrainer, KickrTrainer, GenericIndoorTrainer,
+        ElectronicTrainer, AntBike, BluetoothSmart, SpeedBluetoothSmart, SpeedAnt, FE, FEC_BS, HR, Heartrate,
+        HeartRateSensor, Cad, CadenceSensor, SpeedMeter, SpeedCadenceMeter, Tacx, Strength, Emotion, Kinetic,
+        KineticDevice
     }
 }

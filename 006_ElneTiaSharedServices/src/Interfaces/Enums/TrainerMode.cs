@@ -10,6 +10,9 @@ namespace ElneTia.Shared.Services.Interfaces.Enums
         Erg,
         Resistance,
         Standard,
-        Sim
+        Sim,
+        SmartResistance,
+        // Other names of the modes above.
+        ERG = Erg, ErgMode = Erg, SIM = Sim
     }
 }

@@ -8,5 +8,8 @@ namespace ElneTia.Devices.Client.Interfaces.Devices
         Success,
         Failure,
         InProcess,
+        Unknown,
+        // Other names of the results above.
+        Completed = Success, Complete = Success, Failed = Failure
     }
 }

@@ -1,8 +1,5 @@
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Shared.Services.Interfaces.Enums;
-using Kinetic;
-using Kinetic.Models;
-using Kinetic.Utility;
 using Newtonsoft.Json;
 using System.Reactive.Subjects;
 using System.Reactive.Disposables;

@@ -7,6 +7,7 @@ namespace ElneTia.Client.Interfaces
     public enum ReportSeverity
     {
         Error,
-        Warning
+        Warning,
+        Critical, High, Low, Info
     }
 }

@@ -1,0 +1,8 @@
+using ElneTia.Devices.Client.Interfaces.Devices;
+
+namespace ElneTia.Devices.Client.Interfaces
+{
+    public interface IHeartRateUpdateFilter : IDeviceUpdateFilter<IHeartRateDevice, int?>
+    {
+    }
+}

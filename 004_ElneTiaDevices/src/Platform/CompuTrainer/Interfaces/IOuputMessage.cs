@@ -1,0 +1,9 @@
+namespace ElneTia.Devices.Platform.CompuTrainer.Interfaces
+{
+    /// <summary>
+    /// A message parsed from the CompuTrainer's output.
+    /// </summary>
+    public interface IOuputMessage
+    {
+    }
+}
