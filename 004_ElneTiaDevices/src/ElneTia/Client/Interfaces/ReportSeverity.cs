@@ -8,6 +8,9 @@ namespace ElneTia.Client.Interfaces
     {
         Error,
         Warning,
-        Critical, High, Low, Info
+        Critical,
+        High,
+        Low,
+        Info
     }
 }
