@@ -564,7 +564,7 @@ namespace ElneTia.Devices.Client
                 }
 
                 return _devices.OfType<ITrainerDevice>()
-                    .FirstOrDefault(d => d.State == DeviceState.Connected && d.PowerMatch != PowerMatch.Off);
+                    .FirstOrDefault(d => d.State == DeviceState.Connected && d.PowerMatch != PowerMatch.Disable);
             }
         }
 

@@ -16,7 +16,7 @@ using ElneTia.Shared.Services.Interfaces.Enums;
 
 namespace ElneTia.Devices.Platform.CompuTrainer
 {
-    public class CompuTrainerDevice : AbstractDevice, ITrainerDevice
+    public class CompuTrainerDevice : AbstractDevice, ITrainerDevice, IHeartRateDevice
     {
         private readonly IDeviceController _deviceController;
         private readonly ICompuTrainerConnector _connector;

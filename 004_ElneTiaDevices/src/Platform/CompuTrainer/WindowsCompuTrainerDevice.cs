@@ -17,7 +17,7 @@ using ElneTia.Shared.Services.Interfaces.Enums;
 
 namespace ElneTia.Devices.Platform.CompuTrainer
 {
-    public class WindowsCompuTrainerDevice : AbstractDevice, ITrainerDevice
+    public class WindowsCompuTrainerDevice : AbstractDevice, ITrainerDevice, IHeartRateDevice
     {
         private readonly IDeviceController _deviceController;
         private readonly ICompuTrainerConnector _connector;

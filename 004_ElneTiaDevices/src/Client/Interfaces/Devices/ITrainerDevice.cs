@@ -4,7 +4,7 @@ using ElneTia.Devices.Client.Interfaces.Enum;
 
 namespace ElneTia.Devices.Client.Interfaces.Devices
 {
-    public interface ITrainerDevice : IDevice
+    public interface ITrainerDevice : IPowerDevice, ICadenceDevice, ISpeedDevice
     {
         ushort DefaultErgPower { get; }
 
