@@ -11,6 +11,8 @@ namespace ElneTia.Shared.Services.Interfaces.Enums
         Resistance,
         Standard,
         Sim,
-        SmartResistance
+        SmartResistance,
+        // Other names of the modes above.
+        ERG = Erg, ErgMode = Erg, SIM = Sim
     }
 }
