@@ -54,7 +54,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics
         {
             var buffer = new[] { (byte)CyclingControlPointOpCodes.StartOffsetCompensation };
             // Waits up to 8 seconds for the response, with one attempt.
-            WriteToControlPoint(buffer, (int)TimeSpan.FromSeconds(8).TotalMilliseconds, 1);
+            WriteToControlPoint(buffer, (ushort)TimeSpan.FromSeconds(8).TotalMilliseconds, 1);
         }
 
         public override bool IsOptional => true;

@@ -1,0 +1,9 @@
+namespace ElneTia.Devices.Platform.Bluetooth.Interfaces
+{
+    /// <summary>
+    /// Read once after connecting.
+    /// </summary>
+    public interface IReadCharacteristic : ICharacteristic
+    {
+    }
+}
