@@ -5,7 +5,6 @@ using System.Reactive.Subjects;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Enum;
-using ElneTia.Devices.Platform.BlueGiga.Blue;
 using ElneTia.Devices.Platform.Bluetooth.Interfaces;
 using NetworkType = ElneTia.Devices.Client.Interfaces.Enum.NetworkType;
 using SensorType = ElneTia.Shared.Services.Interfaces.Enums.SensorType;

@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
 using ElneTia.Devices.Platform.Bluetooth.Interfaces;
-using ElneTia.Logging;
 
 namespace ElneTia.Devices.Platform.Blue
 {

@@ -1,10 +1,10 @@
 namespace ElneTia.Devices.Client.Interfaces.Devices
 {
     /// <summary>
-    /// A Kinetic trainer (InRide, InRide 2, Smart Control): power, cadence and speed, with the
+    /// A Kinetic trainer or sensor (InRide, InRide 2, Smart Control): power, cadence and speed, with the
     /// Kinetic spindown and its pro flywheel setting.
     /// </summary>
-    public interface IKineticDevice : ITrainerDevice, IPowerDevice, ICadenceDevice, ISpeedDevice, IKineticSpindownCalibratable
+    public interface IKineticDevice : IPowerDevice, ICadenceDevice, ISpeedDevice, IKineticSpindownCalibratable
     {
     }
 }

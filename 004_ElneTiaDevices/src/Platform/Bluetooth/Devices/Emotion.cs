@@ -44,6 +44,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
         /// Erg target used when no other power has been chosen, in watts.
         /// </summary>
         public ushort DefaultErgPower => 60;
+        public TrainerMode[] SupportedModes => new[] { TrainerMode.Erg, TrainerMode.Standard, TrainerMode.Resistance };
 
         /// <summary>
         /// A null mode is ignored, leaving the current mode and subscribers untouched. The mode's

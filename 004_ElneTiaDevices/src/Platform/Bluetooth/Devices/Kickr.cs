@@ -8,18 +8,17 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks.Dataflow;
 using ReactiveUI;
-using ElneTia.Devices.Bluetooth.CyclingPower;
 using ElneTia.Devices.Client;
-using ElneTia.Devices.Client.Extensions;
 using ElneTia.Devices.Client.Interfaces;
-using ElneTia.Devices.Client.Interfaces.Converters;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Devices.Client.TrainerModes;
 using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
+using ElneTia.Devices.Platform.Bluetooth.Interfaces;
 using ElneTia.Shared.Services.Interfaces;
 using ElneTia.Shared.Services.Interfaces.Enums;
 using ElneTia.Utilities;
+using ITrainerMode = ElneTia.Devices.Client.Interfaces.Devices.ITrainerMode;
 
 namespace ElneTia.Devices.Platform.Bluetooth.Devices
 {
@@ -41,6 +40,30 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
         readonly CyclingPowerKickrControlPoint _cyclingPowerKickrControlPoint;
         readonly WahooAdvancedFitnessMachineControlPoint _advancedFitnessMachineControlPoint;
         readonly IScheduler _eventLoopScheduler;
+
+        public Kickr(string id, string name, string advertisingName, DeviceService deviceService,
+            IBluetoothAdapter hardwareConnector, IDeviceScheduler deviceScheduler)
+            : base(id, name, advertisingName, deviceService, hardwareConnector, SensorType.KickrTrainer,
+                DeviceCategory.Trainer, deviceScheduler)
+        {
+            _eventLoopScheduler = deviceScheduler.GetEventLoopScheduler();
+            CyclingPowerMeasurement = new CyclingPowerMeasurement(WheelCircumference);
+            CyclingPowerMeasurement.SpeedUpdated.Subscribe(OnSpeedChanged);
+            CyclingPowerMeasurement.PowerUpdated.Subscribe(OnPowerChanged);
+            CyclingPowerMeasurement.CadenceUpdated.Subscribe(OnCadenceChanged);
+
+            _cyclingPowerKickrControlPoint = new CyclingPowerKickrControlPoint();
+            _cyclingPowerKickrControlPoint.SpindownResultResult.Subscribe(OnNotifySpindownResult);
+            _cyclingPowerKickrControlPoint.IsCalibrationReady.Subscribe(_isCalibrationReady.OnNext);
+            _advancedFitnessMachineControlPoint = new WahooAdvancedFitnessMachineControlPoint();
+
+            Characteristics = new List<ICharacteristic>
+            {
+                CyclingPowerMeasurement,
+                _cyclingPowerKickrControlPoint,
+                _advancedFitnessMachineControlPoint
+            };
+        }
 
         /// <summary>
         /// A calibration still running when the connection drops cannot finish, so it is closed as

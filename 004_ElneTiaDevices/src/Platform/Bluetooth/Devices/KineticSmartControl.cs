@@ -27,7 +27,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
     /// </summary>
     public class KineticSmartControl : 
         AbstractBluetoothDevice,
-        IKineticDevice
+        IKineticDevice, ITrainerDevice
     {
         private readonly KineticSmartControlControlPoint _smartControlControlPoint;
         private bool _isCalibrating;

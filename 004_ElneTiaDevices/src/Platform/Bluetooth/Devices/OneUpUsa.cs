@@ -4,7 +4,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using ElneTia.Annotations;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Devices;
@@ -54,12 +53,12 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
 
             _cyclingPowerKickrControlPoint = new CyclingPowerKickrControlPoint();
             // Scheduler.Immediate handles the result on the thread that delivers it. Any status
-            // other than Complete is treated as a failure.
+            // other than Success is treated as a failure.
             _cyclingPowerKickrControlPoint.SpindownResultResult
                 .ObserveOn(Scheduler.Immediate)
                 .Subscribe(result =>
                 {
-                    if (result.Status == CalibrationStatus.Complete)
+                    if (result.Status == CalibrationStatus.Success)
                         DoCalibrationComplete(result);
                     else
                         DoCalibrationFailure();
@@ -83,6 +82,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
         }
 
         public ushort DefaultErgPower => 60;
+        public TrainerMode[] SupportedModes => new[] { TrainerMode.Erg, TrainerMode.Standard, TrainerMode.Resistance };
 
         public void SetTrainerMode(ITrainerMode trainerMode)
         {

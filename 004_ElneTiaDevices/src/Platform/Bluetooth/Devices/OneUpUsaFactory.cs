@@ -1,4 +1,3 @@
-using ElneTia.Annotations;
 using ElneTia.Interfaces.Attributes;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;

@@ -10,8 +10,6 @@ using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Devices.Client.TrainerModes;
 using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
 using ElneTia.Devices.Platform.Bluetooth.Interfaces;
-using ElneTia.Devices.Platform.Bluetooth.Interfaces.Services;
-using ElneTia.Devices.Platform.Bluetooth.Interfaces.Services.PowerMeter;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Attributes;

@@ -9,7 +9,6 @@ using ElneTia.Devices.Client.Interfaces.WellKnown;
 using ElneTia.Devices.Platform.BLE.Interfaces;
 using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
 using ElneTia.Devices.Platform.Bluetooth.Interfaces;
-using ElneTia.Devices.Platform.Bluetooth.Interfaces.Services;
 using ElneTia.Interfaces.Attributes;
 using ElneTia.Shared.Services.Interfaces.Enums;
 
