@@ -14,6 +14,7 @@ using ElneTia.Devices.Studio.Bluegiga;
 
 namespace ElneTia.Devices.Platform.Bluegiga
 {
+  using Bluegiga = global::Bluegiga;
   /// <summary>
   /// For debugging - wraps the parsing of bluegiga commands and events so that we can record what we've received
   /// Ideally, nothing in our code other than this uses the events directly from BGLib.  Use the MeasurmentEvents on the connection or
