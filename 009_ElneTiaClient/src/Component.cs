@@ -4,6 +4,7 @@ using ReactiveUI;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;
 using ElneTia.Interfaces;
+using IMessageBus = ElneTia.Client.Interfaces.IMessageBus;
 
 namespace ElneTia.Client
 {

@@ -129,6 +129,10 @@ namespace ElneTia.Interfaces.Enum
 	{
 		Stable = 0,
 		Pending = 1,
+		Unknown = 2,
+		Complete = 3,
+		Unfinished = 4,
+		Resuming = 5,
 		Initialized = 99
 	}
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ElneTia.Client.Domain;
-using ElneTia.Domain.Enums;
 using ElneTia.Extensions;
 using ElneTia.Model.Enums;
 

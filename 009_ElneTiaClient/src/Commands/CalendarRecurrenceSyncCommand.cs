@@ -7,6 +7,7 @@ namespace ElneTia.Client.Commands
     using System.Threading.Tasks;
 
     using ElneTia.Client.Domain;
+    using ElneTia.Model;
     using ElneTia.Model.V1;
 
     /// <summary>

@@ -8,7 +8,7 @@ using ElneTia.Interfaces.Enum;
 using ElneTia.Shared.Services.Domain;
 using ElneTia.Shared.Services.Interfaces;
 using ElneTia.Shared.Services.Services;
-using static ElneTia.Shared.Services.Services.SizeService;
+using WorkoutRecord = ElneTia.Client.Domain.WorkoutRecord;
 
 namespace ElneTia.Client.Commands
 {
@@ -21,7 +21,7 @@ namespace ElneTia.Client.Commands
 
         public WorkoutRecordFileService FileService => _fileService ?? (_fileService = GetDependency<WorkoutRecordFileService>());
 
-        protected override ImageSize Size => CareerImageParameters.Size;
+        protected override ImageSize Size => SizeService.CareerImageParameters.Size;
 
         /// <summary>
         /// Only rides that finished cleanly, are fully synchronized and still have their data file
@@ -30,7 +30,7 @@ namespace ElneTia.Client.Commands
         protected override bool AllowFixUp(WorkoutRecord item)
         {
             return base.AllowFixUp(item) 
-                && item.State == WorkoutRecordClientState.Ok
+                && item.State == WorkoutRecordClientState.Stable
                 && item.SynchronizationState == SynchronizationState.Synchronized
                 && FileStore.FileExists(item.GetDataFileId());
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using ElneTia.Client.Interfaces.Commands;
 using ElneTia.Client.Interfaces.Events;
 using ElneTia.Interfaces;
 using ElneTia.Model;

@@ -44,12 +44,12 @@ namespace ElneTia.Client.Commands
         protected override WorkoutRecord[] GetExistingEntities() => UnitOfWork.Query<WorkoutRecord>().Where(x =>x.MemberId == Member.Id).ToArray();
 
         /// <summary>
-        /// Records in any client state other than None are excluded, so pending local work is not
+        /// Records in any client state other than Stable are excluded, so pending local work is not
         /// overwritten by a pull.
         /// </summary>
         protected override string[] GetExcludedKeys()
         {
-            return Lookup.Entities.Values.Where(x => x.State != WorkoutRecordClientState.None).Select(x => x.Id).ToArray();
+            return Lookup.Entities.Values.Where(x => x.State != WorkoutRecordClientState.Stable).Select(x => x.Id).ToArray();
         }
 
         protected override Task<WorkoutRecordModel[]> PullBatchAsync(string[] ids)
@@ -74,7 +74,7 @@ namespace ElneTia.Client.Commands
         /// </summary>
         protected override bool PermitAdapt(WorkoutRecordModel model, WorkoutRecord entity)
         {
-            return entity.State == WorkoutRecordClientState.None && base.PermitAdapt(model, entity);
+            return entity.State == WorkoutRecordClientState.Stable && base.PermitAdapt(model, entity);
         }
     }
 }

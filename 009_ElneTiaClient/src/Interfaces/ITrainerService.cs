@@ -1,6 +1,5 @@
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;
-using ElneTia.Client.Repositories;
 using ElneTia.Interfaces;
 
 namespace ElneTia.Client.Interfaces

@@ -2,6 +2,7 @@ using ElneTia.Client.Domain;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Interfaces;
 using ElneTia.Shared.Services.Domain;
+using Workout = ElneTia.Client.Domain.Workout;
 
 namespace ElneTia.Client.Interfaces
 {

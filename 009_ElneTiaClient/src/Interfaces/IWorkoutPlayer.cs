@@ -6,6 +6,7 @@ using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Interfaces;
 using ElneTia.Shared.Services.Domain;
 using ElneTia.Shared.Services.Services;
+using WorkoutRecord = ElneTia.Client.Domain.WorkoutRecord;
 
 namespace ElneTia.Client.Interfaces
 {

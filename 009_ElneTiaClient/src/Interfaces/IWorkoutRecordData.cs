@@ -4,6 +4,7 @@ using ElneTia.Client.Extensions;
 using ElneTia.Interfaces;
 using ElneTia.Shared.Services.Domain;
 using ElneTia.Shared.Services.Extensions;
+using WorkoutRecord = ElneTia.Client.Domain.WorkoutRecord;
 
 namespace ElneTia.Client.Interfaces
 {

@@ -4,6 +4,7 @@ using ElneTia.Client.Plots;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;
+using ElneTia.Shared.Services.Domain;
 
 namespace ElneTia.Client.Player
 {

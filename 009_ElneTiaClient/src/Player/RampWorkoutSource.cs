@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using ElneTia.Client.Interfaces;
-using ElneTia.Client.Player.Domain;
-using ElneTia.Client.Shaping;
-using ElneTia.Client.TrainingPhases;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Interfaces;
 using ElneTia.Model;
@@ -77,6 +74,11 @@ namespace ElneTia.Client.Player
 		public void RewindToPosition(IWorkoutData[] workoutData)
 		{
 			throw new Exception("Rewind attempted during ramp test, this is not supported.");
+		}
+
+		public void StartWithExistingRideData(IWorkoutRecordData rideFile)
+		{
+			throw new Exception("Resume attempted during ramp test, this is not supported.");
 		}
 
 		public Tuple<ICourseData[], ICourseIntervalData[]> GetCourseInformationIfComplete()

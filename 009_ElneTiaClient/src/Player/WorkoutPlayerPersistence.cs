@@ -8,6 +8,7 @@ using ElneTia.Client.Interfaces;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;
 using ElneTia.Shared.Services.Domain;
+using WorkoutRecord = ElneTia.Client.Domain.WorkoutRecord;
 
 namespace ElneTia.Client.Player
 {

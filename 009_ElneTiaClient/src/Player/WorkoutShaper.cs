@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using ElneTia.Client.TrainingPhases;
-using ElneTia.Client.Warmup;
 using ElneTia.Interfaces;
-using ElneTia.Shared.Services.Common;
 using ElneTia.Shared.Services.Domain;
 
 namespace ElneTia.Client.Player

@@ -1,6 +1,5 @@
 using System.Linq;
 using ElneTia.Client.Interfaces;
-using ElneTia.Client.TrainingPhases;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Interfaces;
 using ElneTia.Shared.Services.Domain;

@@ -8,7 +8,7 @@ namespace ReactiveUI
     /// </summary>
     public static class ReactiveCommandExtensions
     {
-        public static void ExecuteCommand(this ReactiveCommand command, object parameter = null)
+        public static void ExecuteCommand(this ICommand command, object parameter = null)
         {
             ((ICommand) command).Execute(parameter);
         }
@@ -21,7 +21,7 @@ namespace ReactiveUI
         /// <summary>
         /// Reports the command's current ICommand state for this parameter.
         /// </summary>
-        public static bool CanExecuteCommand(this ReactiveCommand command, object parameter = null)
+        public static bool CanExecuteCommand(this ICommand command, object parameter = null)
         {
             return ((ICommand) command).CanExecute(parameter);
         }

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using ElneTia.Client.Api;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;
-using ElneTia.Internal.Extensions;
 using ElneTia.Interfaces;
 
 namespace ElneTia.Client.Services

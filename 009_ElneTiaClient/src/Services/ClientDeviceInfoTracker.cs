@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Reactive.Linq;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Interfaces.Events;
-using ElneTia.Internal.Extensions;
 using ElneTia.Interfaces;
 using ElneTia.Shared.Services.TrackedActions;
 

@@ -10,6 +10,7 @@ using ElneTia.Shared.Services.Interfaces;
 using ElneTia.Shared.Services.Interfaces.Enums;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Devices.Client.TrainerModes;
+using ITrainerMode = ElneTia.Devices.Client.Interfaces.Devices.ITrainerMode;
 
 namespace ElneTia.Client.Services
 {

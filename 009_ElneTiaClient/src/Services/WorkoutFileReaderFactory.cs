@@ -4,6 +4,8 @@ using ElneTia.Client.Interfaces;
 using ElneTia.Interfaces;
 using ElneTia.Shared.Services.Domain;
 using ElneTia.Shared.Services.Interfaces;
+using Workout = ElneTia.Client.Domain.Workout;
+using WorkoutRecord = ElneTia.Client.Domain.WorkoutRecord;
 
 namespace ElneTia.Client.Services
 {
@@ -115,7 +117,7 @@ namespace ElneTia.Client.Services
         }
     }
 
-    public class WorkoutRecordFileData : IConcreteWorkoutRecordData
+    public class WorkoutRecordFileData : IConcreteWorkoutRecordData, IWorkoutRecordData
     {
         public WorkoutRecordFileData(WorkoutData[] workoutData, IntervalData[] intervalData, CourseData[] courseData, CourseIntervalData[] courseIntervalData, ExtendInterval[] extendIntervals)
         {

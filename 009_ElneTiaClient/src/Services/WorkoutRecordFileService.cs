@@ -6,7 +6,6 @@ using ElneTia.Client.Domain;
 using ElneTia.Client.Extensions;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Interfaces.Events;
-using ElneTia.Client.Shared.Extensions;
 using ElneTia.Interfaces;
 using ElneTia.Shared.Services.Domain;
 using ElneTia.Shared.Services.Extensions;
@@ -18,6 +17,7 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
+using WorkoutRecord = ElneTia.Client.Domain.WorkoutRecord;
 
 namespace ElneTia.Client.Services
 {

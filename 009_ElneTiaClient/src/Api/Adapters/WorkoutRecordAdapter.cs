@@ -13,6 +13,8 @@ using ElneTia.Shared.Services.Domain;
 using ElneTia.Shared.Services.Extensions;
 using ElneTia.Shared.Services.Interfaces;
 using ElneTia.Utilities;
+using WorkoutRecord = ElneTia.Client.Domain.WorkoutRecord;
+using IntervalModel = ElneTia.Model.V3.IntervalModel;
 
 namespace ElneTia.Client.Api.Adapters
 {

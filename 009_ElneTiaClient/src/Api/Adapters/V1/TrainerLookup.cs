@@ -3,7 +3,6 @@ using ElneTia.Client.Domain;
 using ElneTia.Interfaces;
 using ElneTia.Lookup;
 using ElneTia.Model;
-using ElneTia.Models;
 
 namespace ElneTia.Client.Api.Adapters.V1
 {

@@ -14,6 +14,7 @@ namespace ElneTia.Client.Api.Adapters.V2
     using ElneTia.Interfaces;
     using Shared.Services.Domain;
     using Shared.Services.Interfaces;
+    using Workout = ElneTia.Client.Domain.Workout;
 
     /// <summary>
     /// Maps server workouts onto local workouts, rebuilding their tag links and, except for outside
