@@ -58,7 +58,7 @@ namespace ElneTia.Devices.Windows
             bluetoothFactories: bluetoothFactories,
             fileLogger: fileLogger,
             deviceScheduler: deviceScheduler,
-            bgRecorder: bgRecorder)
+            bluegigaRecorder: bgRecorder)
         {
             _deviceDiscoveryTracking = deviceDiscoveryTracking;
         }

@@ -24,7 +24,7 @@ namespace ElneTia.Devices.Windows.ANT
     private readonly IDeviceScheduler _deviceScheduler;
     private ANT_Device _antDevice;
     private readonly IList<ANT_Channel> _channels = new List<ANT_Channel>();
-    private readonly Platform.Reactive.Timer _statusTimer;
+    private readonly Timer _statusTimer;
     private readonly IRecorder _recorder;
     private readonly ISubject<ANTMessage> _receivedMessage = new Subject<ANTMessage>();
     private readonly ISubject<bool> _isAvailable = new BehaviorSubject<bool>(false);
@@ -36,7 +36,7 @@ namespace ElneTia.Devices.Windows.ANT
 
       // The status check runs right away, then every half second, and retries device creation only
       // while no device is held.
-      _statusTimer = new Platform.Reactive.Timer(
+      _statusTimer = new Timer(
         deviceScheduler.GetEventLoopScheduler(), state => { CheckStatus(); }, TimeSpan.FromMilliseconds(0),
         TimeSpan.FromSeconds(0.5));
     }
