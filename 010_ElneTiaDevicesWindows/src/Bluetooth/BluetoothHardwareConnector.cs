@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Runtime.CompilerServices;
 using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.HAL.Bluetooth;
 using ElneTia.Devices.HAL.Bluetooth.Interfaces;
 using ElneTia.Devices.Platform.Blue;
 using ElneTia.Devices.Platform.Bluetooth;
