@@ -9,7 +9,6 @@ using ElneTia.Devices.HAL.Bluetooth;
 using ElneTia.Devices.HAL.Bluetooth.Interfaces;
 using ElneTia.Devices.Platform.Blue;
 using ElneTia.Devices.Platform.Bluetooth;
-using ElneTia.Devices.Shim.Bluetooth;
 using ElneTia.Devices.Studio.Bluetooth;
 using ElneTia.Interfaces;
 using Windows.Devices.Bluetooth;
