@@ -18,14 +18,16 @@ namespace ElneTia.Embedded.WebSocketDevice
             SetLastInstance(this);
         }
 
+        /// <summary>
+        /// The lines go to the front end, so this logger keeps no files: no complete logs and nothing to start.
+        /// </summary>
         public LogFileInfo[] GetCompleteLogs()
         {
-            throw new NotImplementedException();
+            return new LogFileInfo[0];
         }
 
         public void StartNew(string partition = null)
         {
-            throw new NotImplementedException();
         }
 
         public void SetSession(WebSocketSession webSocketSession)

@@ -163,7 +163,7 @@ namespace ElneTia.Embedded.WebSocketDevice
 
             try
             {
-                _webSocket.WriteString(message);
+                _webSocket.WriteStringAsync(message, CancellationToken.None).Wait();
             }
             catch (Exception e)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
@@ -10,6 +11,7 @@ using ElneTia.Devices.Studio;
 using ElneTia.Embedded.WebSocketDevice.Messages;
 using ElneTia.Embedded.WebSocketDevice.Serialization;
 using vtortola.WebSockets;
+using vtortola.WebSockets.Rfc6455;
 using IPEndPoint = System.Net.IPEndPoint;
 
 namespace ElneTia.Embedded.WebSocketDevice
@@ -42,8 +44,9 @@ namespace ElneTia.Embedded.WebSocketDevice
             _logger = logger;
 
             var endpoint = new IPEndPoint(IPAddress.Loopback, WebSocketListenPort);
-            _server = new WebSocketListener(endpoint);
-            _server.Standards.RegisterStandard(new WebSocketFactoryRfc6455());
+            var options = new WebSocketListenerOptions();
+            options.Standards.Add(new WebSocketFactoryRfc6455());
+            _server = new WebSocketListener(endpoint, options);
 
             var _ = _sessionCount
                 .Skip(1)
@@ -67,8 +70,8 @@ namespace ElneTia.Embedded.WebSocketDevice
 
         public async Task Start(CancellationToken token)
         {
-            _server.StartAsync(token);
-            Log($"Server started at {_server.LocalEndpoint}");
+            await _server.StartAsync();
+            Log($"Server started at {_server.LocalEndpoints.First()}");
 
             Observable
                 .FromAsync(_server.AcceptWebSocketAsync)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Devices;
@@ -8,6 +9,7 @@ using ElneTia.Devices.Platform.ANT;
 using ElneTia.Devices.Platform.Bluetooth;
 using ElneTia.Shared.Services.Interfaces;
 using ElneTia.Shared.Services.Interfaces.Enums;
+using ITrainerMode = ElneTia.Devices.Client.Interfaces.Devices.ITrainerMode;
 
 namespace ElneTia.Embedded.WebSocketDevice.Types
 {
@@ -26,6 +28,7 @@ namespace ElneTia.Embedded.WebSocketDevice.Types
             // Copied once here, so the value stays fixed for this snapshot even if the device's
             // network changes later.
             ActualNetworkType = _device.Network;
+            NetworkType = _device.UserFriendlyNetwork.MostRecent(default).First();
 
             // Trainer-only settings are left at their defaults (0 or null) for devices that are
             // not trainers.

@@ -1,7 +1,7 @@
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 
-namespace ElneTia.Embedded.WebSocketDevice.Messages.Devices.ElneTia.Embedded.WebSocketDevice.Messages.Calibration
+namespace ElneTia.Embedded.WebSocketDevice.Messages.Calibration
 {
     /// <summary>
     /// Speed the rider must reach before a spindown calibration can start.
