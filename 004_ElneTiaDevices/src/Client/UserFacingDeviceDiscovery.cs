@@ -185,25 +185,25 @@ namespace ElneTia.Devices.Client
         {
             if (_disconnectingDevices.ContainsKey(device))
             {
-                TrackingLastFileLogger.Log($"{source} inconsistency error: Received redundant device discovery for a device already in _disconnectingDevices.", GetType().Name, isError: true);
+                TrackingLastFileLogger.Log($"{source} inconsistency error: Received redundant device discovery for a device already in _disconnectingDevices.", GetType().Name, indexWithLogEntries: true);
                 return;
             }
 
             if (_discoveredDevices.Contains(device))
             {
-                TrackingLastFileLogger.Log($"{source} inconsistency error: Received redundant device discovery for device already reported as discovered {device.Id}.", GetType().Name, isError: true);
+                TrackingLastFileLogger.Log($"{source} inconsistency error: Received redundant device discovery for device already reported as discovered {device.Id}.", GetType().Name, indexWithLogEntries: true);
                 return;
             }
 
             if (_transitionsAwaitingConnection.Any(t => t.Item1.BluetoothDevice == device))
             {
-                TrackingLastFileLogger.Log($"{source} inconsistency error: Received redundant device discovery for transitioning device {device.Id}.", GetType().Name, isError: true);
+                TrackingLastFileLogger.Log($"{source} inconsistency error: Received redundant device discovery for transitioning device {device.Id}.", GetType().Name, indexWithLogEntries: true);
                 return;
             }
 
             if (_blockedDevices.Contains(device))
             {
-                TrackingLastFileLogger.Log($"{source} inconsistency error: Received redundant device discovery for a blocked device {device.Id}.", GetType().Name, isError: true);
+                TrackingLastFileLogger.Log($"{source} inconsistency error: Received redundant device discovery for a blocked device {device.Id}.", GetType().Name, indexWithLogEntries: true);
                 return;
             }
 
@@ -338,7 +338,7 @@ namespace ElneTia.Devices.Client
             // device is still shown and the ANT device is still hidden.
             if (!_discoveredDevices.Contains(match.AntDevice))
             {
-                TrackingLastFileLogger.Log($"PutDeviceTransition consistency error: ant device {match.AntDevice.Id} not currently reported as discovered.", GetType().Name, isError: true);
+                TrackingLastFileLogger.Log($"PutDeviceTransition consistency error: ant device {match.AntDevice.Id} not currently reported as discovered.", GetType().Name, indexWithLogEntries: true);
             }
             else
             {
@@ -348,7 +348,7 @@ namespace ElneTia.Devices.Client
 
             if (_discoveredDevices.Contains(match.BluetoothDevice))
             {
-                TrackingLastFileLogger.Log($"PutDeviceTransition consistency error: bluetooth device {match.BluetoothDevice.Id} already reported as discovered.", GetType().Name, isError: true);
+                TrackingLastFileLogger.Log($"PutDeviceTransition consistency error: bluetooth device {match.BluetoothDevice.Id} already reported as discovered.", GetType().Name, indexWithLogEntries: true);
             }
             else
             {
@@ -381,7 +381,7 @@ namespace ElneTia.Devices.Client
             }
             else
             {
-                TrackingLastFileLogger.Log($"PutDeviceDiscovered consistency error: device {device.Id} already reported as discovered when called for {reason}.", GetType().Name, isError: true);
+                TrackingLastFileLogger.Log($"PutDeviceDiscovered consistency error: device {device.Id} already reported as discovered when called for {reason}.", GetType().Name, indexWithLogEntries: true);
             }
         }
 
@@ -397,7 +397,7 @@ namespace ElneTia.Devices.Client
             }
             else
             {
-                TrackingLastFileLogger.Log($"PutDeviceLost consistency error: device {device.Id} not reported as discovered when called for {reason}.", GetType().Name, isError: true);
+                TrackingLastFileLogger.Log($"PutDeviceLost consistency error: device {device.Id} not reported as discovered when called for {reason}.", GetType().Name, indexWithLogEntries: true);
             }
         }
 
@@ -415,7 +415,7 @@ namespace ElneTia.Devices.Client
                 .Subscribe(_ =>
                 {
                     if (!TryStopWaitingForDisconnect(device))
-                        TrackingLastFileLogger.Log($"Inconsistency error - {nameof(WaitForDisconnectThenHandleDiscovery)} handler ran without finding its own registration to clean up.", GetType().Name, isError: true);
+                        TrackingLastFileLogger.Log($"Inconsistency error - {nameof(WaitForDisconnectThenHandleDiscovery)} handler ran without finding its own registration to clean up.", GetType().Name, indexWithLogEntries: true);
 
                     // The device goes through full discovery again, so it may now be matched,
                     // blocked or reported.

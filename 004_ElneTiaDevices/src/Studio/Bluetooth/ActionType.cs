@@ -8,6 +8,11 @@ namespace ElneTia.Devices.Studio.Bluetooth
         AdvertisingData             = 0,
         Reception                   = 1,
         Transmission                = 2,
+        Start                       = 3,
+        End                         = 4,
+        // Other names of the values above.
+        Recv                        = Reception,
+        Send                        = Transmission,
     }
 
     public enum BluetoothActionResult : byte

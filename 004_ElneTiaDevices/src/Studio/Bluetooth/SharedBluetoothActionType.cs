@@ -22,5 +22,15 @@ namespace ElneTia.Devices.Studio.Bluetooth
         SetNotifyOrIndicate = 11,
         SetNotifyOrIndicateResult = 12,
         WriteResult = 13,
+        NativeWindowsGetGattServices = 14,
+        NativeWindowsGetGattServicesResult = 15,
+        // Other names of the values above.
+        Read = ReadCharacteristicValue,
+        ReadResponse = ReadCharacteristicValueResult,
+        Notification = ReceivedCharacteristicValue,
+        Write = WriteWithResponse,
+        WriteResponse = WriteResult,
+        Subscribe = SetNotifyOrIndicate,
+        SubscribeResponse = SetNotifyOrIndicateResult,
     }
 }

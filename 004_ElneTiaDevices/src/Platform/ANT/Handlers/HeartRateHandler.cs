@@ -59,7 +59,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
         /// </summary>
         public override ushort Period => 8070;
 
-        public override int ProductIdentificationTimeoutInSeconds => Common.Constants.TimeoutForLegacyAntProductIdentificationInSeconds;
+        public override int ProductIdentificationTimeoutInSeconds => Constants.TimeoutForLegacyAntProductIdentificationInSeconds;
 
         /// <summary>
         /// Every data payload goes to the page handler, with no check on the page number here.

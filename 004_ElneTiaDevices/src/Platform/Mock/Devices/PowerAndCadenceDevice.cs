@@ -47,9 +47,9 @@ namespace ElneTia.Devices.Platform.Mock.Devices
                 .ObserveOn(Scheduler.Immediate)
                 .Subscribe(_ =>
                 {
-                    _cadenceUpdated.OnNext(this.GenerateCadenceUpdate(Cadence));
+                    _cadenceUpdated.OnNext(DeviceController.GenerateCadenceUpdate(this, Cadence));
                     // A null Power is passed through as a null reading rather than skipped.
-                    _powerUpdated.OnNext(this.GeneratePowerUpdate(Power));
+                    _powerUpdated.OnNext(DeviceController.GeneratePowerUpdate(this, Power));
                 });
         }
 

@@ -33,7 +33,7 @@ namespace ElneTia.Devices.Platform.Mock.Devices
                 .ObserveOn(Scheduler.Immediate)
                 .Subscribe(_ =>
                 {
-                    _powerUpdated.OnNext(this.GeneratePowerUpdate(Power));
+                    _powerUpdated.OnNext(DeviceController.GeneratePowerUpdate(this, Power));
                 });
         }
 

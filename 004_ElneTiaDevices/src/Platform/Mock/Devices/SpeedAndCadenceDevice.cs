@@ -40,8 +40,8 @@ namespace ElneTia.Devices.Platform.Mock.Devices
                 .ObserveOn(Scheduler.Immediate)
                 .Subscribe(_ =>
                 {
-                    _cadenceUpdated.OnNext(this.GenerateCadenceUpdate(Cadence));
-                    _speedUpdated.OnNext(this.GenerateSpeedUpdate(Speed));
+                    _cadenceUpdated.OnNext(DeviceController.GenerateCadenceUpdate(this, Cadence));
+                    _speedUpdated.OnNext(DeviceController.GenerateSpeedUpdate(this, Speed));
                 });
         }
 

@@ -40,7 +40,7 @@ namespace ElneTia.Devices.Platform.Mock.Devices
                     var speed = Rpm is { } rpm
                         ? rpm.CalculateSpeed(WheelCircumference)
                         : Speed;
-                    _speedUpdated.OnNext(this.GenerateSpeedUpdate(speed));
+                    _speedUpdated.OnNext(DeviceController.GenerateSpeedUpdate(this, speed));
                 });
         }
 
