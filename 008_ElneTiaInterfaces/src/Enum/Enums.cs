@@ -8,13 +8,15 @@ namespace ElneTia.Interfaces.Enum
 	}
 
 	/// <summary>
-	/// Explicit values; gaps such as 3 and 4 are unused, so members must not be renumbered.
+	/// Explicit values, so members must not be renumbered; callers compare levels by order.
 	/// </summary>
 	public enum ClientSupportLevel
 	{
 		Default = 0,
 		RampTest = 1,
 		ExtendIntervalsAdded = 2,
+		Partial = 3,
+		NotSupported = 4,
 		Outside = 5
 	}
 
@@ -44,10 +46,10 @@ namespace ElneTia.Interfaces.Enum
 	public enum PlanCategorySpecialty
 	{
 		None = 0,
-		Road = 18,
-		Triathlon = 44,
+		RoadRacer = 18,
+		Triathlete = 44,
 		OffRoad = 49,
-		GeneralFitness = 23
+		Enthusiast = 23
 	}
 
 	/// <summary>
@@ -67,7 +69,12 @@ namespace ElneTia.Interfaces.Enum
 	{
 		Initialized,
 		Synchronized,
-		Error
+		Error,
+		Unknown,
+		Create,
+		SyncPending,
+		NeedsPushing,
+		Finished
 	}
 
 	public enum TeamAccess
