@@ -19,6 +19,13 @@ namespace ElneTia.Client
         #region Ctor and Destructor
 
         /// <summary>
+        /// For view models that use no services; their accessor stays null.
+        /// </summary>
+        protected Component()
+        {
+        }
+
+        /// <summary>
         /// A null accessor throws at once, because every lazy property below depends on it.
         /// </summary>
         protected Component(IAccessor accessor)
@@ -106,7 +113,7 @@ namespace ElneTia.Client
 
         #region IDisposable
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Dispose(true);
             GC.SuppressFinalize(this);

@@ -12,6 +12,7 @@ using ElneTia.Client.Desktop.ViewModels.Notifications;
 using ElneTia.Client.Interfaces;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
+using IMessageBus = ElneTia.Client.Interfaces.IMessageBus;
 
 namespace ElneTia.Client.Desktop
 {
