@@ -8,7 +8,6 @@ using ElneTia.Devices.Platform.Blue;
 using ElneTia.Devices.Platform.BLE.Interfaces;
 using ElneTia.Devices.Platform.Bluetooth;
 using ElneTia.Devices.Platform.Bluetooth.Interfaces;
-using ElneTia.Embedded.Jest;
 using Newtonsoft.Json;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Devices.Client.TrainerModes;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Reactive;
 using ElneTia.Devices.HAL.Bluetooth.Interfaces;
 using ElneTia.Devices.Platform.CompuTrainer.Interfaces;
-using ElneTia.Devices.Platform.CompuTrainer.Models;
 using ElneTia.Interfaces;
 
 namespace ElneTia.Embedded.Mac
