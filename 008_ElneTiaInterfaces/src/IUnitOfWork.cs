@@ -43,5 +43,11 @@ namespace ElneTia.Interfaces
 		/// TKey must be given explicitly because it cannot be inferred from the entity alone.
 		/// </summary>
 		void Save<TEntity, TKey>(TEntity entity) where TEntity : IEntity<TKey>;
+		void Save<TEntity>(TEntity entity) where TEntity : IEntity;
+		/// <summary>
+		/// Starts a batch of changes; Commit(key) commits them together.
+		/// </summary>
+		object BeginTransaction();
+		void Commit(object key);
 	}
 }

@@ -9,10 +9,10 @@ namespace ElneTia.Client
             // Only these four category ids map to a specialty. Any other id gives None.
             return categoryId switch
             {
-                18 => PlanCategorySpecialty.ConeCrusher,
-                44 => PlanCategorySpecialty.Polarized,
-                49 => PlanCategorySpecialty.Blitz,
-                23 => PlanCategorySpecialty.FTPBoost,
+                18 => PlanCategorySpecialty.RoadRacer,
+                44 => PlanCategorySpecialty.Triathlete,
+                49 => PlanCategorySpecialty.OffRoad,
+                23 => PlanCategorySpecialty.Enthusiast,
                 _ => PlanCategorySpecialty.None
             };
         }

@@ -36,7 +36,7 @@ namespace ElneTia.Client
             // The URL service is resolved on each execution, not at setup. The action runs
             // synchronously before the completed task is returned. Anything the action throws
             // surfaces through the command's ThrownExceptions.
-            return ReactiveCommand.CreateFromTask(delegate
+            return ReactiveCommand.CreateFromTask(delegate()
             {
                 action(accessor.Get<IUrlService>());
                 return Task.FromResult(Unit.Default);

@@ -68,9 +68,9 @@ namespace ElneTia.Client.Services
 
         private void HandleLegacyCorruptedWorkoutFile(Workout workout, IFileContext context, ref string[] lines)
         {
-            // Only a Repaired result triggers a write; a file that validates unchanged is never
+            // Only a repaired (corrupted) result triggers a write; a file that validates unchanged is never
             // rewritten, so a normal read stays read-only.
-            if (WorkoutFileReader.ValidateOrRepairLines(ref lines) == WorkoutFileReader.ValidationResult.Repaired)
+            if (WorkoutFileReader.ValidateOrRepairLines(ref lines) == WorkoutFileReader.ValidationResult.SuccessfulButInputIsCorrupted)
             {
                 var workoutComment = $"#{workout} \"{workout.Name}\"";
                 // The log entries come before and after the write; if the write throws, only the

@@ -161,6 +161,10 @@ namespace ElneTia.UnitOfWork
                     .ForEach(h => h.OnCommitted(set));
         }
 
+        public object BeginTransaction() => new object();
+
+        public void Commit(object key) => Commit();
+
         public virtual void Commit()
         {
             using (Profiler.Step("UnitOfWork.Commit"))
@@ -306,6 +310,12 @@ namespace ElneTia.UnitOfWork
 
         public void Save<TEntity, TKey>(TEntity entity)
              where TEntity : IEntity<TKey>
+        {
+            Save(entity);
+        }
+
+        public void Save<TEntity>(TEntity entity)
+             where TEntity : IEntity
         {
             using (Profiler.Step(string.Format("UnitOfWork.Save<{0}>", typeof(TEntity).Name)))
             {

@@ -21,7 +21,7 @@ namespace ElneTia.Client.Api
 
         public GetEndpoint(IHttpClient client, string path) : base(client, path) { }
 
-        public virtual async Task<TModel[]> GetBatchAsync(TKey[] ids, CancellationToken cancellationToken)
+        public virtual async Task<TModel[]> GetBatchAsync(TKey[] ids, CancellationToken cancellationToken = default)
         {
             // A null or empty id list returns an empty array and sends no request.
             if (ids?.Any() != true)
@@ -42,7 +42,7 @@ namespace ElneTia.Client.Api
                 .ConfigureAwait(false);
         }
 
-        public virtual async Task<UpdateModel[]> GetIdsAsync(CancellationToken cancellationToken)
+        public virtual async Task<UpdateModel[]> GetIdsAsync(CancellationToken cancellationToken = default)
         {
             // Sends a GET to the bare path, which returns the id/update list instead of full
             // models.

@@ -120,15 +120,15 @@ namespace ElneTia.Client.Calendar
             CalendarRecurrenceHelper result;
             // Flags are checked in the order Day, then Weekly, then Month, so a value with several
             // flags uses the first match.
-            if ((entity.RecurType & CalendarEventRecurType.Day) > 0)
+            if ((entity.RecurType & RecurType.Daily) > 0)
             {
                 result = new DailyRecurrenceHelper(entity);
             }
-            else if ((entity.RecurType & CalendarEventRecurType.Weekly) > 0)
+            else if ((entity.RecurType & RecurType.Weekly) > 0)
             {
                 result = new WeeklyRecurrenceHelper(entity);
             }
-            else if ((entity.RecurType & CalendarEventRecurType.Month) > 0)
+            else if ((entity.RecurType & RecurType.Monthly) > 0)
             {
                 result = new MonthlyRecurrenceHelper(entity);
             }
@@ -245,7 +245,7 @@ namespace ElneTia.Client.Calendar
 
         public class CalendarOccurrence
         {
-            public object DataTemplate { get; }
+            public dynamic DataTemplate { get; }
             public DateTime Date { get; }
             public CalendarRecurrence Entity { get; }
             public int Index { get; }

@@ -76,7 +76,7 @@ namespace ElneTia.Client.Commands
         }
 
         private void Log(string message)
-            => TrackingLastFileLogger.Log(message, logName: "Command " + GetType().Name);
+            => TrackingLastFileLogger.Log(message, tag: "Command " + GetType().Name);
 
         protected virtual IEnumerable<T> GetAllDependencies<T>() where T : class
             => Accessor.GetAll<T>();

@@ -146,7 +146,7 @@ namespace ElneTia.Client.Commands
                     // matches Size.
                     if (regen || !FileStore.FileExists(fileId) || !IsCorrectDimensions(fileId))
                     {
-                        var job = new Job<T>(item, FixUpAsync);
+                        var job = new Job<T>(item, FixUpAsync, 0);
                         // Started off the current context while the loop awaits the job, so items
                         // are processed one at a time.
                         Task.Run(() => job.Start()).DoNotAwait();

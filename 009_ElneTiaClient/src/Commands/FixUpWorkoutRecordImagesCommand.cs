@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ElneTia.Client.Domain;
+using ElneTia.Client.Extensions;
 using ElneTia.Client.Services;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;

@@ -454,7 +454,7 @@ namespace ElneTia.Client.Commands
                 {
                     var existing = Lookup.Entities;
 
-                    var adapted = await Adapter.Merge(batch, existing);
+                    var adapted = await Adapter.Merge(batch, Lookup.Find);
 
                     // All saves of one batch share one transaction, so a failure part way through
                     // leaves the batch uncommitted and goes to the catch, which rethrows.
@@ -504,7 +504,7 @@ namespace ElneTia.Client.Commands
                     sb.AppendLine(ex.ToString());
                     sb.AppendLine("ElneTia 4.3.1");
 
-                    LogHost.Default.ErrorException(sb.ToString(), ex);
+                    LogHost.Default.Error(ex, sb.ToString());
 
                     throw;
                 }

@@ -31,5 +31,13 @@ namespace ElneTia.Client.Interfaces
         /// Copies the entity onto the model; false means the adapt did not happen.
         /// </summary>
         Task<bool> TryAdapt(TEntity entity, TModel model);
+        /// <summary>
+        /// Coerces the models as Coerce does, keeping each entity paired with its model.
+        /// </summary>
+        Task<IDictionary<TModel, TEntity>> Merge(IList<TModel> models, Func<TModel, TEntity> find);
+        /// <summary>
+        /// True when merged entities are kept in the sync lookup one by one.
+        /// </summary>
+        bool IsEventSource();
     }
 }

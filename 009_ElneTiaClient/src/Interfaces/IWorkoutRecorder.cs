@@ -8,10 +8,10 @@ namespace ElneTia.Client.Interfaces
     /// </summary>
     public interface IWorkoutRecorder : IDisposable
     {
-        void Record(ICourseIntervalData[] items);
-        void Record(IWorkoutData[] items);
-        void Record(IExtendInterval[] items);
-        void Record(IIntervalData[] items);
+        void Record(params ICourseIntervalData[] items);
+        void Record(params IWorkoutData[] items);
+        void Record(params IExtendInterval[] items);
+        void Record(params IIntervalData[] items);
         /// <summary>
         /// Records every kind of ride data in one call.
         /// </summary>

@@ -87,9 +87,9 @@ namespace ElneTia.Client.Listeners
                 _intervalStartNotificationSent = true;
                 if (nextInterval != null && !IsSoundMuted())
                 {
-                    // The sound is Low only when the next start power is strictly lower. Equal
+                    // The sound is Down only when the next start power is strictly lower. Equal
                     // power plays Up.
-                    _soundService.PlayAlertSound(nextInterval.StartTargetPower < currentInterval.StartTargetPower ? Sound.Low : Sound.Up);
+                    _soundService.PlayAlertSound(nextInterval.StartTargetPower < currentInterval.StartTargetPower ? Sound.Down : Sound.Up);
                 }
             }
         }

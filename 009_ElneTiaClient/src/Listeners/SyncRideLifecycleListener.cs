@@ -94,7 +94,7 @@ namespace ElneTia.Client.Listeners
                 return;
             }
 
-            _disableSyncToken = _synchronizationService.CancelAndDisableSync(reason);
+            _disableSyncToken = _synchronizationService.CancelAndDisableSync(reason, false);
         }
 
         private void StopDisablingSync()

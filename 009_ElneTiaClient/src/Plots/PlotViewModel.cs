@@ -243,7 +243,6 @@ namespace ElneTia.Client.Plots
                 TickStyle = TickStyle.None,
                 MinorTickSize = 0,
                 AxisTickToLabelDistance = -18,
-                AxisTickToLabelShiftDistance = 6,
                 AxisDistance = 0,
                 MajorGridlineThickness = 0.25,
                 MajorGridlineStyle = ShowPowerGridLines ? LineStyle.Solid : LineStyle.None,

@@ -532,13 +532,13 @@ namespace ElneTia.Client.Services
                 var lostDeviceTrainerSettings = GetTrainerSettings(lostDevice);
                 if (lostDeviceTrainerSettings != null)
                 {
-                    // New settings start with PowerMatch on but are immediately overwritten with
+                    // New settings start with PowerMatch Auto but are immediately overwritten with
                     // the lost device's values.
                     var discoveredDeviceTrainerSettings = GetTrainerSettings(discoveredDevice) ?? _unitOfWork.Create<TrainerSettings>(x =>
                     {
                         x.DeviceId = discoveredDevice.Id;
                         x.MemberId = memberId;
-                        x.PowerMatch = Devices.Client.Interfaces.Enum.PowerMatch.On;
+                        x.PowerMatch = Devices.Client.Interfaces.Enum.PowerMatch.Auto;
                     });
 
                     discoveredDeviceTrainerSettings.Mode = lostDeviceTrainerSettings.Mode;

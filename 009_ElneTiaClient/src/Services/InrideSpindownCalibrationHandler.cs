@@ -1,3 +1,4 @@
+using System;
 using ElneTia.Client.Domain;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Interfaces;

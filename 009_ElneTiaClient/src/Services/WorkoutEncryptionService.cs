@@ -61,7 +61,7 @@ namespace ElneTia.Client.Services
             if (decryptionResult == DecryptionResult.SuccessfulButFileIsCorrupted)
             {
                 TrackingLastFileLogger.Log($"Repairing corrupted workout file {workoutInfoForLogs}", GetType().Name);
-                workoutFileContext.Write(Encrypt(decryptedBytes), overwrite: true);
+                workoutFileContext.Write(Encrypt(decryptedBytes));
                 TrackingLastFileLogger.Log($"Repaired corrupted workout file {workoutInfoForLogs}", GetType().Name);
             }
 
@@ -137,7 +137,7 @@ namespace ElneTia.Client.Services
             if (fileId == null)
                 throw new ArgumentNullException(nameof(fileId));
 
-            _fileStore.Write(fileId, Encrypt(content), overwrite: true);
+            _fileStore.Write(fileId, Encrypt(content));
         }
 
         public void Encrypt(IFileContext context, byte[] content)
@@ -145,7 +145,7 @@ namespace ElneTia.Client.Services
             if (context == null)
                 throw new ArgumentNullException(nameof(context));
 
-            context.Write(Encrypt(content), overwrite: true);
+            context.Write(Encrypt(content));
         }
 
         public Task EncryptAsync(IFileId fileId, byte[] content)
@@ -153,7 +153,7 @@ namespace ElneTia.Client.Services
             if (fileId == null)
                 throw new ArgumentNullException(nameof(fileId));
 
-            return _fileStore.WriteAsync(fileId, Encrypt(content), overwrite: true);
+            return _fileStore.WriteAsync(fileId, Encrypt(content));
         }
 
         /// <summary>
@@ -216,8 +216,8 @@ namespace ElneTia.Client.Services
                       }
                   });
               };
-            // Only .txt files in the Workouts2 folder are handled.
-            var allFileIds = _fileStore.GetFiles(SpecialFolder.Workouts2.ToContainer(), null).Where(f => f.Name.EndsWith(".txt"));
+            // Only .txt files in the Workouts folder are handled.
+            var allFileIds = _fileStore.GetFiles(SpecialFolder.Workouts.ToContainer(), null).Where(f => f.Name.EndsWith(".txt"));
             // Files go in pages of 250, and each page runs as its own task so pages are processed
             // in parallel.
             var pageTasks = allFileIds.Paginate(250).Select(rewriteFileIdsAsync);
@@ -238,7 +238,7 @@ namespace ElneTia.Client.Services
             }
 
             // Written after the read stream is closed.
-            context.Write(contentBytes, overwrite: true);
+            context.Write(contentBytes);
             return true;
         }
     }

@@ -147,7 +147,7 @@ namespace ElneTia.Client.Services
 		{
 			// Overwrite is allowed so a restore can replace a corrupt or partially written
 			// destination.
-			_fileStore.Copy(source, destination, allowOverwrite: true); // allowing overwrite for corrupt
+			_fileStore.Copy(source, destination, overwrite: true); // allowing overwrite for corrupt
 			_fileStore.Delete(source);
 		}
 
@@ -441,7 +441,7 @@ namespace ElneTia.Client.Services
 				// when complete. A failed write leaves the existing file untouched.
 				var tempFileId = new FileId(destinationFileId.Container, destinationFileId.Name + ".new");
 				Write(tempFileId, file);
-				_fileStore.Copy(tempFileId, destinationFileId, allowOverwrite: true);
+				_fileStore.Copy(tempFileId, destinationFileId, overwrite: true);
 				_logWriter.WriteLine("Copied workout record: " + destinationFileId.Id);
 				_fileStore.Delete(tempFileId);
 			}
@@ -484,7 +484,7 @@ namespace ElneTia.Client.Services
 				var destinationFileId = file.Id;
 				var tempFileId = new FileId(destinationFileId.Container, destinationFileId.Name + ".new");
 				await WriteAsync(tempFileId, file);
-				_fileStore.Copy(tempFileId, destinationFileId, allowOverwrite: true);
+				_fileStore.Copy(tempFileId, destinationFileId, overwrite: true);
 				_logWriter.WriteLine("Copied workout record: " + destinationFileId.Id);
 				_fileStore.Delete(tempFileId);
 			}
@@ -508,7 +508,7 @@ namespace ElneTia.Client.Services
 				throw new ArgumentNullException(nameof(image));
 
 			var fileId = workoutRecord.GetImageFileId();
-			_fileStore.Write(fileId, image, allowOverwrite: true);
+			_fileStore.Write(fileId, image);
 			_bus.Publish(new ImageChangedEvent<WorkoutRecord>(workoutRecord));
 
 			return fileId;
@@ -522,7 +522,7 @@ namespace ElneTia.Client.Services
 				throw new ArgumentNullException(nameof(image));
 
 			var fileId = workoutRecord.GetImageFileId();
-			await _fileStore.WriteAsync(fileId, image, allowOverwrite: true);
+			await _fileStore.WriteAsync(fileId, image);
 			_bus.Publish(new ImageChangedEvent<WorkoutRecord>(workoutRecord));			
 			return fileId;
 		}
@@ -648,7 +648,7 @@ namespace ElneTia.Client.Services
 		{
 			using (var response = await _httpClient.GetAsync(uri, default(CancellationToken)))
 			{
-				await _fileStore.WriteAsync(fileId, response, allowOverwrite: true);
+				await _fileStore.WriteAsync(fileId, response);
 			}
 		}
 

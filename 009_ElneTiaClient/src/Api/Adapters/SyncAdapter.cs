@@ -116,6 +116,19 @@ namespace ElneTia.Client.Api.Adapters
             return tuples.Select(x => x.Item2).ToArray();
         }
 
+        /// <inheritdoc />
+        public virtual async Task<IDictionary<TModel, TEntity>> Merge(IList<TModel> models, Func<TModel, TEntity> find)
+        {
+            var merged = new Dictionary<TModel, TEntity>();
+            foreach (var model in models)
+                foreach (var entity in await Coerce(new[] { model }, find))
+                    merged[model] = entity;
+            return merged;
+        }
+
+        /// <inheritdoc />
+        public virtual bool IsEventSource() => true;
+
         protected T GetDependency<T>() where T : class
         {
             return _accessor.Get<T>();
