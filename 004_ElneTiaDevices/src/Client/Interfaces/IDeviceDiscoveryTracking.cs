@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
-using ElneTia.Devices.Client.DualbandDetection.Detectors;
 
 namespace ElneTia.Devices.Client.Interfaces
 {

@@ -5,6 +5,7 @@ using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Devices.HAL.ANT;
+using ElneTia.Shared.Services.Interfaces.Enums;
 
 namespace ElneTia.Devices.Platform.ANT
 {
@@ -20,6 +21,17 @@ namespace ElneTia.Devices.Platform.ANT
         public IObservable<int> ModelId => _modelIdSubject;
         protected readonly ReplaySubject<ManufacturerDataPageContent> _manufacturerDataSubject;
         public IObservable<ManufacturerDataPageContent> ManufacturerData => _manufacturerDataSubject;
+
+        protected AbstractAntDevice(SharedCreationParameters sharedParams, string id, string name, NetworkType networkType, SensorType sensorType, DeviceCategory deviceCategory)
+            : base(id, sharedParams.DeviceService, name, networkType, sensorType, deviceCategory, sharedParams.DeviceScheduler)
+        {
+            _manufacturerIdSubject = new ReplaySubject<int>(1);
+            _modelIdSubject = new ReplaySubject<int>(1);
+            _manufacturerDataSubject = new ReplaySubject<ManufacturerDataPageContent>(1);
+            var listener = sharedParams.AntDeviceIdentityChangedListener;
+            _manufacturerIdSubject.Subscribe(manufacturerId => listener.OnAntManufacturerIdChanged(this, manufacturerId));
+            _modelIdSubject.Subscribe(modelId => listener.OnAntModelIdChanged(this, modelId));
+        }
 
         /// <summary>
         /// Services every ANT device receives at construction; the non-Android subclass extends

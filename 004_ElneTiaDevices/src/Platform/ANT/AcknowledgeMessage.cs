@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using AntReferenceLibrary;
 using ElneTia.Devices.Platform.ANT.Handlers;
 using ElneTia.Devices.Platform.ANT.Interfaces;

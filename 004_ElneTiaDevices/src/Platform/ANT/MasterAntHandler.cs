@@ -11,8 +11,6 @@ using ElneTia.Devices.HAL.ANT.Interfaces;
 using ElneTia.Devices.Platform.ANT.Handlers;
 using ElneTia.Devices.Platform.ANT.Interfaces;
 using ElneTia.Interfaces;
-using ElneTia.Shared.Services.Level;
-using ElneTia.Shared.Services.Logging;
 
 namespace ElneTia.Devices.Platform.ANT
 {

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Reactive.Subjects;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces.Enum;
+using ElneTia.Shared.Services.Interfaces.Enums;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Devices.Platform.ANT.LegacyPages;
 using ElneTia.Interfaces;
@@ -21,6 +23,14 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 
         private readonly CadenceDevicePagesHandler _pageHandler;
         private readonly IActionTracker _actionTracker;
+
+        public AntCadenceDevice(SharedCreationParameters sharedParams, string id)
+            : base(sharedParams, id, "Cadence", SensorType.Cadence, DeviceCategory.Cadence, false)
+        {
+            _actionTracker = sharedParams.ActionTracker;
+            _cadenceUpdatedSubject = new Subject<IDeviceUpdate<ICadenceDevice, int?>>();
+            _pageHandler = new CadenceDevicePagesHandler(_deviceScheduler, UpdateCadence, _manufacturerIdSubject.OnNext, _modelIdSubject.OnNext, BatteryLevelSubject.OnNext);
+        }
 
         protected override IEnumerable<IDisposable> SubscribeToSubjects(DeviceController deviceController)
         {

@@ -16,13 +16,19 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 {
     public class AntSpeedDevice : AbstractAntNonAndroidDevice, ISpeedDevice, IHasWheelCircumference
     {
-        /// <summary>
-        /// These readonly fields are never assigned in the code shown, so any subscription or page
-        /// call on them depends on assignment elsewhere.
-        /// </summary>
         private readonly SpeedDevicePagesHandler _pageHandler;
         private readonly ISubject<IDeviceUpdate<ISpeedDevice, double?>> _speedUpdatedSubject;
         private readonly IActionTracker _actionTracker;
+
+        public AntSpeedDevice(SharedCreationParameters sharedParams, string id)
+            : base(sharedParams, id, "Speed", SensorType.Speed, DeviceCategory.Speed, false)
+        {
+            _actionTracker = sharedParams.ActionTracker;
+            WheelCircumference = SpeedDeviceConstants.DefaultWheelCircumference;
+            _speedUpdatedSubject = new Subject<IDeviceUpdate<ISpeedDevice, double?>>();
+            _pageHandler = new SpeedDevicePagesHandler(_deviceScheduler, () => WheelCircumference, speed => _speedUpdatedSubject.OnNext(DeviceController.GenerateSpeedUpdate(this, speed)),
+                _manufacturerIdSubject.OnNext, _modelIdSubject.OnNext, BatteryLevelSubject.OnNext);
+        }
 
         /// <summary>
         /// DeviceDataMonitor is assigned by the first yield, so the later subscriptions must stay
@@ -35,10 +41,6 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
             yield return SpeedUpdated.Subscribe(deviceController.SendDeviceSpeedUpdate);
         }
 
-        /// <summary>
-        /// Defaults to zero here, unlike the combined speed/cadence device, which starts from the
-        /// default circumference.
-        /// </summary>
         public double WheelCircumference { get; set; }
         public IObservable<IDeviceUpdate<ISpeedDevice, double?>> SpeedUpdated => _speedUpdatedSubject;
 

@@ -17,7 +17,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
     {
         private readonly IDevice _device;
         private readonly IActionTracker _actionTracker;
-        private Timer _timer;
+        private System.Threading.Timer _timer;
         private DateTime? _lastUpdatedTime;
         private readonly LifetimeManager _lifetimeManager = new LifetimeManager();
 
@@ -30,7 +30,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
             // state subscription only fires on later changes.
             if (device.State == DeviceState.Connected)
             {
-                _timer = new Timer(CheckIfDeviceActive, null, TimeSpan.FromSeconds(15),
+                _timer = new System.Threading.Timer(CheckIfDeviceActive, null, TimeSpan.FromSeconds(15),
                     TimeSpan.FromSeconds(15));
             }
             
@@ -39,7 +39,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
                 // The null check keeps a repeated Connected state from creating a second timer.
                 if (s.State == DeviceState.Connected && _timer == null)
                 {
-                    _timer = new Timer(CheckIfDeviceActive, null, TimeSpan.FromSeconds(15),
+                    _timer = new System.Threading.Timer(CheckIfDeviceActive, null, TimeSpan.FromSeconds(15),
                         TimeSpan.FromSeconds(15));
                 }
                 else

@@ -1,4 +1,3 @@
-using ElneTia.Devices.Platform.ANT.Responses;
 
 namespace ElneTia.Devices.Platform.ANT.Handlers
 {

@@ -7,6 +7,8 @@ using ElneTia.Shared.Logging;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces.Enum;
+using ElneTia.Shared.Services.Interfaces.Enums;
 using static ElneTia.Devices.Client.DeviceController;
 
 namespace ElneTia.Devices.Platform.ANT.Handlers
@@ -45,6 +47,12 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
         private readonly HeartrateDevicePagesHandler _pageHandler;
 
         public IObservable<IDeviceUpdate<IHeartRateDevice, int?>> HeartRateUpdated => _heartRateUpdatedSubject;
+
+        public AntHeartRateDevice(SharedCreationParameters sharedParams, string id)
+            : base(sharedParams, id, "Heart Rate", SensorType.HeartRate, DeviceCategory.HeartRate, false)
+        {
+            _pageHandler = new HeartrateDevicePagesHandler(UpdateHeartRate, _manufacturerIdSubject.OnNext, _modelIdSubject.OnNext, BatteryLevelSubject.OnNext);
+        }
 
         #region Overrides of AbstractAntNonAndroidDevice
 

@@ -13,10 +13,10 @@ using ElneTia.Devices.Client.Interfaces.WellKnown;
 using ElneTia.Devices.Platform.ANT.Pages;
 using ElneTia.Devices.Platform.ANT.Pages.CalibrationPages;
 using ElneTia.Devices.Client.Interfaces.Enum;
-using ElneTia.Shared.Constants;
 using ElneTia.Shared.Logging;
 using ElneTia.Shared.Services.Interfaces.Enums;
 using ElneTia.Interfaces;
+using static ElneTia.Devices.Client.DeviceController;
 
 namespace ElneTia.Devices.Platform.ANT.Handlers
 {
@@ -49,7 +49,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
     /// Trainer device that reports speed and power, sends trainer-mode commands and runs spindown
     /// calibration.
     /// </summary>
-    public class KickrDevice : AbstractAntNonAndroidDevice, IKickrCalibratable, ISpeedCalibratable, IHasWheelCircumference, ISpindownCalibratable, IOffsetCalibratable
+    public class KickrDevice : AbstractAntNonAndroidDevice, IKickrCalibratable, ISpeedCalibratable, IHasWheelCircumference, ISpindownCalibratable, IOffsetCalibratable, ITrainerDevice
     {
         private readonly ISubject<IDeviceUpdate<ISpeedDevice, double?>> _speedUpdatedSubject = new Subject<IDeviceUpdate<ISpeedDevice, double?>>();
         public ISubject<IDeviceUpdate<ISpeedDevice, double?>> SpeedUpdatedSubject => _speedUpdatedSubject;
@@ -299,6 +299,11 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
         public ITrainerMode DefaultTestMode => new Client.TrainerModes.StandardMode(StandardLevel.Warmup);
 
         public int TrainerTimeOffset => 3;
+
+        public TrainerMode[] SupportedModes => new[] { TrainerMode.Erg, TrainerMode.Resistance, TrainerMode.Standard };
+
+        /// <summary>The KICKR sends no cadence over ANT.</summary>
+        public IObservable<IDeviceUpdate<ICadenceDevice, int?>> CadenceUpdated => Observable.Never<IDeviceUpdate<ICadenceDevice, int?>>();
 
         public void LogSetTrainerMode(ITrainerMode trainerMode)
         {

@@ -2,7 +2,6 @@ using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Devices.Client.Interfaces.WellKnown;
-using ElneTia.Shared.Constants;
 using ElneTia.Shared.Services.Interfaces.Enums;
 
 namespace ElneTia.Devices.Platform.ANT.Handlers

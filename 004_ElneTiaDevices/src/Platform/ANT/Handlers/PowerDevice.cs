@@ -16,6 +16,8 @@ using ElneTia.Devices.Platform.ANT.Interfaces;
 using ElneTia.Devices.Platform.ANT.Messages;
 using ElneTia.Devices.Platform.ANT.Pages;
 using ElneTia.Interfaces;
+using ElneTia.Shared.Services.Interfaces.Enums;
+using ElneTia.Devices.Client.Interfaces.WellKnown;
 
 namespace ElneTia.Devices.Platform.ANT.Handlers
 {
@@ -56,6 +58,42 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
         protected readonly ISubject<IZeroCalibrationResult> CalibrationCompletedSubject;
 
         private readonly IFileLogger _fileLogger;
+
+        public PowerDevice(SharedCreationParameters sharedParams, string id)
+            : base(sharedParams, id, "Power Meter", SensorType.Power, DeviceCategory.Power, true)
+        {
+            _deviceDiscoveryTracking = sharedParams.DeviceDiscoveryTracking;
+            _actionTracker = sharedParams.ActionTracker;
+            _keptWhileConnected = new LifetimeManager();
+            _keptWhileDetectingCyclingDynamics = new LifetimeManager();
+            _cadenceUpdatedSubject = new Subject<IDeviceUpdate<ICadenceDevice, int?>>();
+            _speedUpdatedSubject = new Subject<IDeviceUpdate<ISpeedDevice, double?>>();
+            _powerUpdatedSubject = new Subject<IDeviceUpdate<IPowerDevice, int?>>();
+            IsCalibrationReadySubject = new BehaviorSubject<bool>(false);
+            CalibrationFailureSubject = new Subject<IZeroCalibrationResult>();
+            CalibrationCompletedSubject = new Subject<IZeroCalibrationResult>();
+            _productSpecific = ProductBehaviors.Default;
+            WheelCircumference = SpeedDeviceConstants.DefaultWheelCircumference;
+
+            var handlers = new ConnectionStateHandlers
+            {
+                device = this,
+                leftRightPedalForceAggregator = new LeftRightPedalForceAggregator(PedalForceAngleSubject.OnNext),
+                advancedCapabilities2PageHandler = new AdvancedCapabilities2PageHandler()
+            };
+            PageHandlers.Add(new PowerOnlyPageHandler(UpdateCadence, UpdatePower, UpdateRightBalance));
+            PageHandlers.Add(new WheelPowerPageHandler());
+            PageHandlers.Add(new CrankPowerPageHandler());
+            PageHandlers.Add(new CtfPageHandler());
+            PageHandlers.Add(new CalibrationPageHandler());
+            PageHandlers.Add(handlers.advancedCapabilities2PageHandler);
+            PageHandlers.Add(new PedalForceAnglePageHandler(handlers.leftRightPedalForceAggregator.NotifyPedalForceAngle));
+            PageHandlers.Add(new PedalPositionPageHandler(UpdateRiderPosition));
+
+            ManufacturerData.FirstAsync().Subscribe(UpdateManufacturerData);
+            DeviceStateChanged.Where(IsConnected).Subscribe(handlers.DetectCyclingDynamics);
+            DeviceStateChanged.Where(IsNotConnected).Subscribe(handlers.ResetOnDisconnected);
+        }
 
         /// <summary>
         /// Purging here drops every subscription registered while connected, including pending 8 Hz
@@ -102,7 +140,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 
             var command = new SingleMessageCommandUsingOpenChannel((byte) channel, AntConnector, this.AntHardwareConnector);
 
-            command.Message = new SetAdvancedCapabilitiesGarmin((byte) channel, isAutoZeroSupported: false, transmitAt4HzSupported: true, transmitAt8HzSupported: true, oddCadenceAlertSupported: null, unsolicitedCalibrationRequestsSupported: true);
+            command.Message = new SetAdvancedCapabilitiesGarmin((byte) channel, transmitAt4Hz: false, transmitAt8Hz: true, powerPhaseEnabled: true, platformCenterOffsetEnabled: null, riderPositionEnabled: true);
 
             // The rate change is chained to Success so the sensor is only asked for 8 Hz after it
             // accepted the capability settings.
@@ -123,7 +161,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 
             var command = new SingleMessageCommandUsingOpenChannel((byte) channel, AntConnector, this.AntHardwareConnector);
 
-            command.Message = new SetAdvancedCapabilities2((byte) channel, isAutoZeroSupported: false, transmitAt4HzSupported: true, transmitAt8HzSupported: true, oddCadenceAlertSupported: null, unsolicitedCalibrationRequestsSupported: true);
+            command.Message = new SetAdvancedCapabilities2((byte) channel, transmitAt4Hz: false, transmitAt8Hz: true, powerPhaseEnabled: true, platformCenterOffsetEnabled: null, riderPositionEnabled: true);
 
             _keptWhileConnected.Register(
                 command.Success.Subscribe(ChangeTransmissionRateTo8Hz));

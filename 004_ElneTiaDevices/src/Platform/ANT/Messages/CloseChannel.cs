@@ -1,6 +1,5 @@
 using AntReferenceLibrary;
 using ElneTia.Devices.HAL.ANT;
-using ElneTia.Devices.Platform.ANT.BurstMessageHandlers;
 using ElneTia.Devices.Platform.ANT.Messages;
 
 namespace ElneTia.Devices.Platform.ANT.Messages

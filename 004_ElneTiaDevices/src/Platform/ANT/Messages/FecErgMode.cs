@@ -24,7 +24,7 @@ namespace ElneTia.Devices.Platform.ANT.Messages
                 Data = new byte[] 
                 { 
                     Channel, 
-                    (byte)FecControlData.TargetPower_0x31, 
+                    (byte)AntFecReferenceLibrary.ANTMessageID.TargetPower_0x31, 
                     0xFF, 
                     0xFF, 
                     0xFF, 

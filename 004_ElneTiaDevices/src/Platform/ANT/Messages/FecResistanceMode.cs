@@ -24,7 +24,7 @@ namespace ElneTia.Devices.Platform.ANT.Messages
                 Data = new byte[]
                 {
                     Channel,
-                    (byte)FecControlData.TrackRes_0x30,
+                    (byte)AntFecReferenceLibrary.ANTMessageID.BasicResistance_0x30,
                     255,
                     255,
                     255,

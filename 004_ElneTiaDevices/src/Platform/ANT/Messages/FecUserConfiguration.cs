@@ -25,7 +25,7 @@ namespace ElneTia.Devices.Platform.ANT.Messages
                 Data = new byte[]
                 {
                     Channel, 
-                    (byte)FecControlData.UserConfig_0x37,
+                    (byte)AntFecReferenceLibrary.ANTMessageID.UserConfiguration_0x37,
                     (byte)(_weight & 0xFF),
                     (byte)((_weight >> 8) & 0xFF),
                     255,

@@ -57,7 +57,7 @@ namespace ElneTia.Devices.Platform.ANT.Messages
             ApplyCapabilitiesBit(ReservedBits, null, ref capabilitiesMask, ref capabilitiesValue);
 
             // Example: only 4 Hz set to true and the rest null gives mask 0xFE and value 0xFE.
-            var data = new[]
+            var data = new byte[]
             {
                 _channel,
                 (byte)0x02,

@@ -61,7 +61,7 @@ namespace ElneTia.Devices.Platform.ANT.Messages
             ApplyCapabilitiesBit((byte)~(CustomBit_PowerPhase | CustomBit_PCO | CustomBit_RiderPosition), null, ref customCapabilitiesMask, ref customCapabilitiesValue); // reserved bits in custom
 
             // Unlike SetAdvancedCapabilities2, both mask bytes come before both value bytes.
-            var data = new[]
+            var data = new byte[]
             {
                 _channel,
                 (byte)0x02,

@@ -1,6 +1,5 @@
 using AntReferenceLibrary;
 using ElneTia.Devices.HAL.ANT;
-using ElneTia.Devices.Platform.ANT.BurstMessageHandlers;
 
 namespace ElneTia.Devices.Platform.ANT.Messages
 {
