@@ -2,6 +2,7 @@
 // It presents one stick with 8 channels that hears no radio traffic: each message written to it is
 // answered the way the ANT protocol's channel response does, [channel, message id, RESPONSE_NO_ERROR].
 using System;
+using System.Threading.Tasks;
 
 namespace ANT_Managed_Library
 {
@@ -39,6 +40,7 @@ namespace ANT_Managed_Library
         public event dSerialErrorHandler serialError;
 
         private readonly ANT_Channel[] _channels = new ANT_Channel[8];
+        private Task _responses = Task.CompletedTask;
         private bool _disposed;
 
         public ANT_Device()
@@ -57,15 +59,24 @@ namespace ANT_Managed_Library
 
         public void ResetSystem() { }
 
-        /// <summary>Answers with the channel response RESPONSE_NO_ERROR, on the channel named in the first data byte.</summary>
+        /// <summary>
+        /// Answers with the channel response RESPONSE_NO_ERROR, on the channel named in the first data
+        /// byte; like the stick's receive thread, answers arrive later, in order, on another thread.
+        /// </summary>
         public bool writeRawMessageToDevice(byte msgID, byte[] msgData)
         {
             if (_disposed) return false;
             var channel = msgData.Length > 0 ? msgData[0] : (byte)0;
             var response = new ANT_Response((byte)AntReferenceLibrary.ANTMessageID.RESPONSE_EVENT_0x40,
                 new[] { channel, msgID, (byte)AntReferenceLibrary.ANTEventID.RESPONSE_NO_ERROR_0x00 });
-            if (channel < _channels.Length) _channels[channel].Respond(response);
-            else deviceResponse?.Invoke(response);
+            lock (_channels)
+            {
+                _responses = _responses.ContinueWith(_ =>
+                {
+                    if (channel < _channels.Length) _channels[channel].Respond(response);
+                    else deviceResponse?.Invoke(response);
+                });
+            }
             return true;
         }
 
