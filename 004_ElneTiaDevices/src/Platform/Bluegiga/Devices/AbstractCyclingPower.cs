@@ -1,6 +1,5 @@
 using System;
 using System.Reactive.Subjects;
-using ElneTia.Core;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Devices;

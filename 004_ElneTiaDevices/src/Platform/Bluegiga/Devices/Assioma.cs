@@ -1,5 +1,4 @@
 using System;
-using ElneTia.Core;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Enum;

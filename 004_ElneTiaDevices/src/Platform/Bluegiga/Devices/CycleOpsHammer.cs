@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
-using ElneTia.Core;
 using ElneTia.Extensions;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
