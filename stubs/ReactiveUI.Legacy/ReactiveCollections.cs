@@ -8,7 +8,26 @@ namespace ReactiveUI
 {
     public interface IReactiveCollection<out T> : IEnumerable<T>
     {
+        IObservable<NotifyCollectionChangedEventArgs> Changing { get; }
+
         IObservable<NotifyCollectionChangedEventArgs> Changed { get; }
+
+        IObservable<int> CountChanged { get; }
+
+        /// <summary>Property changes of the items, while ChangeTrackingEnabled is set.</summary>
+        IObservable<IReactivePropertyChangedEventArgs<T>> ItemChanged { get; }
+
+        bool ChangeTrackingEnabled { get; set; }
+
+        /// <summary>Announces a reset; derived lists rebuild themselves from their source.</summary>
+        void Reset();
+    }
+
+    public interface IReactiveList<T> : IReactiveCollection<T>, IList<T>
+    {
+        void AddRange(IEnumerable<T> items);
+
+        void RemoveAll(IEnumerable<T> items);
     }
 
     public interface IReadOnlyReactiveList<out T> : IReactiveCollection<T>, IReadOnlyList<T>
