@@ -1,6 +1,5 @@
 using System;
 using ElneTia.Client.Interfaces;
-using ElneTia.Core;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
 

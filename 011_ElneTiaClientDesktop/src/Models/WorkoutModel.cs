@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
 using ElneTia.Client.Domain;
-using ElneTia.Client.Enums;
 using ElneTia.Client.Extensions;
 using ElneTia.Client.Interfaces;
 using ElneTia.Extensions;

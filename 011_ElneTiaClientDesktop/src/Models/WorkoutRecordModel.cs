@@ -3,7 +3,6 @@ using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Extensions;
-using ElneTia.Client.Helpers;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Services;
 using ElneTia.Client.WellKnown;

@@ -7,14 +7,10 @@ using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;
-using ElneTia.Interfaces.Modules;
-using ElneTia.Client.Shell; 
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Client.Desktop.ViewModels.Notifications;
-using ElneTia.Client.Desktop.Shell;
 using ElneTia.Client.Interfaces;
-using ElneTia.Client.Desktop.Controls;
 
 namespace ElneTia.Client.Desktop.Navigation
 {

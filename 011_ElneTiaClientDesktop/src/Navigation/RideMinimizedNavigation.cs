@@ -7,11 +7,8 @@ using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;
-using ElneTia.Interfaces.Modules;
-using ElneTia.Client.Shell; 
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.ViewModels;
-using ElneTia.Client.Desktop.Shell;
 
 namespace ElneTia.Client.Desktop.Navigation
 {

@@ -12,7 +12,6 @@ using ElneTia.Client.Extensions;
 using ElneTia.Client.Interfaces;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
-using ElneTia.Shared.Extensions;
 
 namespace ElneTia.Client.Desktop.Repositories
 {

@@ -1,4 +1,3 @@
-using ElneTia.Client.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Linq;

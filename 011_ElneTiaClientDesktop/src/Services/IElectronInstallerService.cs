@@ -1,4 +1,4 @@
-using ElectronMigrationService;
+using static ElneTia.Client.Desktop.Services.ElectronMigrationService;
 using System.IO;
 using System.Threading.Tasks;
 

@@ -55,9 +55,9 @@ namespace ElneTia.Client.Desktop.ViewModels
 
         public ICommand SelectCommand { get; }
 
-        public ReactiveUI.ReactiveCommand StartPlanCommand { get; }
+        public ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> StartPlanCommand { get; }
 
-        public ReactiveUI.ReactiveCommand StartWorkoutCommand { get; }
+        public ReactiveUI.ReactiveCommand<object, System.Reactive.Unit> StartWorkoutCommand { get; }
 
         public bool IsFuture => this.Item.Date > _calendar.Today;
 

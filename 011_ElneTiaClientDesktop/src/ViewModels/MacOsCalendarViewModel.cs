@@ -92,14 +92,13 @@ namespace ElneTia.Client.Desktop.ViewModels
                 {
                     // A null result from GetModels becomes null here, which the Items setter turns
                     // into the empty default.
+                    // A sentinel: entries whose key misses in its cache get it and are dropped by
+                    // the Where below.
+                    object placeholder = new object();
                     var list = tuples == null
                         ? null
                         : new ReactiveUI.ReactiveList<MacOsCalendarItemModel>(tuples.Select(t =>
                             {
-                                // A fresh object per item acts as a sentinel: entries whose key
-                                // misses in its cache get it and are dropped by the Where below.
-                                object placeholder = new object();
-
                                 if (t.Content is WorkoutRecordId valueRecordId)
                                 {
                                     t.Content = _workoutRecordModelCache.Get(valueRecordId.Value) ?? placeholder;

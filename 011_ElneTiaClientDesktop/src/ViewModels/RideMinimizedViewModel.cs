@@ -12,8 +12,6 @@ using ElneTia.Client.Extensions;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Plots;
 using ElneTia.Interfaces;
-using ElneTia.Interfaces.Extensions;
-using ElneTia.Logging;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {

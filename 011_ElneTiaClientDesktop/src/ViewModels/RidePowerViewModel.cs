@@ -7,7 +7,6 @@ using ElneTia.Client.Interfaces;
 using ElneTia.Client.Utilities;
 using ElneTia.Devices;
 using ElneTia.Interfaces;
-using ElneTia.Logging;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {

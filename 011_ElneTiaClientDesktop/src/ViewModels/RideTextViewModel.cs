@@ -6,7 +6,6 @@ using ElneTia.Client.Desktop.Extensions;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Interfaces;
 using ElneTia.Interfaces;
-using ElneTia.Logging;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {

@@ -12,7 +12,6 @@ using ElneTia.Client.Desktop.Navigation;
 using ElneTia.Client.Desktop.Repositories;
 using ElneTia.Client.Desktop.Services;
 using ElneTia.Client.Interfaces;
-using ElneTia.Logging;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {

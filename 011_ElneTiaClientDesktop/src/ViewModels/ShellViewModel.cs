@@ -7,7 +7,6 @@ using ElneTia.Client.Desktop.Navigation;
 using ElneTia.Client.Desktop.Repositories;
 using ElneTia.Client.Desktop.ViewModels.Notifications;
 using ElneTia.Client.Interfaces;
-using ElneTia.Contracts.Enum;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using ReactiveUI;
 using ElneTia.Client.Api;
 using ElneTia.Client.Desktop.Extensions;
-using ElneTia.Client.Desktop.Infrastructure;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.Navigation;
 using ElneTia.Client.Interfaces;
@@ -99,7 +98,7 @@ namespace ElneTia.Client.Desktop.ViewModels
         /// </summary>
         private ApiClientContext Api => _api ?? (_api = GetDependency<ApiClientContext>());
 
-        public ReactiveCommand DrillInCommand { get; }
+        public ReactiveCommand<object, Unit> DrillInCommand { get; }
 
         public SubscriptionChangeViewModel ChangeViewModel => _changeViewModel ?? (_changeViewModel = CreateChangeViewModel());
 

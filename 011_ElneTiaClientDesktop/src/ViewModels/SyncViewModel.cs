@@ -6,7 +6,6 @@ using ElneTia.Client.Desktop.Repositories;
 using ElneTia.Client.Interfaces.Events;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
-using ElneTia.Logging;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {

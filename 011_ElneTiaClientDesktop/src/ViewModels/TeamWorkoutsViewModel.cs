@@ -5,7 +5,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ReactiveUI;
-using ElneTia.Client.Desktop.App;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.Navigation;
 using ElneTia.Client.Desktop.Services;

@@ -3,8 +3,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ReactiveUI;
 using ElneTia.Client.Desktop.Models;
-using ElneTia.Client.Desktop.ViewModels.Infrastructure;
-using ElneTia.Client.Desktop.Views;
 using ElneTia.Client.Interfaces;
 using ElneTia.Interfaces;
 

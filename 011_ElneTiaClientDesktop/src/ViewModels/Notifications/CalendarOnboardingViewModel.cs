@@ -1,6 +1,5 @@
 using System.Reactive;
 using ReactiveUI;
-using ElneTia.Client.Desktop.Logging;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;

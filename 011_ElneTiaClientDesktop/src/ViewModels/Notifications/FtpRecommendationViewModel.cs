@@ -3,7 +3,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ReactiveUI;
-using ElneTia.Client.Desktop.Logging;
 using ElneTia.Client.Domain;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
