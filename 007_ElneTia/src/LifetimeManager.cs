@@ -12,6 +12,7 @@ namespace ElneTia
     public class LifetimeManager : ILifetimeManager
     {
         private readonly List<IDisposable> _disposables = new List<IDisposable>();
+        private bool _disposed;
 
         ~LifetimeManager()
         {
@@ -45,7 +46,16 @@ namespace ElneTia
                 return;
             }
 
+            _disposed = true;
             Purge();
+        }
+
+        public void ThrowIfDisposed()
+        {
+            if (_disposed)
+            {
+                throw new ObjectDisposedException(nameof(LifetimeManager));
+            }
         }
 
         public void Purge()

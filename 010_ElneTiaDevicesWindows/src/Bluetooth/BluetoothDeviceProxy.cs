@@ -34,7 +34,7 @@ namespace ElneTia.Devices.Windows.Bluetooth
         private readonly IBluetoothRecorder _recorder;
         private readonly IActionTracker _actionTracker;
         private BluetoothLEDevice _nativeDevice;
-        private Timer _timer;
+        private System.Threading.Timer _timer;
         private DateTime? _lastRecvData;
 
         private AbstractBluetoothDevice Device { get; set; }
@@ -522,13 +522,13 @@ namespace ElneTia.Devices.Windows.Bluetooth
             Device = device;
             if (device.State == DeviceState.Connected)
             {
-                _timer = new Timer(CheckIfDeviceActive, null, TimeSpan.FromSeconds(15), TimeSpan.FromSeconds(15));
+                _timer = new System.Threading.Timer(CheckIfDeviceActive, null, TimeSpan.FromSeconds(15), TimeSpan.FromSeconds(15));
             }
 
             Device.DeviceStateChanged.Subscribe(d =>
             {
                 if (d.State == DeviceState.Connected && _timer == null)
-                    _timer = new Timer(CheckIfDeviceActive, null, TimeSpan.FromSeconds(15), TimeSpan.FromSeconds(15));
+                    _timer = new System.Threading.Timer(CheckIfDeviceActive, null, TimeSpan.FromSeconds(15), TimeSpan.FromSeconds(15));
                 else
                 {
                     _timer?.Dispose();

@@ -198,8 +198,8 @@ namespace ElneTia.Devices.Windows.Bluetooth
         }
 
         /// <summary>
-        /// Records an outgoing action or an incoming notification. The result is always None
-        /// because there is no status to report.
+        /// Records an outgoing action or an incoming notification. The result is always
+        /// NotApplicable because there is no status to report.
         /// </summary>
         private void Record(ActionType at, SharedBluetoothActionType bat, byte[] content = null)
         {
@@ -214,7 +214,7 @@ namespace ElneTia.Devices.Windows.Bluetooth
                     DeviceId = _bluetoothAddress.ToString(),
                     ServiceUuid = WindowsCharacteristic.Service.Uuid.ToByteArray(),
                     Content = content,
-                    BluetoothActionResult = BluetoothActionResult.None
+                    BluetoothActionResult = BluetoothActionResult.NotApplicable
                 });
             }
             catch

@@ -13,11 +13,11 @@ namespace ElneTia.Devices.Windows.Bluetooth
     {
         /// <summary>
         /// Every status other than Success, including unreachable or protocol errors, maps to
-        /// Error.
+        /// Failure.
         /// </summary>
         public static BluetoothActionResult ToResult(this GattCommunicationStatus s)
         {
-            return s == GattCommunicationStatus.Success ? BluetoothActionResult.Success : BluetoothActionResult.Error;
+            return s == GattCommunicationStatus.Success ? BluetoothActionResult.Success : BluetoothActionResult.Failure;
         }
 
         public static void Record(this IBluetoothRecorder recorder, BluetoothLEAdvertisementReceivedEventArgs args)
