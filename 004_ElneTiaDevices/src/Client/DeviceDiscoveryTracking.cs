@@ -246,7 +246,7 @@ namespace ElneTia.Devices.Client
             {
                 TrackingLastFileLogger.Log(
                     $"Interesting!  Please send this logfile to Morgan.  There are two devices that are prioritized over each other, depending on the order they are discoveryed ({DeviceIdWithPrioritizationSummary(lhs)}, {DeviceIdWithPrioritizationSummary(rhs)})",
-                    nameof(DeviceDiscoveryTracking), overrideCanLogDuringUnitTests: true);
+                    nameof(DeviceDiscoveryTracking));
             }
 
             return LooksLikeGenericFECTrainer(lhs);
