@@ -15,7 +15,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
 	/// Base for power devices that publish power, cadence and speed through subjects. Subclasses
 	/// push values in and controllers subscribe to the observables.
 	/// </summary>
-	public abstract class AbstractCyclingPower : AbstractBluegigaDevice, IRequiresWheelCircumference, IPowerDevice, ISpeedDevice, IHasWheelCircumference
+	public abstract class AbstractCyclingPower : AbstractBluegigaDevice, IRequiresWheelCircumference, IPowerDevice, ICadenceDevice, ISpeedDevice, IHasWheelCircumference
 	{
 		protected readonly ISubject<IDeviceUpdate<IPowerDevice, int?>> PowerUpdatedSubject = new Subject<IDeviceUpdate<IPowerDevice, int?>>();
 		protected readonly ISubject<IDeviceUpdate<ICadenceDevice, int?>> CadenceUpdatedSubject = new Subject<IDeviceUpdate<ICadenceDevice, int?>>();

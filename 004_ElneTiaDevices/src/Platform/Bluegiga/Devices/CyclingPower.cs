@@ -47,7 +47,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
             // failure path, so each result ends the calibrating state.
             _cyclingPowerControlPoint.ZeroCalibrationResult.Subscribe(result =>
             {
-                if (result.Status == CyclingPowerMeasurementStatus.Success)
+                if (result.Status == CalibrationStatus.Success)
                 {
                     DoCalibrationComplete(result);
                 }

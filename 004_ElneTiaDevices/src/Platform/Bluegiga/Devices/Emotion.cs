@@ -10,6 +10,7 @@ using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Devices.Client.TrainerModes;
 using ElneTia.Devices.Platform.Bluegiga.Interfaces;
 using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
+using ElneTia.Devices.Platform.Bluetooth.Interfaces;
 using ElneTia.Shared.Services.Interfaces.Enums;
 
 namespace ElneTia.Devices.Platform.Bluegiga.Devices
@@ -44,6 +45,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
         }
 
         public ushort DefaultErgPower => 60;
+        public TrainerMode[] SupportedModes => new[] { TrainerMode.Erg, TrainerMode.Standard, TrainerMode.Resistance };
 
         public void SetTrainerMode(ITrainerMode trainerMode)
         {

@@ -4,7 +4,6 @@ using ElneTia.Devices.Platform.Blue;
 using ElneTia.Devices.Platform.Blue.DeviceDetectors;
 using ElneTia.Devices.Platform.BLE.Interfaces;
 using ElneTia.Devices.Platform.Bluegiga.Interfaces;
-using ElneTia.Devices.Wahoo.BlueGiga.Devices;
 using ElneTia.Interfaces.Attributes;
 
 namespace ElneTia.Devices.Platform.Bluegiga.Devices

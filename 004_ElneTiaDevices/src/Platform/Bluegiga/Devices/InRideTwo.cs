@@ -73,13 +73,13 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
                 .Subscribe(cadence => _cadenceUpdatedSubject.OnNext(DeviceController.GenerateCadenceUpdate(this, cadence)));
             inRidePowerMeasurement.PowerUpdated.ObserveOn(Scheduler.Immediate)
                 .Subscribe(power => _powerUpdatedSubject.OnNext(DeviceController.GeneratePowerUpdate(this, power)));
-            // Any status other than DCSTATUS_OK is routed to the failure path, so every result
+            // Any status other than Success is routed to the failure path, so every result
             // ends the current calibration one way or the other.
             inRidePowerMeasurement.SpindownResultResult.ObserveOn(Scheduler.Immediate)
                 .Subscribe(
                     result =>
                     {
-                        if (result.Status == KineticCalibrationResult.KineticCalibrationStatus.DCSTATUS_OK)
+                        if (result.Status == KineticSpindownStatus.Success)
                             DoCalibrationResult(result);
                         else
                             DoCalibrationError(result);

@@ -2,11 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using ElneTia.Devices.Client.Interfaces.Enum;
+using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
+using ElneTia.Devices.Platform.Bluetooth.Interfaces;
 using ElneTia.Interfaces;
+using ElneTia.Shared.Services.Interfaces.Enums;
 using Observable = System.Reactive.Linq.Observable;
 using Unit = System.Reactive.Unit;
-using AbstractCyclingPower = ElneTia.Devices.Client.Cycling_Power_Service.Abstract.AbstractCyclingPower;
 using DeviceController = ElneTia.Devices.Client.DeviceController;
+using IDeviceScheduler = ElneTia.Devices.Client.Interfaces.IDeviceScheduler;
+using IBluegigaAdapter = ElneTia.Devices.Platform.Bluegiga.Interfaces.IBluegigaAdapter;
 using DeviceService = ElneTia.Devices.Client.DeviceService;
 using ICalibratable = ElneTia.Devices.Client.Interfaces.Devices.ICalibratable;
 using ICalibrationResult = ElneTia.Devices.Client.Interfaces.Devices.ICalibrationResult;
@@ -58,6 +63,36 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
 		private readonly WahooAdvancedFitnessMachineControlPoint _advancedFitnessMachineControlPoint;
 
 	    private readonly IScheduler _eventLoopScheduler;
+
+		public Kickr(string id, string name, DeviceService deviceService, IBluegigaAdapter hardwareConnector, IDeviceScheduler deviceScheduler)
+			: base(id, name, deviceService, hardwareConnector, SensorType.KickrTrainer, DeviceCategory.Trainer, deviceScheduler)
+		{
+			_trainerModeChangedSubject = new Subject<ITrainerMode>();
+			_spindownRequested = new Subject<IObservable<ISpindownUpdate>>();
+			_isCalibratingChangedSubject = new Subject<bool>();
+			_calibrationCompletedSubject = new Subject<ISpindownResult>();
+			_calibrationFailureSubject = new Subject<ISpindownResult>();
+			_isCalibrationReady = new Subject<bool>();
+			SupportedModes = new[] { TrainerMode.ERG, TrainerMode.Standard, TrainerMode.Resistance, TrainerMode.SmartResistance };
+			_eventLoopScheduler = deviceScheduler.GetEventLoopScheduler();
+
+			CyclingPowerMeasurement = new CyclingPowerMeasurement(WheelCircumference);
+			CyclingPowerMeasurement.SpeedUpdated.Subscribe(SendSpeedUpdate);
+			CyclingPowerMeasurement.PowerUpdated.Subscribe(SendPowerUpdate);
+			CyclingPowerMeasurement.CadenceUpdated.Subscribe(SendCadenceUpdate);
+
+			_cyclingPowerKickrControlPoint = new KickrControlPoint();
+			_cyclingPowerKickrControlPoint.SpindownResultResult.Subscribe(ProcessSpindownResult);
+			_cyclingPowerKickrControlPoint.IsCalibrationReady.Subscribe(_isCalibrationReady.OnNext);
+			_advancedFitnessMachineControlPoint = new WahooAdvancedFitnessMachineControlPoint();
+
+			Characteristics = new List<ICharacteristic>
+			{
+				CyclingPowerMeasurement,
+				_cyclingPowerKickrControlPoint,
+				_advancedFitnessMachineControlPoint
+			};
+		}
 
 		protected override void OnLeavingConnectedState()
 		{

@@ -1,7 +1,6 @@
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
 using IDeviceScheduler = ElneTia.Devices.Client.Interfaces.IDeviceScheduler;
-using IBluegigaDeviceFactory = ElneTia.Devices.Platform.Bluegiga.Interfaces.IBluegigaDeviceFactory;
 using AdvertisingData = ElneTia.Devices.Platform.Blue.AdvertisingData;
 using IBluegigaAdapter = ElneTia.Devices.Platform.Bluegiga.Interfaces.IBluegigaAdapter;
 using KickrDetector = ElneTia.Devices.Platform.Blue.DeviceDetectors.KickrDetector;

@@ -18,7 +18,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
     /// Speed and cadence sensor whose readings are computed by one measurement characteristic using
     /// the wheel circumference.
     /// </summary>
-    public class SpeedCadence : AbstractBluegigaDevice, IRequiresWheelCircumference, ISpeedDevice
+    public class SpeedCadence : AbstractBluegigaDevice, IRequiresWheelCircumference, ISpeedDevice, ICadenceDevice
     {
         private readonly CyclingSpeedCadenceMeasurement _cyclingSpeedCadenceMeasurement;
         private double _wheelCircumference;
