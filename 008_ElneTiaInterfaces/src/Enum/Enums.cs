@@ -4,7 +4,11 @@ namespace ElneTia.Interfaces.Enum
 	{
 		Normal,
 		Closing,
-		LoggingOut
+		LoggingOut,
+		Unknown,
+		Loading,
+		MetricsUpdate,
+		Profile
 	}
 
 	/// <summary>
@@ -37,7 +41,10 @@ namespace ElneTia.Interfaces.Enum
 		Archive = 11,
 		Base = 12,
 		Build = 20,
-		Specialty = 17
+		Specialty = 17,
+		// Phases the desktop plan screens name; no stored category carries these ids.
+		Recovery = -2,
+		Peak = -3
 	}
 
 	/// <summary>

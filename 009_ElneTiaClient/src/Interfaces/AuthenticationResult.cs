@@ -8,6 +8,7 @@ namespace ElneTia.Client.Interfaces
         Authorized,
         Denied,
         Error,
-        Unauthorized
+        Unauthorized,
+        TrainingPeaksConflict
     }
 }

@@ -29,6 +29,21 @@ namespace ElneTia.Client.Interfaces
         WorkoutTag = 16384,
         CalendarRecurrence = 32768,
 
+        // Progress steps the desktop screens show.
+        DownloadingWorkouts = 1 << 16,
+        DecompressingWorkouts = 1 << 17,
+        DeserializingWorkouts = 1 << 18,
+        DownloadingWorkoutFiles = 1 << 19,
+        DownloadingWorkoutImages = 1 << 20,
+        DownloadingWorkoutVideos = 1 << 21,
+        DownloadingDetails = 1 << 22,
+        DetectingPowers = 1 << 23,
+        DownloadingCalendar = 1 << 24,
+        DownloadingAnnotations = 1 << 25,
+        UpdatingCalendar = 1 << 26,
+        UpdatingWorkouts = 1 << 27,
+        UpdatingDatabase = 1 << 28,
+
         /// <summary>
         /// Parts needed to refresh workouts and their calendar data.
         /// </summary>

@@ -4,7 +4,7 @@ namespace ElneTia.Client.Desktop.Navigation {
     /// <summary>
     /// Exposes the record model and whether it came from a video workout.
     /// </summary>
-    public interface IWorkoutRecordViewModel {
+    public partial interface IWorkoutRecordViewModel {
         WorkoutRecordModel Model { get; }
 
         bool IsVideo { get; }

@@ -7,7 +7,7 @@ namespace ElneTia.Client.Desktop.Navigation
     /// Read-only view of one completed workout record, shared by views that show it in a history
     /// list; nullable members are null when the record lacks that figure.
     /// </summary>
-    public interface IWorkoutRecordViewModel
+    public partial interface IWorkoutRecordViewModel
     {
         DateTime DateTime { get; }
         string Name { get; }

@@ -110,7 +110,7 @@ namespace ElneTia.Client.Desktop.Navigation
         {
             // A null Current never equals Normal, so no fade happens without a cached ride.
             // IsMinimal is set only after the fade-out is complete.
-            if (RideViewMode.Normal == RideModelCache.Current?.Mode)
+            if (RideViewMode.Full == RideModelCache.Current?.Mode)
             {
                 await ShellViewModel.FadeOut.Execute();
                 ShellViewModel.IsMinimal = true;

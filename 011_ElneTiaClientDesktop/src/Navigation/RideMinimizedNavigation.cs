@@ -74,7 +74,7 @@ namespace ElneTia.Client.Desktop.Navigation
         private async Task OnNavigatingToRide(RideMinimizedViewModel viewModel)
         {
             // The fade-out must finish before the shell switches to minimal mode.
-            if (RideViewMode.Normal == RideModelCache.Current?.Mode)
+            if (RideViewMode.Full == RideModelCache.Current?.Mode)
             {
                 await ShellViewModel.FadeOut.Execute();
                 ShellViewModel.IsMinimal = true;

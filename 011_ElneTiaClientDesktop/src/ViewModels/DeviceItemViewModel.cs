@@ -145,7 +145,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             // Only ANT+ devices show an identifier; the part of the Id before the first colon is
             // used, so an Id of "12345:7" shows as "12345", and an Id with no colon is shown
             // whole.
-            if (NetworkType.AntPlus == device?.NetworkType)
+            if (NetworkType.Ant == device?.NetworkType)
             {
                 return device.Id.Split(':').FirstOrDefault();
             }

@@ -49,9 +49,9 @@ namespace ElneTia.Client.Desktop.ViewModels
         private static readonly Dictionary<NetworkType, string> NetworkTypesFormatted = new Dictionary<NetworkType, string>
         {
             { NetworkType.Ant, "ANT+" },
-            { NetworkType.Ble, "Bluetooth" },
-            { NetworkType.Unknown, "Bluetooth" },
-            { NetworkType.Cts, "CompuTrainer" }
+            { NetworkType.Btle, "Bluetooth" },
+            { NetworkType.Bluegiga, "Bluetooth" },
+            { NetworkType.CompuTrainer, "CompuTrainer" }
         };
 
         private readonly IMemberService _memberService;

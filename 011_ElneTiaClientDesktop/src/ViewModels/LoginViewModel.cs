@@ -177,11 +177,11 @@ namespace ElneTia.Client.Desktop.ViewModels
 
             switch (result)
             {
-                case AuthenticationResult.Success:
+                case AuthenticationResult.Authorized:
                     await Navigation.CompleteAsync(this);
                     break;
 
-                case AuthenticationResult.InvalidUsernameOrPassword:
+                case AuthenticationResult.Unauthorized:
                     ShowInvalidUsernamePassword = true;
                     break;
 

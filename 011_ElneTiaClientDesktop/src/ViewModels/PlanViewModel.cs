@@ -15,6 +15,7 @@ using ElneTia.Extensions;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;
 using ElneTia.Model;
+using PlanModel = ElneTia.Client.Desktop.Models.PlanModel;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {

@@ -12,6 +12,7 @@ using ElneTia.Client.Desktop.Navigation;
 using ElneTia.Client.Desktop.Repositories;
 using ElneTia.Client.Desktop.Services;
 using ElneTia.Client.Interfaces;
+using ElneTia.Interfaces;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {

@@ -427,16 +427,16 @@ namespace ElneTia.Client.Desktop.ViewModels
                             await _ftpRecommendationService.ProposeFtpChangeAsync(Member.Ftp, recommendedFtp, true);
                     }
 
-                    if (promptResult.Item1 == ProposeFtpChangeResult.Discard)
+                    if (promptResult.Item1 == ProposeFtpChangeResult.DiscardWorkout)
                     {
                         using (EnterExitLoggingUtil.LogEnterAndExit(this, "FinishRampTest DiscardWorkout"))
                         {
-                            await DoQuit(true, AppState.None);
+                            await DoQuit(true, AppState.Normal);
                         }
                     }
                     else
                     {
-                        if (promptResult.Item1 == ProposeFtpChangeResult.Accept)
+                        if (promptResult.Item1 == ProposeFtpChangeResult.AcceptFtp)
                         {
                             using (EnterExitLoggingUtil.LogEnterAndExit(this, "FinishRampTest AcceptFtp"))
                             {
@@ -784,7 +784,7 @@ namespace ElneTia.Client.Desktop.ViewModels
         {
             // Cancelling a quit lets the player start again and clears the pending app state.
             Model.Player.AllowStart = true;
-            ShellViewModel.AppState = AppState.None;
+            ShellViewModel.AppState = AppState.Normal;
             ShellViewModel.HideIntervalSummary.ExecuteCommand();
             return Task.FromResult(0);
         }
@@ -807,7 +807,7 @@ namespace ElneTia.Client.Desktop.ViewModels
                 .Subscribe(async _ =>
                 {
                     ShellViewModel.HideIntervalSummary.ExecuteCommand();
-                    if (appState == AppState.None)
+                    if (appState == AppState.Normal)
                     {
                         // Only a plain quit closes the screen. Closing or logging out of the app
                         // is handled by the branches below.
@@ -826,12 +826,12 @@ namespace ElneTia.Client.Desktop.ViewModels
                         }
                     }
 
-                    if (appState == AppState.CloseApplication)
+                    if (appState == AppState.Closing)
                     {
                         await ShellViewModel.HandleAppClosingCommand.Execute();
                     }
 
-                    if (appState == AppState.LogOut)
+                    if (appState == AppState.LoggingOut)
                     {
                         await ProfileViewModel.LogOut.Execute();
                     }

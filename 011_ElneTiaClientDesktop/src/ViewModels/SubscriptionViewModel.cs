@@ -394,7 +394,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             else
             {
                 State = model.IsCanceling
-                                   ? SubscriptionViewModelState.Cancel
+                                   ? SubscriptionViewModelState.Canceling
                                    : SubscriptionViewModelState.Active;
             }
         }

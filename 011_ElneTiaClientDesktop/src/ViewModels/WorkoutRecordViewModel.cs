@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
@@ -386,6 +386,20 @@ namespace ElneTia.Client.Desktop.ViewModels
 
         private readonly ObservableAsPropertyHelper<string> _videoPublisherName;
         public string VideoPublisherName { get { return _videoPublisherName.Value; } }
+
+        // The history-list members of IWorkoutRecordViewModel that this screen shows in other forms,
+        // read from its model and formatted as the list items format them.
+        bool IWorkoutRecordViewModel.HasNotes => Model?.HasNotes ?? false;
+        bool IWorkoutRecordViewModel.HasInstructions => Model?.HasInstructions ?? false;
+        double? IWorkoutRecordViewModel.Distance => Model?.Distance;
+        string IWorkoutRecordViewModel.DistanceFormatted => $"{Member.ConvertNullableDistance(Model?.Distance)?.ToString("F1")}{(Member.IsMetric ? " km" : " miles")}";
+        double? IWorkoutRecordViewModel.AverageSpeed => Model?.AverageSpeed;
+        string IWorkoutRecordViewModel.AverageSpeedFormatted => $"{Member.ConvertNullableSpeed(Model?.AverageSpeed)?.ToString("F1")}{(Member.IsMetric ? " kph" : " mph")}";
+        double? IWorkoutRecordViewModel.Tss => Model?.Tss;
+        double? IWorkoutRecordViewModel.PrescribedTss => Model?.PrescribedTss;
+        double? IWorkoutRecordViewModel.PrescribedIntensityFactor => Model?.PrescribedIntensityFactor;
+        string IWorkoutRecordViewModel.PrescribedIntensityFactorFormatted => Model?.PrescribedIntensityFactor?.ToString("F2") ?? "---";
+        double? IWorkoutRecordViewModel.PrescribedKj => Model?.PrescribedKj;
 
         private readonly ObservableAsPropertyHelper<double> _wattPerKg;
         public double WattPerKg { get { return _wattPerKg.Value; } }

@@ -41,13 +41,13 @@ namespace ElneTia.Client.Desktop.ViewModels.Notifications
 
 		/// <summary>
 		/// Sets the updated FTP and the result before signalling, so Done subscribers see final
-		/// values. Accepting maps to Keep and declining to Ignore.
+		/// values. Accepting maps to AcceptFtp and declining to IgnoreFtp.
 		/// </summary>
 		public void FinishFtpRecommendation(bool accepted, int? updatedFtp)
 		{
 			// The edited value is stored even when the recommendation is declined.
 			UpdatedFtp = updatedFtp;
-			ProposeFtpChangeResult = accepted ? ProposeFtpChangeResult.Keep : ProposeFtpChangeResult.Ignore;
+			ProposeFtpChangeResult = accepted ? ProposeFtpChangeResult.AcceptFtp : ProposeFtpChangeResult.IgnoreFtp;
 			_done.OnNext(Unit.Default);
 		}
 
@@ -56,7 +56,7 @@ namespace ElneTia.Client.Desktop.ViewModels.Notifications
 		/// </summary>
 		public void DiscardWorkout()
 		{
-			ProposeFtpChangeResult = ProposeFtpChangeResult.Discard;
+			ProposeFtpChangeResult = ProposeFtpChangeResult.DiscardWorkout;
 			_done.OnNext(Unit.Default);
 		}
 	}
