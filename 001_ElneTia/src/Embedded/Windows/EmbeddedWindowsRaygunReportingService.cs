@@ -2,8 +2,6 @@ using Mindscape.Raygun4Net;
 using ElneTia.Client.Services;
 using ElneTia.Interfaces;
 using ElneTia.Client.Interfaces;
-using ElneTia.Client.Windows;
-using ElneTia.Interfaces.Windows;
 using ElneTia.NonPortable;
 
 namespace ElneTia.Embedded.Windows

@@ -1,5 +1,4 @@
 using System;
-using Mindscape.Raygun4Net.Builders;
 using Ninject;
 using Ninject.Parameters;
 using Ninject.Planning.Bindings.Resolvers;
