@@ -16,6 +16,7 @@ using ElneTia.Devices.Platform.ANT.Handlers;
 using ElneTia.Devices.Platform.Bluegiga.Interfaces;
 using ElneTia.Devices.Platform.Bluetooth.Devices;
 using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
+using ElneTia.Devices.Platform.Bluetooth.Interfaces;
 using ElneTia.Extensions;
 using ElneTia.Shared.Services.Interfaces.Enums;
 
