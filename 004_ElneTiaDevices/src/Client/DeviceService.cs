@@ -453,7 +453,7 @@ namespace ElneTia.Devices.Client
         /// </summary>
         public void ConnectDevice(IDevice device)
         {
-            if (device.Network == NetworkType.HeartRate || device.Network == NetworkType.Btle || device.Network == NetworkType.Ant ||
+            if (device.Network == NetworkType.Bluegiga || device.Network == NetworkType.Btle || device.Network == NetworkType.Ant ||
                 device.Network == NetworkType.CompuTrainer)
             {
                 device.Connect();
