@@ -56,7 +56,7 @@ namespace ElneTia.Client.Desktop.Models
 
             // Only trainer registrations and deregistrations recompute the supported modes; other
             // devices are ignored, as is a null event.
-            Observable.Merge(Player.DeviceController.DeviceRegistered, Player.DeviceController.DeviceDeregistered)
+            Player.DeviceController.DeviceRegistrationChanged
                 .Where(tuple => tuple?.Item2 is ITrainerDevice)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(_ => { SetSupportedTrainerModes(); });
