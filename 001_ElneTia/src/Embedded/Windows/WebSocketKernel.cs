@@ -71,7 +71,7 @@ namespace ElneTia.Embedded.Windows
             // Ninject ignores it.
             kernel.Bind<IRecordingNotifier>().To<RecordingNotifier>().WithConstructorArgument("types", options.Pipe);
 
-            kernel.Bind<IRecorder>().To<FileRecorder>().InSingletonScope();
+            kernel.Bind<IRecorder>().To<Devices.Studio.Ant.FileRecorder>().InSingletonScope();
             // IDeviceFileRecorder is bound three times, once per recorder; a single Get would find
             // it ambiguous, so it is meant to be resolved as a collection.
             kernel.Bind<IDeviceFileRecorder>().ToMethod(ctx => ctx.Kernel.Get<IRecorder>());

@@ -50,11 +50,11 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
                     _cadenceUpdatedSubject.OnNext(DeviceController.GenerateCadenceUpdate(this, cadence)));
             inRidePowerMeasurement.PowerUpdated.ObserveOn(Scheduler.Immediate)
                 .Subscribe(power => _powerUpdatedSubject.OnNext(DeviceController.GeneratePowerUpdate(this, power)));
-            // Only the OK status counts as success. Every other spindown status goes to the
+            // Only the Success status counts as success. Every other spindown status goes to the
             // failure stream.
             inRidePowerMeasurement.SpindownResultResult.ObserveOn(Scheduler.Immediate).Subscribe(result =>
             {
-                if (result.Status == KineticSpindownStatus.OK)
+                if (result.Status == KineticSpindownStatus.Success)
                     DoCalibrationResult(result);
                 else
                     DoCalibrationError(result);

@@ -97,7 +97,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
             // the error path.
             smartControlConfigCharacteristic.SpindownResultResult.ObserveOn(Scheduler.Immediate).Subscribe(result =>
             {
-                if (result.Status == CalibrationResultStatus.Success)
+                if (result.Status == KineticSpindownStatus.Success)
                 {
                     DoCalibrationResult(result);
                 }
