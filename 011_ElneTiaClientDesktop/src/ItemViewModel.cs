@@ -2,6 +2,7 @@ using System;
 using ElneTia.Client.Interfaces;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
+using ReactiveUI;
 
 namespace ElneTia.Client.Desktop
 {

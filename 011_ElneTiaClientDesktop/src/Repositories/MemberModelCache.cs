@@ -7,6 +7,7 @@ using ElneTia.Client.Interfaces;
 using ElneTia.Client.Interfaces.Events;
 using ElneTia.Client.Messages;
 using ElneTia.Interfaces;
+using IMessageBus = ElneTia.Client.Interfaces.IMessageBus;
 
 namespace ElneTia.Client.Desktop.Repositories
 {

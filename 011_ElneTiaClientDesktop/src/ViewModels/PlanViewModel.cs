@@ -16,6 +16,7 @@ using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;
 using ElneTia.Model;
 using PlanModel = ElneTia.Client.Desktop.Models.PlanModel;
+using PlanWeekModel = ElneTia.Client.Desktop.Models.PlanWeekModel;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {

@@ -13,6 +13,7 @@ using ElneTia.Client.Interfaces;
 using ElneTia.Client.Interfaces.Events;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
+using IMessageBus = ElneTia.Client.Interfaces.IMessageBus;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {
