@@ -10,9 +10,9 @@ namespace ElneTia.Client.Extensions
         /// </summary>
         public static TrainerMode ToTrainerMode(this ITrainerMode mode)
         {
-            if (mode is IResistanceMode) return TrainerMode.ERG;
+            if (mode is IResistanceMode) return TrainerMode.Erg;
             if (mode is IStandardMode) return TrainerMode.Standard;
-            return TrainerMode.SIM;
+            return TrainerMode.Sim;
         }
     }
 }

@@ -294,7 +294,7 @@ namespace ElneTia.Devices.Platform.CompuTrainer
 
         public PowerMatch PowerMatch { get; set; }
         public int MatchOffset { get; set; }
-        public TrainerMode[] SupportedModes => new[] { TrainerMode.ERG, TrainerMode.Standard };
+        public TrainerMode[] SupportedModes => new[] { TrainerMode.Erg, TrainerMode.Standard };
         public ITrainerMode CurrentTrainerMode { get; private set; }
         public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.Level3);
         public int TrainerTimeOffset => 0;

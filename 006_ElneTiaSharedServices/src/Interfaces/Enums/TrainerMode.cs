@@ -12,7 +12,5 @@ namespace ElneTia.Shared.Services.Interfaces.Enums
         Standard,
         Sim,
         SmartResistance,
-        // Other names of the modes above.
-        ERG = Erg, ErgMode = Erg, SIM = Sim
     }
 }

@@ -91,7 +91,7 @@ namespace ElneTia.Devices.Platform.AndroidAnt.Devices
 
         public PowerMatch PowerMatch { get; set; }
 
-        public TrainerMode[] SupportedModes => new[] {TrainerMode.ERG, TrainerMode.Resistance};
+        public TrainerMode[] SupportedModes => new[] {TrainerMode.Erg, TrainerMode.Resistance};
 
         public int TrainerTimeOffset { get; } = 2;
 

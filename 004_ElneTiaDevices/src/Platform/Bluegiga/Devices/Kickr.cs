@@ -73,7 +73,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
 			_calibrationCompletedSubject = new Subject<ISpindownResult>();
 			_calibrationFailureSubject = new Subject<ISpindownResult>();
 			_isCalibrationReady = new Subject<bool>();
-			SupportedModes = new[] { TrainerMode.ERG, TrainerMode.Standard, TrainerMode.Resistance, TrainerMode.SmartResistance };
+			SupportedModes = new[] { TrainerMode.Erg, TrainerMode.Standard, TrainerMode.Resistance, TrainerMode.SmartResistance };
 			_eventLoopScheduler = deviceScheduler.GetEventLoopScheduler();
 
 			CyclingPowerMeasurement = new CyclingPowerMeasurement(WheelCircumference);

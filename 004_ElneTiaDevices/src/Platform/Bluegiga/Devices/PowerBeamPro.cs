@@ -143,7 +143,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
         public TrainerMode[] SupportedModes =>
             new[]
             {
-                TrainerMode.ErgMode,
+                TrainerMode.Erg,
                 TrainerMode.Standard
             };
 

@@ -131,7 +131,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
 
         public TrainerMode[] SupportedModes { get; } =
         {
-            TrainerMode.ERG,
+            TrainerMode.Erg,
             TrainerMode.Standard,
             TrainerMode.Resistance,
             TrainerMode.SmartResistance
