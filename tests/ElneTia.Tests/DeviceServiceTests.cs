@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using ElneTia.Devices.Commands;
+using ElneTia.Embedded;
+using ElneTia.Embedded.WebSocketDevice;
+using ElneTia.Embedded.WebSocketDevice.Commands;
+using ElneTia.Embedded.Windows;
+using ElneTia.NonPortable.Extensions;
+using Newtonsoft.Json;
+using Ninject;
+using Xunit;
+
+namespace ElneTia.Tests
+{
+    /// <summary>
+    /// The device service built as Program builds it, spoken to over a real WebSocket on loopback,
+    /// and the device console's dispatch over the same kernel. One class: both capture the console.
+    /// </summary>
+    [Collection("Console")]
+    public class DeviceServiceTests
+    {
+        private static IKernel BuildKernel(params string[] args)
+        {
+            var options = Embedded.Windows.Program.CommandLineArgs = new CommandLineArgs(args);
+            FileHelpers.SetRoot(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            var kernel = WebSocketKernel.GetKernelWithReporting(options);
+            WebSocketKernel.SetupRestOfKernel(kernel, options);
+            SocketCommandTypesUtil.VerifyAllTypesAreDeserializable(kernel);
+            return kernel;
+        }
+
+        private static async Task<ClientWebSocket> StartAndConnect(IKernel kernel, StringWriter console)
+        {
+            await kernel.Get<IWebsocketDeviceService>().Start(CancellationToken.None);
+            var port = Regex.Match(console.ToString(), @"Server started at 127\.0\.0\.1:(\d+)").Groups[1].Value;
+            var socket = new ClientWebSocket();
+            await socket.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), CancellationToken.None);
+            return socket;
+        }
+
+        private static Task Send(ClientWebSocket socket, object message) =>
+            socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message))), WebSocketMessageType.Text, true, CancellationToken.None);
+
+        private static async Task<string> ReceiveUntil(ClientWebSocket socket, string fragment)
+        {
+            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            var buffer = new byte[64 * 1024];
+            while (true)
+            {
+                var text = new StringBuilder();
+                WebSocketReceiveResult result;
+                do
+                {
+                    result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token);
+                    text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                } while (!result.EndOfMessage);
+                if (text.ToString().Contains(fragment))
+                {
+                    return text.ToString();
+                }
+            }
+        }
+
+        private static StringWriter CaptureConsole()
+        {
+            var console = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(console));
+            return console;
+        }
+
+        [Fact]
+        public async Task ActivatedSessionGetsNetworkAvailability()
+        {
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--version=1.0", "--channel=Development", "--disableBluetooth", "--disableAntDongleDetection");
+            using (var socket = await StartAndConnect(kernel, console))
+            {
+                await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
+                var message = await ReceiveUntil(socket, "Device_NetworkAvailability");
+                Assert.Contains("\"BluetoothAvailable\":false", message);
+            }
+        }
+
+        [Fact]
+        public async Task TestModeFakePowerMeterReportsPower()
+        {
+            const string service = "00001818-0000-1000-8000-00805f9b34fb";
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--version=jest-devices-test", "--channel=Development");
+            using (var socket = await StartAndConnect(kernel, console))
+            {
+                await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
+                await Send(socket, new {jestMessageType = "pair-fake-device", network = "ble", payload = new {messageId = 1, device = new {network = "ble", advertisingData = new {id = "pm1", rssi = -50, name = "Fake PM", services = new[] {service}}}}});
+                Assert.Contains("\"Id\":\"pm1\"", await ReceiveUntil(socket, "Device_Discovered"));
+                await Send(socket, new {commandType = "DeviceService.ConnectDevice", DeviceId = "pm1"});
+                await Send(socket, new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 2, deviceId = "pm1", serviceUUID = service, uuid = "00002a63-0000-1000-8000-00805f9b34fb", value = new[] {0, 0, 200, 0}}});
+                Assert.Contains("\"PowerValue\":200", await ReceiveUntil(socket, "DevicePowerChanged"));
+            }
+        }
+
+        [Fact]
+        public void ConsoleDispatchesByFirstWordAndGoesOnAfterFailures()
+        {
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--disableBluetooth", "--disableAntDongleDetection");
+            kernel.Bind<ElneTia.Devices.Commands.Interfaces.IConsoleViewUpdater>().To<ConsoleViewUpdater>().InSingletonScope();
+            kernel.Load<CommandsModule>();
+            Devices.Commands.Program.Run(kernel, new StringReader("version true\nscan -Action=on\nscan -Action=off\nnosuch\nversion true extra\nconnect -DeviceId=none\n"));
+            var output = console.ToString();
+            Assert.Contains("Unknown command 'nosuch'", output);
+            Assert.Contains("[Error] version: Sequence contains more than one element", output);
+            Assert.Contains("Stopping device service scan", output);
+            Assert.Contains("Device with Id: 'none' not found", output);
+        }
+    }
+}
