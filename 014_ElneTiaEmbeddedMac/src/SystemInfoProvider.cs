@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using AppKit;
 using Foundation;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Attributes;
@@ -13,7 +12,7 @@ namespace ElneTia.Embedded.Mac
     /// Keeps every member through linker trimming, since the provider is reached only through
     /// ISystemInfoProvider.
     /// </summary>
-    [PreserveAttribute(AllMembers = true)]
+    [Foundation.Preserve(AllMembers = true)]
     public class SystemInfoProvider : ISystemInfoProvider
     {
         public string Channel

@@ -3,7 +3,6 @@ using Ninject.Syntax;
 using System;
 using ElneTia.Client.Interfaces;
 using ElneTia.Devices.Client;
-using ElneTia.Devices.Client.ErrorRecovery;
 using ElneTia.Devices.Client.HierarchyFilters;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.HAL.AndroidAnt;
@@ -29,6 +28,7 @@ using ElneTia.Embedded.WebSocketDevice;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.ImplementationUtil;
 using ElneTia.NonPortable;
+using TimeProvider = ElneTia.Interfaces.ImplementationUtil.TimeProvider;
 
 namespace ElneTia.Embedded.Mac
 {
@@ -60,14 +60,14 @@ namespace ElneTia.Embedded.Mac
             ((kernel.Get<IFileLogger>() as WebSocketLogger))?.Initialize();
             // The recording notifier receives options.Pipe as its "types" constructor argument.
             kernel.Bind<IRecordingNotifier>().To<RecordingNotifier>().WithConstructorArgument("types", options.Pipe);
-            kernel.Bind<IRecorder>().To<FileRecorder>().InSingletonScope();
+            kernel.Bind<IRecorder>().To<Devices.Studio.Ant.FileRecorder>().InSingletonScope();
             // IDeviceFileRecorder is bound twice, once here and once for Bluetooth; a single Get
             // of it would be ambiguous, so it has to be resolved as a collection (GetAll or an
             // injected enumerable) yielding both recorders.
             kernel.Bind<IDeviceFileRecorder>().ToMethod(ctx => ctx.Kernel.Get<IRecorder>());
             kernel.Bind<IBluetoothRecorder>().To<CoreBluetoothFileRecorder>();
             kernel.Bind<IDeviceFileRecorder>().ToMethod(ctx => ctx.Kernel.Get<IBluetoothRecorder>());
-            kernel.Bind<IBluegigaRecorder>().To<NullRecorder>().InSingletonScope();
+            kernel.Bind<IBluegigaRecorder>().To<Devices.Studio.Bluegiga.NullRecorder>().InSingletonScope();
             kernel.Bind<IDeviceService>().To<DeviceService>().InSingletonScope();
             kernel.Bind<IAntDeviceIdentityChangedListener>().To<NullAntDeviceIdentityChangedListener>();
             kernel.Bind<IDeviceAutoconnector>().To<FakeDeviceAutoconnector>().InSingletonScope();

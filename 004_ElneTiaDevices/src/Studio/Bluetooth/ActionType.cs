@@ -13,6 +13,10 @@ namespace ElneTia.Devices.Studio.Bluetooth
         // Other names of the values above.
         Recv                        = Reception,
         Send                        = Transmission,
+        Rx                          = Reception,
+        Tx                          = Transmission,
+        Return                      = Reception,
+        Call                        = Transmission,
     }
 
     public enum BluetoothActionResult : byte
@@ -22,6 +26,7 @@ namespace ElneTia.Devices.Studio.Bluetooth
         /// </summary>
         Failure                     = 0,
         Success                     = 1,
-        NotApplicable               = 2
+        NotApplicable               = 2,
+        Error                       = Failure
     }
 }

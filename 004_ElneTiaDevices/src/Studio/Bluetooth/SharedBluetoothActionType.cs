@@ -32,5 +32,15 @@ namespace ElneTia.Devices.Studio.Bluetooth
         WriteResponse = WriteResult,
         Subscribe = SetNotifyOrIndicate,
         SubscribeResponse = SetNotifyOrIndicateResult,
+        ReadValue = ReadCharacteristicValue,
+        CharacteristicValueUpdated = ReceivedCharacteristicValue,
+        GetService = GetServices,
+        DiscoverServices = GetServicesResult,
+        SearchCharacteristics = GetCharacteristicsResult,
+        RecRssi = RssiResult,
+        SetNotify = SetNotifyOrIndicate,
+        SubscribeToCharacteristics = SetNotifyOrIndicate,
+        SetNotifyUpdate = SetNotifyOrIndicateResult,
+        WriteComplete = WriteResult,
     }
 }

@@ -1,4 +1,3 @@
-using AntManaged.Config;
 using Foundation;
 using CoreFoundation;
 using CoreBluetooth;

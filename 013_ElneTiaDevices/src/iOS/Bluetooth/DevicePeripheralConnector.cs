@@ -214,20 +214,20 @@ namespace ElneTia.Devices.iOS.Bluetooth
                     continue;
                 }
 
-                _recorder.Record(cbc, System.BitConverter.ToString(_deviceIdAsBytes));
+                _recorder.Record(e.Service, new[] { cbc }, System.BitConverter.ToString(_deviceIdAsBytes), e.Error);
                 // Removing the characteristic before its connector reports back means the
                 // completion check relies on the connector list, not on this list, for
                 // characteristics still connecting.
                 _unconnectedCharacteristics.Remove(characteristic);
                 _characteristicConnectors.Add(
                     new CharacteristicConnector(
+                        _bluetoothScheduler,
+                        _peripheral,
                         characteristic,
                         cbc,
-                        _peripheral,
-                        _bluetoothScheduler,
-                        response => Device.PublishCharacteristicMessage(characteristic, response),
                         () => { OnCharacteristicConnected(); },
-                        () => { OnCharacteristicConnectFailed(characteristic); }
+                        () => { OnCharacteristicConnectFailed(characteristic); },
+                        _recorder
                     )
                 );
             }

@@ -178,7 +178,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
 			{
 				LogWithDeviceId(
 				    "saw an assumedly benign error, that CBCentralManagerAssumptionError reported a connection failure after reporting the connection closed.");
-				_device.OnDeviceDisconnected(isRecoverable: false);
+				_device.OnDeviceDisconnected(recoverable: false);
 			}
 		}
 
