@@ -6,6 +6,7 @@ using Xunit;
 
 namespace ElneTia.Tests
 {
+    [Collection("Console")]
     public class MacServiceTests
     {
         /// <summary>Answers the "press any key" read once the server has said where it listens.</summary>
