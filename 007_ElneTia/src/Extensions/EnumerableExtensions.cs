@@ -18,7 +18,7 @@ namespace ElneTia.Extensions
             return source.Distinct(new DelegateEqualityComparer<T>((i, j) => Equals(selector(i), selector(j))));
         }
 
-        public static IEnumerable<T> Exclude<T>(this IEnumerable<T> source, T item)
+        public static IEnumerable<T> Exclude<T>(this IEnumerable<T> source, T item = default)
         {
             return source.Where(x => !Equals(x, item));
         }

@@ -12,6 +12,7 @@ namespace ElneTia.Client.Interfaces
         Discharging,
         Full,
         NotCharging,
-        Unknown
+        Unknown,
+        NotPresent
     }
 }

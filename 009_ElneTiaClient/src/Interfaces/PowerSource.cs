@@ -12,6 +12,7 @@ namespace ElneTia.Client.Interfaces
         Ac = 1,
         Usb = 2,
         Wireless = 3,
-        Other = 4
+        Other = 4,
+        NotPresent = 5
     }
 }

@@ -24,13 +24,13 @@ namespace ElneTia.Client.Desktop.Models
 			// keep whatever message the base result set.
 			switch (((IKineticSpindownUpdate)update).KineticResult.Status)
 			{
-				case KineticSpindownStatus.TooSlowToCalibrate:
+				case KineticSpindownStatus.TooSlow:
 					result.ErrorMessage = "Loosen your trainer's roller and try again.";
 					break;
-				case KineticSpindownStatus.TooFastToCalibrate:
+				case KineticSpindownStatus.TooFast:
 					result.ErrorMessage = "Tighten your trainer's roller and try again.";
 					break;
-				case KineticSpindownStatus.DecelerationTooLow:
+				case KineticSpindownStatus.Middle:
 					result.ErrorMessage = "Increase tension on rear tire. If you have a Pro Fly Wheel attached, decrease tension on rear tire.";
 					break;
 			}

@@ -126,13 +126,13 @@ namespace ElneTia.Client.Desktop.Models
             _device.RequestSpindown().ObserveOn(RxApp.MainThreadScheduler).Subscribe(update =>
             {
                 // The request flag only covers the wait for the device to begin; any status other
-                // than Calibrating ends it, even a failure.
-                if (IsRequestingCalibration && update.Status != SpindownUpdateStatus.Calibrating)
+                // than InProgress ends it, even a failure.
+                if (IsRequestingCalibration && update.Status != SpindownUpdateStatus.InProgress)
                 {
                     IsRequestingCalibration = false;
                 }
 
-                if (update.Status != SpindownUpdateStatus.Done)
+                if (update.Status != SpindownUpdateStatus.Completed)
                     return;
 
                 _fileLogger.WriteLine(

@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using ReactiveUI;
@@ -46,7 +47,7 @@ namespace ElneTia.Client.Desktop.Navigation
                 .OnNavigatedAwait((_, targetViewModel) => OnNavigatedToRide(targetViewModel));
 
             _selectAnnotation = this.As<Annotation>()
-                .Show<AnnotationViewModel>()
+                .Show<ViewModels.AnnotationViewModel>()
                 .ByItself()
                 .In(RegionNames.Modal)
                 .WithModel(model => model);

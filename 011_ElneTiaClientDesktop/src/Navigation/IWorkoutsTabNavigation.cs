@@ -6,6 +6,6 @@ namespace ElneTia.Client.Desktop.Navigation {
         /// <summary>
         /// Invoked when a workout is chosen in the tab.
         /// </summary>
-        IPathInvokable<TViewModel, WorkoutModel> SelectWorkout { get; }
+        System.Threading.Tasks.Task SelectWorkout(TViewModel viewModel, WorkoutModel model);
     }
 }

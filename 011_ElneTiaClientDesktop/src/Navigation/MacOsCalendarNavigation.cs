@@ -35,7 +35,7 @@ namespace ElneTia.Client.Desktop.Navigation
                 .OnNavigatedAwait((_, targetViewModel) => OnNavigatedToRide(targetViewModel));
 
             _selectAnnotation = this.As<Annotation>()
-                .Show<AnnotationViewModel>()
+                .Show<ViewModels.AnnotationViewModel>()
                 .ByItself()
                 .In(RegionNames.Modal)
                 .WithModel(m => m);

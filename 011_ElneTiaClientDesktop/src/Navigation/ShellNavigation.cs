@@ -1,6 +1,8 @@
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
+using ReactiveUI;
 using ElneTia.Client.Desktop.ViewModels.Notifications;
 
 namespace ElneTia.Client.Desktop.Navigation
@@ -62,7 +64,7 @@ namespace ElneTia.Client.Desktop.Navigation
 
             // The workout ends after the shell is visible again, handing the app the loading
             // state.
-            await rideViewModel.EndWorkout.Execute(Interfaces.Enum.AppState.Loading);
+            await rideViewModel.EndWorkout.Execute(ElneTia.Interfaces.Enum.AppState.Loading);
         }
 
         private async Task OnNavigatingToRide(ViewModels.ShellViewModel shellViewModel)

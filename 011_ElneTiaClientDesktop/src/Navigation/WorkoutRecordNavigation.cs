@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive;
 using System.Threading.Tasks;
+using ReactiveUI;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Client.Desktop.ViewModels.Notifications;

@@ -9,11 +9,13 @@ namespace ElneTia.Client.Desktop.Navigation
 	/// </summary>
 	public class WorkoutsTabNavigation<TViewModel> : NavigationModule<TViewModel>, IWorkoutsTabNavigation<TViewModel> where TViewModel : BaseViewModel
 	{
-		public IPathInvokable<TViewModel, Models.WorkoutModel> SelectWorkout { get; }
+		private readonly IPathInvokable<TViewModel, Models.WorkoutModel> _selectWorkout;
+
+		public System.Threading.Tasks.Task SelectWorkout(TViewModel viewModel, Models.WorkoutModel model) => _selectWorkout.Invoke(viewModel, model);
 
 		public WorkoutsTabNavigation( IAccessor accessor ) : base( accessor )
 		{
-			SelectWorkout = As<Models.WorkoutModel>()
+			_selectWorkout = As<Models.WorkoutModel>()
 				.Show<WorkoutViewModel>()
 				.ByItself()
 				.In( RegionNames.Modal )

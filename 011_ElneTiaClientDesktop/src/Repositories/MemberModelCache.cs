@@ -54,7 +54,7 @@ namespace ElneTia.Client.Desktop.Repositories
                                Editable.Refresh();
                            });
             bus.OfType<EntityPersistedMessage<Member>>()
-                .Where(epm => epm.Action == EntityPersistedAction.Updated)
+                .Where(epm => epm.Action == EntityPersistedAction.Update)
                 .Select(epm => epm.Entity)
                 .Subscribe(OnMemberEntityUpdated);
         }

@@ -1,5 +1,9 @@
 using ElneTia.Client.Desktop.Repositories;
 using ElneTia.Client.Services;
+using ElneTia.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Interfaces;
+using ElneTia.Utilities;
 
 namespace ElneTia.Client.Desktop.Services
 {
@@ -8,6 +12,16 @@ namespace ElneTia.Client.Desktop.Services
     /// </summary>
     public class DeviceStartupServiceDesktop : DeviceStartupService
     {
+        public DeviceStartupServiceDesktop(IDeviceController deviceController, IDeviceLifecycleController deviceLifecycleController,
+            IDeviceService deviceService, IDeviceDiscoveryTracking deviceDiscoveryTracking, IFileLogger logger, IMemberService memberService,
+            IMessageBus messageBus, ISchedulerProvider schedulerProvider, IUnitOfWork unitOfWork, IDevicePersistence devicePersistence,
+            IDeviceAutoconnector deviceAutoconnector, MemberModelCache memberModelCache)
+            : base(deviceController, deviceLifecycleController, deviceService, deviceDiscoveryTracking, logger, memberService,
+                   messageBus, schedulerProvider, unitOfWork, devicePersistence, deviceAutoconnector)
+        {
+            MemberModelCache = memberModelCache;
+        }
+
         protected MemberModelCache MemberModelCache { get; }
     }
 }

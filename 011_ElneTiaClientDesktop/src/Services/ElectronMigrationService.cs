@@ -152,7 +152,7 @@ namespace ElneTia.Client.Desktop.Services
             // written, not what is held in memory.
             if (!_electronInstallerService.ValidateInstaller(out string reason))
             {
-                _logger.WriteLine($"GetLatestInstaller. Action: InstallerInvalid, {reason}", isForceLogToFile: true);
+                _logger.WriteLine($"GetLatestInstaller. Action: InstallerInvalid, {reason}", indexWithLogEntries: true);
                 return null;
             }
 

@@ -246,7 +246,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             }
             // Speeds arrive in km/h and are converted only for non-metric members, then rounded to
             // one decimal place, so 32.19 km/h becomes 20.0 for a member who uses miles.
-            var convertedSpeed = _memberModelCache.Current.IsMetric ? speed : speed.KmPerHourToMilesPerHour();
+            var convertedSpeed = _memberModelCache.Current.IsMetric ? speed : Conversions.KmPerHourToMilesPerHour(speed);
             var roundedSpeed = Math.Round(convertedSpeed, 1);
             return roundedSpeed;
         }

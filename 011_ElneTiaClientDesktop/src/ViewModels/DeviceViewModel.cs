@@ -455,13 +455,13 @@ namespace ElneTia.Client.Desktop.ViewModels
             Model.Power = null;
         }
 
-        private void OnSpindownCalibratableChanged(Tuple<bool, DeviceState> observedChange)
+        private void OnSpindownCalibratableChanged((bool, DeviceState) observedChange)
         {
             // Spindown is offered only while the device is Enabled and reports support for it.
             IsSpindownCalibratable = observedChange.Item2 == DeviceState.Enabled && observedChange.Item1;
         }
 
-        private void OnZeroCalibratableChanged(Tuple<bool, DeviceState> observedChange)
+        private void OnZeroCalibratableChanged((bool, DeviceState) observedChange)
         {
             // Zero-offset calibration follows the same rule: the device must be Enabled and
             // support it.

@@ -74,7 +74,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             IsToday = item.IsToday;
             // Entries without planned activity data, such as annotations and unplanned rides, show
             // as Normal priority.
-            RacePriority = item.Data?.RacePriority ?? RacePriority.Normal;
+            RacePriority = item.Data?.RacePriority ?? RacePriority.None;
             ContentViewModel.SetModel(item.Content);
         }
     }

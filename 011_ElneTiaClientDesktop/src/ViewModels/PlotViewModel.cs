@@ -226,7 +226,6 @@ namespace ElneTia.Client.Desktop.ViewModels
                     TickStyle = TickStyle.Inside,
                     MinorTickSize = 0,
                     AxisTickToLabelDistance = -18,
-                    AxisTickToLabelShiftDistance = 6,
                     AxisDistance = 0,
                     MajorGridlineThickness = 1,
                     MajorGridlineStyle = ShowPowerGridLines ? LineStyle.Solid : LineStyle.None,

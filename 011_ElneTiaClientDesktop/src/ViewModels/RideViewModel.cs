@@ -202,7 +202,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             this.WhenAnyObservable(vm => vm.Model.Player.TargetPowerUpdated)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Select(p => (ushort)p)
-                .ToProperty(this, vm => vm.TargetPower, out _targetPower, 0)
+                .ToProperty(this, vm => vm.TargetPower, out _targetPower, (ushort) 0)
                 .RegisterWith(this);
 
             // The half-second delay lets the discard finish before navigation leaves the screen.

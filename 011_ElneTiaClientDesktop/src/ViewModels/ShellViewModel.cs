@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using ReactiveUI;
 using ElneTia.Client.Desktop.Navigation;
@@ -189,11 +190,11 @@ namespace ElneTia.Client.Desktop.ViewModels
                                    {
                                        TrackingLastFileLogger.Log("Navigation.RecommendFtpValueAsync skipped because RideModelCache.Current?.IsClosing",
                                                                  GetType().Name,
-                                                                 appends: true);
+                                                                 indexWithLogEntries: true);
                                        // The model is still completed, with no update and its
                                        // current FTP value, so whatever awaits the recommendation
                                        // is not left waiting.
-                                       model.FinishFtpRecommendation(didUpdate: false, model.UpdatedFtp);
+                                       model.FinishFtpRecommendation(accepted: false, model.UpdatedFtp);
                                    }
                                }
                            });

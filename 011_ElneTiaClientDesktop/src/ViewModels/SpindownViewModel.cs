@@ -109,7 +109,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             // returned and the placeholder is shown.
             if (!isMetric.HasValue) return null;
 
-            return Math.Round(isMetric.Value ? speed.Value : speed.Value.KmPerHourToMilesPerHour(), 1);
+            return Math.Round(isMetric.Value ? speed.Value : Conversions.KmPerHourToMilesPerHour(speed.Value), 1);
         }
 
         private string FormatSpeedData(double? speed, DeviceState state)

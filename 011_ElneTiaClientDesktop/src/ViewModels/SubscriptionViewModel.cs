@@ -219,7 +219,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             }
         }
 
-        public string NextBillingDateFormatted => NextBillingDate?.ToString(WellKnown.DateTimeFormat.Medium);
+        public string NextBillingDateFormatted => NextBillingDate?.ToString(ElneTia.WellKnown.DateTimeFormat.Medium);
 
         public string PaymentIdentifier
         {
@@ -357,7 +357,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             // The alternate plan is always the other one of Monthly and Yearly. Any periodicity
             // other than Monthly maps to Monthly.
             AlternatePeriodicity = model.BillingPeriodicity == BillingPeriodicity.Monthly
-                                       ? BillingPeriodicity.Yearly
+                                       ? BillingPeriodicity.Annually
                                        : BillingPeriodicity.Monthly;
             Description = model.Description;
             NextBillingDate = model.NextBillingDate;
@@ -651,7 +651,7 @@ namespace ElneTia.Client.Desktop.ViewModels
                             Title = "Cancel Subscription",
                             Message = string.Format(
                                 "Are you sure you want to cancel your subscription? Your account will remain active until {0}.",
-                                endDate.GetValueOrDefault().ToString(WellKnown.DateTimeFormat.Medium)),
+                                endDate.GetValueOrDefault().ToString(ElneTia.WellKnown.DateTimeFormat.Medium)),
                             RedButtonText = "Confirm",
                             GrayButtonText = "Cancel"
                         };
@@ -709,7 +709,7 @@ namespace ElneTia.Client.Desktop.ViewModels
                                 "Are you sure you want to keep your subscription active? You will continue to be charged {0}/{1} with your next payment on {2}.",
                                 price.HasValue ? price.GetValueOrDefault().ToString("C", CurrencyCulture) : null,
                                 Model.BillingPeriodicity.ToAbbreviation(),
-                                endDate.GetValueOrDefault().ToString(WellKnown.DateTimeFormat.Medium)),
+                                endDate.GetValueOrDefault().ToString(ElneTia.WellKnown.DateTimeFormat.Medium)),
                         RedButtonText = "Confirm",
                         GrayButtonText = "Cancel"
                     };
@@ -795,12 +795,12 @@ namespace ElneTia.Client.Desktop.ViewModels
                             Title = "Change Plan",
                             Message = string.Format(
                                 "You're currently paid through {0} on the {1}/{2} plan. Your new {3}/{4} plan starts on {5}.",
-                                endDate.GetValueOrDefault().AddDays(-1).ToString(WellKnown.DateTimeFormat.Medium),
+                                endDate.GetValueOrDefault().AddDays(-1).ToString(ElneTia.WellKnown.DateTimeFormat.Medium),
                                 price.HasValue ? price.GetValueOrDefault().ToString("C", CurrencyCulture) : null,
                                 Model.BillingPeriodicity.ToNoun().ToLowerInvariant(),
                                 alternatePrice.HasValue ? alternatePrice.GetValueOrDefault().ToString("C", CurrencyCulture) : null,
                                 Model.BillingPeriodicity.Alternate().ToNoun().ToLowerInvariant(),
-                                endDate.GetValueOrDefault().ToString(WellKnown.DateTimeFormat.Medium)),
+                                endDate.GetValueOrDefault().ToString(ElneTia.WellKnown.DateTimeFormat.Medium)),
                             BlueButtonText = "Confirm",
                             GrayButtonText = "Cancel"
                         };

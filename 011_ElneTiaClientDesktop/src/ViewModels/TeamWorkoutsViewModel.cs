@@ -77,7 +77,7 @@ namespace ElneTia.Client.Desktop.ViewModels
 
             DeselectGroup = ReactiveCommand.CreateFromTask<object, bool>(DoDeselectGroup);
             Join          = ReactiveCommand.CreateFromTask(DoJoin);
-            Select        = DisablingCommand.CreateFromTask<object>(DoSelectWorkout);
+            Select        = DisablingCommand.CreateFromTask(DoSelectWorkout);
             SelectGroup   = ReactiveCommand.CreateFromTask<object, bool>(DoSelectGroup);
 
             // Until the cache is loaded the list is null, and the setter turns that into the

@@ -134,7 +134,7 @@ namespace ElneTia.Client.Desktop.ViewModels
                 .ToProperty(this, vm => vm.Tss)
                 .RegisterWith(this);
             _videoPublisherName = this
-                .WhenAnyValue(vm => vm.Model.VideoPublisher, p => p?.Name)
+                .WhenAnyValue(vm => vm.Model.VideoPublisher).Select(p => p?.Name)
                 .ToProperty(this, vm => vm.VideoPublisherName)
                 .RegisterWith(this);
             _wattPerKg = this
@@ -150,11 +150,11 @@ namespace ElneTia.Client.Desktop.ViewModels
             // Custom TimeSpan format needs the colons escaped; 1 hour 5 minutes 9 seconds shows as
             // "1:05:09". Hours above 23 drop the days part.
             _durationFormatted = this
-                .WhenAnyValue(vm => vm.Duration ,t => $"{t:h\\:mm\\:ss}")
+                .WhenAnyValue(vm => vm.Duration).Select(t => $"{t:h\\:mm\\:ss}")
                 .ToProperty(this, vm => vm.DurationFormatted)
                 .RegisterWith(this);
             _ftpFormatted = this
-                .WhenAnyValue(vm => vm.Ftp, p => p.ToString())
+                .WhenAnyValue(vm => vm.Ftp).Select(p => p.ToString())
                 .ToProperty(this, vm => vm.FtpFormatted)
                 .RegisterWith(this);
             // A missing intensity factor is shown as "---"; otherwise two decimals, so 0.8567
@@ -173,10 +173,10 @@ namespace ElneTia.Client.Desktop.ViewModels
                     k => k.HasValue ? k.Value.ToString("F0") : "---")
                 .ToProperty(this, vm => vm.KjFormatted)
                 .RegisterWith(this);
-            _normalizedPowerFormatted = this.WhenAnyValue(vm => vm.NormalizedPower, p => p.ToString())
+            _normalizedPowerFormatted = this.WhenAnyValue(vm => vm.NormalizedPower).Select(p => p.ToString())
                 .ToProperty(this, vm => vm.NormalizedPowerFormatted)
                 .RegisterWith(this);
-            _tssFormatted = this.WhenAnyValue(vm => vm.Tss, p => p.ToString())
+            _tssFormatted = this.WhenAnyValue(vm => vm.Tss).Select(p => p.ToString())
                 .ToProperty(this, vm => vm.TssFormatted)
                 .RegisterWith(this);
             _wattPerKgFormatted = this

@@ -33,7 +33,7 @@ namespace ElneTia.Client.Desktop.ViewModels.Notifications
                     Model.IsDeleted = true;
                     UnitOfWork.Save<WorkoutRecord, string>(Model);
                     UnitOfWork.Commit();
-                    GetDependency<Interfaces.IWorkoutRecordService>().Sync(Model, false);
+                    GetDependency<Client.Interfaces.IWorkoutRecordService>().Sync(Model, false);
                 }).DoNotAwait(); //user decides to delete the created workout record - mask that the delete operation is processing in the background
             // A short fixed pause so the dialog closes as if the delete had finished, whatever the
             // background work is doing.

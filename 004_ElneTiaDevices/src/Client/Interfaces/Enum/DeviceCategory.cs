@@ -14,5 +14,6 @@ namespace ElneTia.Devices.Client.Interfaces.Enum
         SpeedCadence,
         Trainer,
         VirtualPower,
+        FluidTrainer,
     }
 }
