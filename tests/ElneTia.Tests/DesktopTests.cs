@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -11,11 +12,15 @@ using ElneTia.Client.Desktop.Extensions;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;
+using ElneTia.Devices.Client;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Client.WellKnown;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;
 using ReactiveUI;
 using Xunit;
+using Fake = ElneTia.Tests.DeviceLayerTests.Fake;
 
 namespace ElneTia.Tests
 {
@@ -142,6 +147,62 @@ namespace ElneTia.Tests
             release.SetResult(true);
             await first;
             Assert.True(((ICommand)command).CanExecute(null));
+        }
+            private static PhysicalDeviceModelFactory DeviceModels() => new PhysicalDeviceModelFactory(
+            Fake.Of<IDeviceService>(), Fake.Of<IDeviceDiscoveryTracking>(), Fake.Of<IDeviceController>(), Fake.Of<IMemberService>(),
+            Fake.Of<IUnitOfWork>(), new Cache<TrainerSettingsModel>(), Fake.Of<ITrainerModeManager>(), Fake.Of<IDevicePersistence>());
+
+        private static T Device<T>(string id, params (string, object)[] values) where T : IDevice => Fake.Of<T>(new[]
+        {
+            ("Id", (object)id), ("DeviceStateChanged", Observable.Never<IDevice>()), ("SignalStrength", Observable.Never<int?>())
+        }.Concat(values).ToArray());
+
+        [Fact]
+        public void DevicesListFollowsDiscoveryAndReadingsFollowTheDevice()
+        {
+            var discovered = new Subject<IDevice>();
+            var lost = new Subject<IDevice>();
+            var power = new Subject<IDeviceUpdate<IPowerDevice, int?>>();
+            var virtualPower = new VirtualDeviceModel(
+                Fake.Of<IVirtualPowerDiscovery>(("ConfiguredDevice", Observable.Never<IVirtualPowerDevice>()), ("ConfigurationSummary", Observable.Never<ElneTia.Client.Services.TrainerHierarchy>())),
+                Fake.Of<IVirtualPowerConnector>(("IsACompetingPowerDeviceConnected", Observable.Never<bool>())));
+            var model = new DevicesModel(
+                Fake.Of<IDeviceService>(("AntAvailable", Observable.Return(true)), ("BluetoothAvailable", Observable.Never<bool>()), ("BluegigaAvailable", Observable.Never<bool>())),
+                Fake.Of<IDeviceDiscoveryTracking>(("DiscoveredDevices", new IDevice[0]), ("DeviceDiscovered", discovered), ("DeviceLost", lost)),
+                DeviceModels(), virtualPower);
+            var meter = Device<IPowerDevice>("meter", ("PowerUpdated", power));
+
+            discovered.OnNext(meter);
+            discovered.OnNext(meter);
+            power.OnNext(Fake.Of<IDeviceUpdate<IPowerDevice, int?>>(("Value", (int?)250)));
+
+            Assert.True(model.AntAvailable);
+            Assert.Same(virtualPower, model.Devices[0]);
+            var meterModel = Assert.IsType<PhysicalDeviceModel>(model.Devices.Single(d => d != virtualPower));
+            Assert.True(meterModel.ProvidesPowerData);
+            Assert.False(meterModel.ProvidesHeartRateData);
+            Assert.Equal(250, meterModel.Power);
+
+            lost.OnNext(meter);
+            Assert.Equal(new DeviceModel[] { virtualPower }, model.Devices);
+        }
+
+        [Fact]
+        public void ZeroOffsetCalibrationKeepsOnlyASuccessAsTheLastCalibration()
+        {
+            var completed = new Subject<IZeroCalibrationResult>();
+            var failed = new Subject<IZeroCalibrationResult>();
+            var model = DeviceModels().Create(Device<IZeroCalibratable>("meter", ("ZeroCalibrationCompleted", completed), ("ZeroCalibrationFailure", failed)));
+            var results = new List<CalibrationHistoryModel>();
+
+            model.Calibrate().Subscribe(results.Add);
+            completed.OnNext(Fake.Of<IZeroCalibrationResult>(("Offset", 512)));
+            completed.OnNext(Fake.Of<IZeroCalibrationResult>(("Offset", 600)));
+            model.Calibrate().Subscribe(results.Add);
+            failed.OnNext(Fake.Of<IZeroCalibrationResult>());
+
+            Assert.Equal(new[] { true, false }, results.Select(r => r.WasSuccessful));
+            Assert.Equal(512, model.LastCalibration.Offset);
         }
     }
 }
