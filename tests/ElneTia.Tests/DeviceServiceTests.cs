@@ -101,6 +101,14 @@ namespace ElneTia.Tests
                 await Send(socket, new {commandType = "DeviceService.ConnectDevice", DeviceId = "pm1"});
                 await Send(socket, new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 2, deviceId = "pm1", serviceUUID = service, uuid = "00002a63-0000-1000-8000-00805f9b34fb", value = new[] {0, 0, 200, 0}}});
                 Assert.Contains("\"PowerValue\":200", await ReceiveUntil(socket, "DevicePowerChanged"));
+                // Wheel and crank data, one second apart: 4 wheel revolutions of 2096 mm and 1 crank revolution.
+                await Send(socket, new {commandType = "DeviceService.SetWheelCircumference", DeviceId = "pm1", WheelCircumference = 2096});
+                foreach (var value in new[] {new[] {48, 0, 210, 0, 1, 0, 0, 0, 0, 8, 1, 0, 0, 4}, new[] {48, 0, 220, 0, 5, 0, 0, 0, 0, 16, 2, 0, 0, 8}})
+                {
+                    await Send(socket, new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 3, deviceId = "pm1", serviceUUID = service, uuid = "00002a63-0000-1000-8000-00805f9b34fb", value}});
+                }
+                Assert.Contains("\"SpeedValue\":30.1824", await ReceiveUntil(socket, "\"SpeedValue\":30"));
+                Assert.Contains("\"CadenceValue\":60", await ReceiveUntil(socket, "\"CadenceValue\":60"));
             }
         }
 

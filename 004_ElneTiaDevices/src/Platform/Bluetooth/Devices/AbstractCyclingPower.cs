@@ -16,7 +16,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
     /// Shared base for power devices that also report speed and cadence. Readings are published
     /// through the three subjects, which subclasses feed.
     /// </summary>
-    public abstract class AbstractCyclingPower : AbstractBluetoothDevice, IPowerDevice, ICadenceDevice, ISpeedDevice, IRequiresWheelCircumference
+    public abstract class AbstractCyclingPower : AbstractBluetoothDevice, IPowerDevice, ICadenceDevice, ISpeedDevice, IRequiresWheelCircumference, IHasWheelCircumference
     {
         protected readonly ISubject<IDeviceUpdate<IPowerDevice, int?>> PowerUpdatedSubject = new Subject<IDeviceUpdate<IPowerDevice, int?>>();
         protected readonly ISubject<IDeviceUpdate<ICadenceDevice, int?>> CadenceUpdatedSubject = new Subject<IDeviceUpdate<ICadenceDevice, int?>>();
