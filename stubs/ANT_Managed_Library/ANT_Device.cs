@@ -33,7 +33,7 @@ namespace ANT_Managed_Library
 
     public class ANT_Device : IDisposable
     {
-        public enum serialErrorCode { SerialWriteError, SerialReadError, DeviceConnectionLost, SERIAL_IO_ERROR_LOST = DeviceConnectionLost }
+        public enum serialErrorCode { SerialWriteError, SerialReadError, DeviceConnectionLost }
         public delegate void dSerialErrorHandler(ANT_Device sender, serialErrorCode error, bool isCritical);
 
         public event dDeviceResponseHandler deviceResponse;

@@ -61,7 +61,7 @@ namespace ElneTia.Devices.Windows.Bluetooth
             // The notification is recorded and the receive time updated before any null check, so
             // even unusable payloads show up in diagnostics.
             var bytes = args.CharacteristicValue.ReadBytesFromBuffer();
-            Record(ActionType.Recv, SharedBluetoothActionType.Notification, bytes);
+            Record(ActionType.Reception, SharedBluetoothActionType.ReceivedCharacteristicValue, bytes);
             _lastRecvData.OnNext(DateTime.UtcNow);
 
             if (bytes == null)
@@ -92,18 +92,18 @@ namespace ElneTia.Devices.Windows.Bluetooth
             {
                 // Each await can be long, so disposal is checked again before every step.
                 if (_disposed) return false;
-                Record(ActionType.Send, SharedBluetoothActionType.Read);
+                Record(ActionType.Transmission, SharedBluetoothActionType.ReadCharacteristicValue);
                 var readVal = await WindowsCharacteristic.ReadValueAsync();
                 if (readVal.Status != GattCommunicationStatus.Success)
                 {
                     WriteLog("Failed to read IReadCharacteristic");
-                    RecordRxWithError(ActionType.Recv, SharedBluetoothActionType.ReadResponse, readVal.Status,
+                    RecordRxWithError(ActionType.Reception, SharedBluetoothActionType.ReadCharacteristicValueResult, readVal.Status,
                         readVal.ProtocolError);
                     return false;
                 }
 
                 var bytes = readVal.Value.ReadBytesFromBuffer();
-                RecordRxWithError(ActionType.Recv, SharedBluetoothActionType.ReadResponse, readVal.Status,
+                RecordRxWithError(ActionType.Reception, SharedBluetoothActionType.ReadCharacteristicValueResult, readVal.Status,
                     readVal.ProtocolError, bytes);
 
                 if (bytes == null)
@@ -153,11 +153,11 @@ namespace ElneTia.Devices.Windows.Bluetooth
             if (_disposed) return false;
             // The single recorded byte is the enum value cast to byte, which is enough for the
             // values Indicate and Notify.
-            Record(ActionType.Send, SharedBluetoothActionType.Subscribe, new byte[]{(byte)descriptorValue});
+            Record(ActionType.Transmission, SharedBluetoothActionType.SetNotifyOrIndicate, new byte[]{(byte)descriptorValue});
             var result =
                 await WindowsCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(descriptorValue);
             // The descriptor write yields no protocol error, so null is recorded.
-            RecordRxWithError(ActionType.Recv, SharedBluetoothActionType.SubscribeResponse, result,
+            RecordRxWithError(ActionType.Reception, SharedBluetoothActionType.SetNotifyOrIndicateResult, result,
                 null);
             if (result == GattCommunicationStatus.Success) return true;
             WriteLog("Failed to subscribe to characteristic");
@@ -175,10 +175,10 @@ namespace ElneTia.Devices.Windows.Bluetooth
             try
             {
                 if (_disposed) return;
-                Record(ActionType.Send, SharedBluetoothActionType.Write, bytes);
+                Record(ActionType.Transmission, SharedBluetoothActionType.WriteWithResponse, bytes);
 
                 var operation = await WindowsCharacteristic.WriteValueAsync(bytes.WriteBytesToBuffer());
-                RecordRxWithError(ActionType.Recv, SharedBluetoothActionType.WriteResponse, operation, null, bytes);
+                RecordRxWithError(ActionType.Reception, SharedBluetoothActionType.WriteResult, operation, null, bytes);
 
                 if (operation != GattCommunicationStatus.Success)
                 {

@@ -17,7 +17,7 @@ namespace ElneTia.Client.Desktop.Models
 			var result = base.CreateCalibrationResult(update);
 			// Roller and tyre advice is added only to completed runs; any other status returns the
 			// base result unchanged.
-			if (update.Result.Status != CalibrationStatus.Completed)
+			if (update.Result.Status != CalibrationStatus.Success)
 				return result;
 
 			// The cast throws if the update is not an IKineticSpindownUpdate. Statuses not listed

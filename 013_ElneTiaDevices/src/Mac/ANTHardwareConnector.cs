@@ -292,7 +292,7 @@ namespace ElneTia.Devices.Mac
                     return; // Weird, but it happened from ANT DLL
 
                 // ANT - Not sure about io error lost
-                if (error != ANT_Device.serialErrorCode.SERIAL_IO_ERROR_LOST)
+                if (error != ANT_Device.serialErrorCode.DeviceConnectionLost)
                     return;
 
                 // Closing clears the device, so the polling timer will try to reconnect on its

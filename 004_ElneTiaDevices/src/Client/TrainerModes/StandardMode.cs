@@ -39,13 +39,13 @@ namespace ElneTia.Devices.Client.TrainerModes
         /// must be consecutive.
         /// </summary>
         public IStandardMode Increment() =>
-            new StandardMode(_level == StandardLevel.Level9 ? StandardLevel.Level9 : _level + 1);
+            new StandardMode(_level == StandardLevel.Nine ? StandardLevel.Nine : _level + 1);
 
         /// <summary>
         /// Clamped, so decrementing Level0 returns Level0.
         /// </summary>
         public IStandardMode Decrement() =>
-            new StandardMode(_level == StandardLevel.Level0 ? StandardLevel.Level0 : _level - 1);
+            new StandardMode(_level == StandardLevel.None ? StandardLevel.None : _level - 1);
 
         public string Log()
         {

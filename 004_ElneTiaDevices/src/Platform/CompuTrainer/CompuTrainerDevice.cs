@@ -251,7 +251,7 @@ namespace ElneTia.Devices.Platform.CompuTrainer
         
         public TrainerMode[] SupportedModes => new[] { TrainerMode.Erg, TrainerMode.Standard };
         public ITrainerMode CurrentTrainerMode { get; private set; }
-        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.FourPercent);
+        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.Four);
         public int TrainerTimeOffset => 0;
         
         public IObservable<IDeviceUpdate<IPowerDevice, int?>> PowerUpdated

@@ -296,7 +296,7 @@ namespace ElneTia.Devices.Platform.CompuTrainer
         public int MatchOffset { get; set; }
         public TrainerMode[] SupportedModes => new[] { TrainerMode.Erg, TrainerMode.Standard };
         public ITrainerMode CurrentTrainerMode { get; private set; }
-        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.Level3);
+        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.Three);
         public int TrainerTimeOffset => 0;
         #endregion
 

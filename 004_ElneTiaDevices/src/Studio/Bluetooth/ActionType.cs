@@ -10,13 +10,6 @@ namespace ElneTia.Devices.Studio.Bluetooth
         Transmission                = 2,
         Start                       = 3,
         End                         = 4,
-        // Other names of the values above.
-        Recv                        = Reception,
-        Send                        = Transmission,
-        Rx                          = Reception,
-        Tx                          = Transmission,
-        Return                      = Reception,
-        Call                        = Transmission,
     }
 
     public enum BluetoothActionResult : byte
@@ -26,7 +19,6 @@ namespace ElneTia.Devices.Studio.Bluetooth
         /// </summary>
         Failure                     = 0,
         Success                     = 1,
-        NotApplicable               = 2,
-        Error                       = Failure
+        NotApplicable               = 2
     }
 }

@@ -24,23 +24,5 @@ namespace ElneTia.Devices.Studio.Bluetooth
         WriteResult = 13,
         NativeWindowsGetGattServices = 14,
         NativeWindowsGetGattServicesResult = 15,
-        // Other names of the values above.
-        Read = ReadCharacteristicValue,
-        ReadResponse = ReadCharacteristicValueResult,
-        Notification = ReceivedCharacteristicValue,
-        Write = WriteWithResponse,
-        WriteResponse = WriteResult,
-        Subscribe = SetNotifyOrIndicate,
-        SubscribeResponse = SetNotifyOrIndicateResult,
-        ReadValue = ReadCharacteristicValue,
-        CharacteristicValueUpdated = ReceivedCharacteristicValue,
-        GetService = GetServices,
-        DiscoverServices = GetServicesResult,
-        SearchCharacteristics = GetCharacteristicsResult,
-        RecRssi = RssiResult,
-        SetNotify = SetNotifyOrIndicate,
-        SubscribeToCharacteristics = SetNotifyOrIndicate,
-        SetNotifyUpdate = SetNotifyOrIndicateResult,
-        WriteComplete = WriteResult,
     }
 }

@@ -14,9 +14,6 @@ namespace ElneTia.Shared.Services.Interfaces.Enums
         Six,
         Seven,
         Eight,
-        Nine,
-        // Other names of the levels above, as the device classes use them.
-        Level0 = None, Level1 = One, Level3 = Three, Level9 = Nine,
-        Warmup = One, _1C = One, Cruise = Four, FourPercent = Four, Medium = Five, High = Seven
+        Nine
     }
 }

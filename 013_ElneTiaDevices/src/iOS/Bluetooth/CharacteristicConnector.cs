@@ -76,7 +76,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
                 {
                     _characteristic.HandleAttributeReceived(new Platform.Bluetooth.Interfaces.Attribute(_cbCharacteristic.Value.ToArray()));
                     _lastRecvData.OnNext(DateTime.UtcNow);
-                    Record(ActionType.Rx, SharedBluetoothActionType.CharacteristicValueUpdated, _cbCharacteristic.Value.ToArray());
+                    Record(ActionType.Reception, SharedBluetoothActionType.ReceivedCharacteristicValue, _cbCharacteristic.Value.ToArray());
                 }
                 catch (Exception e)
                 {
@@ -104,7 +104,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
             {
                 _peripheral.SetNotifyValue(true, _cbCharacteristic);
                 // Recorded with content 0x01 to stand for enabling notifications.
-                Record(ActionType.Tx, SharedBluetoothActionType.SetNotify, new byte[] { 0x01 });
+                Record(ActionType.Transmission, SharedBluetoothActionType.SetNotifyOrIndicate, new byte[] { 0x01 });
             }
             else
             {
@@ -161,7 +161,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
                 var sharedWriteType = writeType == CBCharacteristicWriteType.WithResponse ?
                     SharedBluetoothActionType.WriteWithResponse : SharedBluetoothActionType.WriteWithoutResponse;
 
-                Record(ActionType.Tx, sharedWriteType, _currentWrite.Data);
+                Record(ActionType.Transmission, sharedWriteType, _currentWrite.Data);
 
                 // A write without response never raises WroteCharacteristicValue, so the slot is
                 // cleared at once. Otherwise the queue would stall behind a write that is never
@@ -176,7 +176,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
         private void RequestReadCharacteristic()
         {
             _peripheral.ReadValue(_cbCharacteristic);
-            Record(ActionType.Tx, SharedBluetoothActionType.ReadValue, null);
+            Record(ActionType.Transmission, SharedBluetoothActionType.ReadCharacteristicValue, null);
         }
 
         private void UpdatedNotificationState(object sender, CBCharacteristicEventArgs e)
@@ -189,7 +189,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
             // Any callback for this characteristic counts as received data, even one that carries
             // an error.
             _lastRecvData.OnNext(DateTime.UtcNow);
-            RecordRx(SharedBluetoothActionType.SetNotifyUpdate, e);
+            RecordRx(SharedBluetoothActionType.SetNotifyOrIndicateResult, e);
 
             if (e.Error != null)
             {
@@ -215,7 +215,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
             }
 
             _lastRecvData.OnNext(DateTime.UtcNow);
-            RecordRx(SharedBluetoothActionType.WriteComplete, e);
+            RecordRx(SharedBluetoothActionType.WriteResult, e);
 
             lock (_writeQueue)
             {
@@ -271,7 +271,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
             }
 
             _lastRecvData.OnNext(DateTime.UtcNow);
-            RecordRx(SharedBluetoothActionType.CharacteristicValueUpdated, e);
+            RecordRx(SharedBluetoothActionType.ReceivedCharacteristicValue, e);
 
             if (e.Error != null)
             {
@@ -369,13 +369,13 @@ namespace ElneTia.Devices.iOS.Bluetooth
             {
                 _recorder.Record(new MacBluetoothRecordedEvent
                 {
-                    ActionType = ActionType.Rx,
+                    ActionType = ActionType.Reception,
                     BluetoothActionType = bat,
                     DeviceId = BitConverter.ToString(_peripheral.Identifier.GetBytes()),
                     ServiceUuid = _cbCharacteristic.Service.UUID.Data.ToArray(),
                     CharacteristicUuid = _cbCharacteristic.UUID.Data.ToArray(),
                     Content = e?.Characteristic?.Value?.ToArray(),
-                    BluetoothActionResult = e?.Error == null ? BluetoothActionResult.Success : BluetoothActionResult.Error,
+                    BluetoothActionResult = e?.Error == null ? BluetoothActionResult.Success : BluetoothActionResult.Failure,
                 });
             }
             catch

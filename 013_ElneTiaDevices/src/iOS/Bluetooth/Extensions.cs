@@ -49,11 +49,11 @@ namespace ElneTia.Devices.iOS.Bluetooth
             {
                 var macData = new MacBluetoothRecordedEvent
                 {
-                    ActionType = ActionType.Return,
-                    BluetoothActionType = SharedBluetoothActionType.DiscoverServices,
+                    ActionType = ActionType.Reception,
+                    BluetoothActionType = SharedBluetoothActionType.GetServicesResult,
                     DeviceId = deviceId,
                     Services = services?.Select(s => s.UUID.Data.ToArray()).ToArray(),
-                    BluetoothActionResult = nsError == null ? BluetoothActionResult.Success : BluetoothActionResult.Error,
+                    BluetoothActionResult = nsError == null ? BluetoothActionResult.Success : BluetoothActionResult.Failure,
                     Error = nsError != null ? nsError.ToString() : null
                 };
                 recorder.Record(macData);
@@ -70,8 +70,8 @@ namespace ElneTia.Devices.iOS.Bluetooth
             {
                 var macData = new MacBluetoothRecordedEvent
                 {
-                    ActionType = ActionType.Call,
-                    BluetoothActionType = SharedBluetoothActionType.GetService,
+                    ActionType = ActionType.Transmission,
+                    BluetoothActionType = SharedBluetoothActionType.GetServices,
                     DeviceId = deviceId,
                     Services = services
                 };
@@ -86,7 +86,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
             {
                 var macData = new MacBluetoothRecordedEvent
                 {
-                    ActionType = ActionType.Call,
+                    ActionType = ActionType.Transmission,
                     BluetoothActionType = SharedBluetoothActionType.GetRssi,
                     DeviceId = deviceId,
                 };
@@ -101,11 +101,11 @@ namespace ElneTia.Devices.iOS.Bluetooth
             {
                 var macData = new MacBluetoothRecordedEvent
                 {
-                    ActionType = ActionType.Return,
-                    BluetoothActionType = SharedBluetoothActionType.SearchCharacteristics,
+                    ActionType = ActionType.Reception,
+                    BluetoothActionType = SharedBluetoothActionType.GetCharacteristicsResult,
                     DeviceId = deviceId,
                     Characteristics = characteristics?.Select(c => c.UUID.Data.ToArray()).ToArray(),
-                    BluetoothActionResult = nsError == null ? BluetoothActionResult.Success : BluetoothActionResult.Error,
+                    BluetoothActionResult = nsError == null ? BluetoothActionResult.Success : BluetoothActionResult.Failure,
                     ServiceUuid = service?.UUID?.Data?.ToArray(),
                     Error = nsError != null ? nsError.ToString() : null
                 };
@@ -124,8 +124,8 @@ namespace ElneTia.Devices.iOS.Bluetooth
             {
                 var macData = new MacBluetoothRecordedEvent
                 {
-                    ActionType = ActionType.Call,
-                    BluetoothActionType = SharedBluetoothActionType.SubscribeToCharacteristics,
+                    ActionType = ActionType.Transmission,
+                    BluetoothActionType = SharedBluetoothActionType.SetNotifyOrIndicate,
                     DeviceId = deviceId,
                     Characteristics = characteristics.Select(c => c.Uuid).ToArray(),
                     ServiceUuid = service?.UUID?.Data?.ToArray()
@@ -144,10 +144,10 @@ namespace ElneTia.Devices.iOS.Bluetooth
             {
                 var macData = new MacBluetoothRecordedEvent
                 {
-                    ActionType = ActionType.Return,
-                    BluetoothActionType = SharedBluetoothActionType.RecRssi,
+                    ActionType = ActionType.Reception,
+                    BluetoothActionType = SharedBluetoothActionType.RssiResult,
                     DeviceId = deviceId,
-                    BluetoothActionResult = nsError == null ? BluetoothActionResult.Success : BluetoothActionResult.Error,
+                    BluetoothActionResult = nsError == null ? BluetoothActionResult.Success : BluetoothActionResult.Failure,
                     Error = nsError != null ? nsError.ToString() : null,
                     Content = rssi.HasValue ? BitConverter.GetBytes((short)rssi.Value) : null
                 };

@@ -9,7 +9,5 @@ namespace ElneTia.Devices.Client.Interfaces.Devices
         Failure,
         InProcess,
         Unknown,
-        // Other names of the results above.
-        Completed = Success, Complete = Success, Failed = Failure
     }
 }

@@ -296,7 +296,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
         public IObservable<ITrainerMode> TrainerModeChanged => _trainerModeChangedSubject;
         public ITrainerMode CurrentTrainerMode { get; set; }
 
-        public ITrainerMode DefaultTestMode => new Client.TrainerModes.StandardMode(StandardLevel.Warmup);
+        public ITrainerMode DefaultTestMode => new Client.TrainerModes.StandardMode(StandardLevel.One);
 
         public int TrainerTimeOffset => 3;
 

@@ -225,7 +225,7 @@ namespace ElneTia.Devices.Platform.AndroidAnt.Devices
             var calibrationResult = new FecSpindownResult
             {
                 Offset = zeroOffset ?? 0,
-                Status = success ? CalibrationStatus.Completed : CalibrationStatus.Failed,
+                Status = success ? CalibrationStatus.Success : CalibrationStatus.Failure,
                 Time = (time ?? 0) / 1000.0f,
                 Updated = DateTime.UtcNow
             };

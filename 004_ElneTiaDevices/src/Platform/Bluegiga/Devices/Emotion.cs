@@ -91,7 +91,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
         public int MatchOffset { get; set; }
 
         public ITrainerMode CurrentTrainerMode { get; private set; }
-        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.Cruise);
+        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.Four);
 
         public int TrainerTimeOffset => 1;
 

@@ -160,7 +160,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
 		public TrainerMode[] SupportedModes { get; }
 		public ITrainerMode CurrentTrainerMode { get; private set; }
 
-		public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel._1C);
+		public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.One);
 
 		public int TrainerTimeOffset => 1;
 

@@ -149,7 +149,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
 
         public ITrainerMode CurrentTrainerMode { get; private set; }
 
-        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.High);
+        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.Seven);
 
         public int TrainerTimeOffset => 1;
 

@@ -139,7 +139,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
 
         public ITrainerMode CurrentTrainerMode { get; private set; }
 
-        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.Level1);
+        public ITrainerMode DefaultTestMode => new StandardMode(StandardLevel.One);
 
         public int TrainerTimeOffset => 1;
 

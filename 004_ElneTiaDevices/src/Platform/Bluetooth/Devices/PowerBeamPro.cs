@@ -132,7 +132,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
 
         public ITrainerMode CurrentTrainerMode { get; private set; }
 
-        public ITrainerMode DefaultTestMode => new StandardMode( StandardLevel.Medium );
+        public ITrainerMode DefaultTestMode => new StandardMode( StandardLevel.Five );
 
         public int TrainerTimeOffset => 1;
 
