@@ -113,6 +113,27 @@ namespace ElneTia.Tests
         }
 
         [Fact]
+        public async Task TestModeTrainerWritesErgTiltAndSpindown()
+        {
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--version=jest-devices-test", "--channel=Development");
+            using (var socket = await StartAndConnect(kernel, console))
+            {
+                await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
+                await Send(socket, new {jestMessageType = "pair-fake-device", network = "ble", payload = new {messageId = 1, device = new {network = "ble", advertisingData = new {id = "k1", rssi = -50, name = "KICKR 1", services = new[] {"00001818-0000-1000-8000-00805f9b34fb"}}}}});
+                await ReceiveUntil(socket, "Device_Discovered");
+                await Send(socket, new {commandType = "DeviceService.SetDeviceTrainerMode", DeviceId = "k1", TrainerMode = new {Mode = 1, Power = 200}});
+                Assert.Contains("\"value\":[66,200,0]", await ReceiveUntil(socket, "characteristic-write-notification"));
+                await Send(socket, new {commandType = "DeviceService.SetTiltPercentage", DeviceId = "k1", TiltPercentage = 5});
+                Assert.Contains("\"value\":[102,244,1]", await ReceiveUntil(socket, "[102,"));
+                await Send(socket, new {commandType = "DeviceService.Calibrate", DeviceId = "k1"});
+                await ReceiveUntil(socket, "\"value\":[73]");
+                await Send(socket, new {commandType = "DeviceService.CancelCalibration", DeviceId = "k1"});
+                await ReceiveUntil(socket, "SpindownCalibrationFailure");
+            }
+        }
+
+        [Fact]
         public void ConsoleDispatchesByFirstWordAndGoesOnAfterFailures()
         {
             var console = CaptureConsole();

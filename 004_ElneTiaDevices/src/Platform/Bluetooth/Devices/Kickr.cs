@@ -24,7 +24,9 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
 {
     public class Kickr :
         AbstractCyclingPower,
-        ITrainerDevice
+        ITrainerDevice,
+        ISpindownCalibratable,
+        ITiltDevice
     {
         readonly ISubject<ITrainerMode> _trainerModeChangedSubject = new Subject<ITrainerMode>();
 
