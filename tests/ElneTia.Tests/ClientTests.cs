@@ -1,16 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using ElneTia.Client.Calendar;
 using ElneTia.Client.Commands;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Services;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Interfaces;
 using ElneTia.Model.Enums;
 using ElneTia.Shared.Services.Domain;
 using ElneTia.Shared.Services.Services;
 using Xunit;
 using Workout = ElneTia.Client.Domain.Workout;
+using Fake = ElneTia.Tests.DeviceLayerTests.Fake;
 
 namespace ElneTia.Tests
 {
@@ -88,6 +93,28 @@ namespace ElneTia.Tests
             var data = new UpdatableSyncData<int>(local, server, new int[0]);
 
             Assert.Equal(new[] { 1, 3 }, data.GetKeysToPull().OrderBy(k => k));
+        }
+        private class Lifecycle : IDeviceLifecycleController
+        {
+            public readonly List<string> Paired = new List<string>();
+            public void PairDevice(IDeviceInformation deviceInformation) => Paired.Add(deviceInformation.Id);
+            public IObservable<IDeviceInformation> SearchingForDevice => Observable.Never<IDeviceInformation>();
+            public void StopParing(IDeviceInformation model) { }
+        }
+
+        [Fact]
+        public void AutoconnectorPairsSavedAntAndBluetoothDevicesOnly()
+        {
+            var member = new Member { Id = 7 };
+            var saved = new[] { NetworkType.Ant, NetworkType.Btle, NetworkType.Bluegiga, NetworkType.CompuTrainer, NetworkType.Suunto }
+                .Select(n => Fake.Of<IDeviceInformation>(("Id", n.ToString()), ("Network", n))).ToArray();
+            var lifecycle = new Lifecycle();
+            new DeviceAutoconnector(Fake.Of<IDeviceScheduler>(("GetSharedEventLooperScheduler", Scheduler.Immediate)),
+                Fake.Of<ElneTia.Client.Interfaces.IMemberService>(("CurrentMember", member), ("CurrentMemberChanged", Observable.Never<Member>())),
+                Fake.Of<IUserFacingDeviceDiscovery>(("DiscoveredDevices", new IDevice[0]), ("DeviceDiscovered", Observable.Never<IDevice>())),
+                Fake.Of<ElneTia.Client.Interfaces.IDevicePersistence>(("GetDevicesConfiguredToAutoconnect", saved)), lifecycle);
+
+            Assert.Equal(new[] { "Ant", "Btle", "Bluegiga" }, lifecycle.Paired);
         }
     }
 }

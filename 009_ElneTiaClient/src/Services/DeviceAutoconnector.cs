@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -19,13 +20,9 @@ namespace ElneTia.Client.Services
         /// </summary>
         private static readonly NetworkType[] _supportedNetworks = new NetworkType[]
         {
-            NetworkType.ANT,
-            NetworkType.BluetoothSmartIndoorTrainerControl,
-            NetworkType.BluetoothSmartPowerProfile,
-            NetworkType.BluetoothSmartSpeedCadenceProfile,
-            NetworkType.BluetoothSmartHeartrateProfile,
-            NetworkType.BluetoothSmartKinetic,
-            NetworkType.BluetoothSmartKineticControl
+            NetworkType.Ant,
+            NetworkType.Bluegiga,
+            NetworkType.Btle
         };
 
         private readonly IDeviceScheduler _deviceScheduler;
