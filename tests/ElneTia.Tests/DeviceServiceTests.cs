@@ -105,6 +105,40 @@ namespace ElneTia.Tests
         }
 
         [Fact]
+        public async Task TestModeFakeAntHeartRateStrapIsDiscoveredPairedAndReportsHeartRate()
+        {
+            // Broadcast data 0x4E: channel, 8-byte page (heart rate in byte 7), flag, device 1234, type 120, transmission 1.
+            object Page(int hr) => new {jestMessageType = "receive-message", network = "ant", payload = new {messageId = 1, device = new {network = "ant", profileData = new {id = 0x4E, rssi = -50, profile = new[] {0, 0, 255, 255, 255, 0, 0, 1, hr, 0x80, 210, 4, 120, 1}}}}};
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--version=jest-devices-test", "--channel=Development");
+            using (var socket = await StartAndConnect(kernel, console))
+            {
+                await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
+                await ReceiveUntil(socket, "\"AntAvailable\":true");
+                await Send(socket, Page(72));
+                Assert.Contains("\"Id\":\"1234:120:1\"", await ReceiveUntil(socket, "Device_Discovered"));
+                await Send(socket, new {jestMessageType = "pair-fake-device", network = "ant", payload = new {messageId = 2, device = new {network = "ant", id = "1234:120:1"}}});
+                await ReceiveUntil(socket, "\"State\":1,\"Id\":\"1234:120:1\"");
+                await Send(socket, Page(75));
+                Assert.Contains("\"HeartRateValue\":75", await ReceiveUntil(socket, "HeartRateUpdated"));
+            }
+        }
+
+        [Fact]
+        public async Task TestModePairsFakeKineticTrainer()
+        {
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--version=jest-devices-test", "--channel=Development");
+            using (var socket = await StartAndConnect(kernel, console))
+            {
+                await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
+                await Send(socket, new {jestMessageType = "pair-fake-device", network = "ble", payload = new {messageId = 1, device = new {network = "ble", advertisingData = new {id = "ksc1", rssi = -50, name = "Smart Control", services = new[] {"e9410200-b434-446b-b5cc-36592fc4c724"}}}}});
+                Assert.Contains("\"tag\":\"KineticSmartControl\"", await ReceiveUntil(socket, "Device constructed: Id: ksc1"));
+                await ReceiveUntil(socket, "\"State\":1,\"Id\":\"ksc1\"");
+            }
+        }
+
+        [Fact]
         public void ConsoleDispatchesByFirstWordAndGoesOnAfterFailures()
         {
             var console = CaptureConsole();

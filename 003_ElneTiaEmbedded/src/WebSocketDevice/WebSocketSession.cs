@@ -123,6 +123,7 @@ namespace ElneTia.Embedded.WebSocketDevice
                     h => jestTestsWebSocketMessageHandler.SendJestWebSocketMessage += h,
                     h => jestTestsWebSocketMessageHandler.SendJestWebSocketMessage -= h
                 )
+                .ObserveOn(consumeScheduler)
                 .Subscribe(@event =>
                 {
                     InternalWriteMessage(JsonConvert.SerializeObject(@event.EventArgs));
