@@ -168,6 +168,19 @@ namespace ElneTia.Tests
         }
 
         [Fact]
+        public async Task PipedRecordingsGoToSessionsThatAreNotDeviceSessions()
+        {
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--version=1.0", "--channel=Development", "--disableBluetooth", "--disableAntDongleDetection", "--pipe=Ant");
+            using (var socket = await StartAndConnect(kernel, console))
+            {
+                await Task.Delay(500);
+                kernel.Get<ElneTia.Devices.Studio.Ant.IRecorder>().Tx(0x4E, new byte[] {0, 1, 2});
+                Assert.Contains("\"NetworkType\":0", await ReceiveUntil(socket, "Device_Recording"));
+            }
+        }
+
+        [Fact]
         public void ConsoleDispatchesByFirstWordAndGoesOnAfterFailures()
         {
             var console = CaptureConsole();
