@@ -81,6 +81,10 @@ namespace ElneTia.Tests
             var kernel = BuildKernel("--version=1.0", "--channel=Development", "--disableBluetooth", "--disableAntDongleDetection");
             using (var socket = await StartAndConnect(kernel, console))
             {
+                // An unknown command type and a message that is no JSON are reported and the session goes on.
+                await Send(socket, new {commandType = "No.SuchCommand"});
+                await Send(socket, "not json");
+                Assert.Contains("Unable to parse command", await ReceiveUntil(socket, "No.SuchCommand"));
                 await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
                 var message = await ReceiveUntil(socket, "Device_NetworkAvailability");
                 Assert.Contains("\"BluetoothAvailable\":false", message);
