@@ -5,6 +5,9 @@ namespace ElneTia.Devices.Platform.Bluetooth.Interfaces
     /// </summary>
     public interface IAttribute
     {
+        /// <summary>
+        /// Raw bytes of the attribute as received.
+        /// </summary>
         byte[] Value { get; }
     }
 }
