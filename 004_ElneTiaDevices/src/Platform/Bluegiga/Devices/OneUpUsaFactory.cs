@@ -16,6 +16,6 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
         }
 
         public AbstractBluegigaDevice Create(string id, AdvertisingData advertisingData, DeviceService deviceService, IBluegigaAdapter hardwareConnector)
-            => new OneUpUsa(id, advertisingData.Name ?? "Kinetic Smart Control", deviceService, hardwareConnector, _deviceScheduler);
+            => new OneUpUsa(id, advertisingData.Name ?? "1UpUsa", deviceService, hardwareConnector, _deviceScheduler);
     }
 }
