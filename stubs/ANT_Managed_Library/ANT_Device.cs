@@ -33,7 +33,7 @@ namespace ANT_Managed_Library
 
     public class ANT_Device : IDisposable
     {
-        public enum serialErrorCode { SerialWriteError, SerialReadError, DeviceConnectionLost }
+        public enum serialErrorCode { DeviceConnectionLost }
         public delegate void dSerialErrorHandler(ANT_Device sender, serialErrorCode error, bool isCritical);
 
         public event dDeviceResponseHandler deviceResponse;
@@ -118,6 +118,6 @@ namespace ANT_Managed_Library
 
     public static class ANT_ReferenceLibrary
     {
-        public enum MessagingReturnCode { Fail = 0, Pass = 1, Timeout = 2, Cancelled = 3, InvalidParams = 4 }
+        public enum MessagingReturnCode { Fail = 0, Pass = 1 }
     }
 }

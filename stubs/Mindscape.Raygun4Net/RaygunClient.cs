@@ -49,10 +49,6 @@ namespace Mindscape.Raygun4Net
             var message = new RaygunMessage { Details = new RaygunMessageDetails { Tags = tags?.ToList(), User = UserInfo ?? (User == null ? null : new RaygunIdentifierMessage(User)) } };
             var args = new RaygunSendingMessageEventArgs(message);
             SendingMessage?.Invoke(this, args);
-            if (args.Cancel)
-            {
-                return;
-            }
             var custom = message.Details.UserCustomData == null ? "" : string.Join(", ", message.Details.UserCustomData.Keys.Cast<object>().Select(k => k + "=" + message.Details.UserCustomData[k]));
             Trace.WriteLine($"Raygun stand-in (not sent, key {_apiKey}): {exception.GetType().Name}: {exception.Message} tags [{string.Join(", ", message.Details.Tags ?? new List<string>())}] user {message.Details.User?.Identifier} data [{custom}]");
         }
@@ -66,7 +62,5 @@ namespace Mindscape.Raygun4Net
         }
 
         public RaygunMessage Message { get; }
-
-        public bool Cancel { get; set; }
     }
 }

@@ -12,10 +12,7 @@ namespace CoreFoundation
 
         public DispatchQueue(string label)
         {
-            Label = label;
         }
-
-        public string Label { get; }
 
         public void DispatchAsync(Action action)
         {
