@@ -1,5 +1,3 @@
-using System;
-
 namespace ElneTia.Client.Desktop
 {
     /// <summary>
@@ -14,20 +12,5 @@ namespace ElneTia.Client.Desktop
     /// </summary>
     public class RegionContainerInfo
     {
-        public RegionContainerInfo(string name, string parentName, Type type, bool allowSiblings)
-        {
-            Name = name;
-            ParentName = parentName;
-            Type = type;
-            AllowSiblings = allowSiblings;
-        }
-
-        public string Name { get; }
-
-        public string ParentName { get; }
-
-        public Type Type { get; }
-
-        public bool AllowSiblings { get; }
     }
 }
