@@ -82,7 +82,7 @@ namespace ElneTia.Adapter
             BeforeLeftToRightActions.ForEach(x => x(left, right));
             BeforeLeftToRightAdapterActions.ForEach(x => x(this as T, left, right));
 
-            // Mappings marked RightToLeft are skipped; LeftToRight and two-way mappings run in
+            // Mappings marked RightToLeftOnly are skipped; LeftToRightOnly and two-way mappings run in
             // registration order.
             Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.RightToLeftOnly && !m.IsAsync).ToList().ForEach(m => m.MapLeftToRight(this as T, left, right));
 
@@ -110,7 +110,7 @@ namespace ElneTia.Adapter
             BeforeRightToLeftActions.ForEach(x => x(right, left));
             BeforeRightToLeftAdapterActions.ForEach(x => x(this as T, right, left));
 
-            // Mirror of the left-to-right pass: mappings marked LeftToRight are skipped.
+            // Mirror of the left-to-right pass: mappings marked LeftToRightOnly are skipped.
             Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.LeftToRightOnly && !m.IsAsync).ToList().ForEach(m => m.MapRightToLeft(this as T, right, left));
 
             Task.WaitAll(Mappings.Where(m => m.MappingDirectionality != MappingDirectionality.LeftToRightOnly && m.IsAsync).Select(m => Dispatch.Async(() => m.MapRightToLeft(this as T, right, left))).ToArray());

@@ -132,7 +132,7 @@ namespace ElneTia.Interfaces.Enum
 	}
 
 	/// <summary>
-	/// Initialized = 99 stays apart from the working states 0 and 1.
+	/// Initialized = 99 stays apart from the working states 0 to 5.
 	/// </summary>
 	public enum WorkoutRecordClientState
 	{

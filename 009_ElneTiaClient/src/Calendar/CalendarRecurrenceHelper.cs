@@ -118,7 +118,7 @@ namespace ElneTia.Client.Calendar
         {
             if (entity == null) throw new ArgumentNullException(nameof(entity));
             CalendarRecurrenceHelper result;
-            // Flags are checked in the order Day, then Weekly, then Month, so a value with several
+            // Flags are checked in the order Daily, then Weekly, then Monthly, so a value with several
             // flags uses the first match.
             if ((entity.RecurType & RecurType.Daily) > 0)
             {

@@ -108,7 +108,7 @@ namespace ElneTia.Client.Desktop.Navigation
 
         private async Task OnNavigatingToRide(RideInProgressViewModel viewModel)
         {
-            // A null Current never equals Normal, so no fade happens without a cached ride.
+            // A null Current never equals Full, so no fade happens without a cached ride.
             // IsMinimal is set only after the fade-out is complete.
             if (RideViewMode.Full == RideModelCache.Current?.Mode)
             {

@@ -73,7 +73,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             IsPast = item.IsPast;
             IsToday = item.IsToday;
             // Entries without planned activity data, such as annotations and unplanned rides, show
-            // as Normal priority.
+            // as None priority.
             RacePriority = item.Data?.RacePriority ?? RacePriority.None;
             ContentViewModel.SetModel(item.Content);
         }

@@ -354,7 +354,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             SubscriptionModel = model;
             this.RaisePropertyChanged(nameof(ChangeViewModel));
             BillingPeriodicity = model.BillingPeriodicity;
-            // The alternate plan is always the other one of Monthly and Yearly. Any periodicity
+            // The alternate plan is always the other one of Monthly and Annually. Any periodicity
             // other than Monthly maps to Monthly.
             AlternatePeriodicity = model.BillingPeriodicity == BillingPeriodicity.Monthly
                                        ? BillingPeriodicity.Annually
