@@ -1,6 +1,35 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
 using Ninject;
+using Ninject.Activation;
+using Ninject.Components;
+using Ninject.Infrastructure;
+using Ninject.Parameters;
+using Ninject.Planning.Bindings;
+using Ninject.Planning.Bindings.Resolvers;
+using ReactiveUI;
+using ElneTia.Adapter;
+using ElneTia.Client.Commands;
+using ElneTia.Client.Desktop.Interfaces;
+using ElneTia.Client.Desktop.Models;
+using ElneTia.Client.Desktop.Navigation;
+using ElneTia.Client.Desktop.Repositories;
+using ElneTia.Client.Desktop.Services;
+using ElneTia.Client.Desktop.ViewModels;
+using ElneTia.Client.EventHandlers;
+using ElneTia.Client.Interfaces;
+using ElneTia.Client.OneOffScripts;
+using ElneTia.Client.Services;
+using ElneTia.FilePersistor;
 using ElneTia.Interfaces;
+using ElneTia.NonPortable;
+using ElneTia.Shared.Services.Interfaces;
+using ElneTia.Shared.Services.Services;
+using ElneTia.UnitOfWork;
+using IMessageBus = ElneTia.Client.Interfaces.IMessageBus;
+using MessageBus = ElneTia.Client.Services.MessageBus;
 
 namespace ElneTia.Client.Desktop.Start
 {
@@ -19,6 +48,8 @@ namespace ElneTia.Client.Desktop.Start
                 DefaultScopeCallback = ctx => ctx.Kernel,
                 AllowNullInjection = true,
             });
+            kernel.Components.Remove<IMissingBindingResolver, SelfBindingResolver>();
+            kernel.Components.Add<IMissingBindingResolver, KernelScopedSelfBindingResolver>();
             kernel.Bind<DesktopCommandLineArgs>().ToConstant(options);
             BindCore(kernel, options);
             BindLocalData(kernel, options);
@@ -38,8 +69,137 @@ namespace ElneTia.Client.Desktop.Start
         {
             kernel.Bind<IAccessor>().ToMethod(ctx => new Accessor(
                 type => ctx.Kernel.Get(type),
-                type => ctx.Kernel.CanResolve(type),
+                type => ctx.Kernel.CanResolve(ctx.Kernel.CreateRequest(type, null, new IParameter[0], false, true)),
                 type => ctx.Kernel.GetAll(type)));
+            kernel.Bind<DispatcherService>().ToSelf();
+            kernel.Bind<IDispatcherService>().ToMethod(ctx => ctx.Kernel.Get<DispatcherService>());
+            kernel.Bind<ISchedulerProvider>().ToMethod(ctx => ctx.Kernel.Get<DispatcherService>());
+            kernel.Bind<IMessageBus>().To<MessageBus>();
+            kernel.Bind<IFileStore>().To<FileStore>();
+            Share(kernel, typeof(FileLogger), typeof(IFileLogger), typeof(ILogFileManager));
+            kernel.Bind<IProfiler>().To<NullProfiler>();
+            kernel.Bind<IChangeList>().To<ChangeList>().InTransientScope();
+            kernel.Bind<IUnitOfWork>().To<UnitOfWork.UnitOfWork>();
+            kernel.Bind<IMasterAdapter>().To<MasterAdapter>();
+            kernel.Bind<IMasterPersistor>().To<MasterFilePersistor>();
+            kernel.Bind<ICommitEventHandler>().To<EntitiesPersistedEventHandler>();
+            kernel.Bind<IOneOffScript>().To<RenameOutdoorRideImageFilesToNewFormat>();
+            kernel.Bind<IActionTracker>().To<ActionTracker>();
+            kernel.Bind<IFakeIntervalService>().To<FakeIntervalService>();
+            kernel.Bind<INavigationEngine>().To<NavigationEngine>();
+            kernel.Bind<IPresentationEngine>().To<PresentationEngine>();
+
+            // 009 services
+            kernel.Bind<IMemberService>().To<MemberService>();
+            kernel.Bind<IMemberPersistenceService>().To<MemberPersistenceService>();
+            kernel.Bind<IWorkoutRecordService>().To<WorkoutRecordService>();
+            kernel.Bind<IWorkoutEncryptionService>().To<WorkoutEncryptionService>();
+            kernel.Bind<IWorkoutFileReaderFactory>().To<WorkoutFileReaderFactory>();
+            kernel.Bind<IWorkoutFileReader>().To<WorkoutFileReaderFactory.ClientWorkoutFileReader>().InTransientScope();
+            kernel.Bind<IWorkoutFileService>().To<WorkoutFileService>();
+            Share(kernel, typeof(WorkoutRecordFileService), typeof(IWorkoutRecordFileService), typeof(IWorkoutRecordFileReader), typeof(IWorkoutRecorderFactory));
+            kernel.Bind<IVirtualPowerConnector>().To<VirtualPowerConnector>();
+            kernel.Bind<IVirtualPowerDiscovery>().To<VirtualPowerDiscovery>();
+            kernel.Bind<IFtpTestResultCalculator>().To<FtpTestResultCalculator>();
+            kernel.Bind<IEmbeddedResourceService>().To<EmbeddedResourceService>();
+            kernel.Bind<IAppDataInitializationService>().To<AppDataInitializationNoOpService>();
+
+            // 011 services and model caches
+            kernel.Bind<IFtpRecommendationService>().To<DesktopFtpRecommendationService>();
+            kernel.Bind<ICalendarOnboardingService>().To<DesktopCalendarOnboardingService>();
+            kernel.Bind<ICalendarOnboardingPopupService>().To<DesktopCalendarOnboardingPopupService>();
+            kernel.Bind<IPhysicalDeviceModelFactory>().To<PhysicalDeviceModelFactory>();
+            kernel.Bind<IDeviceModelService>().To<DeviceModelService>();
+            kernel.Bind<IMemberModelService>().To<MemberModelService>();
+            kernel.Bind<IMemberWorkoutModelService>().To<MemberMemberWorkoutModelService>();
+            kernel.Bind<IPlanService>().To<PlanService>();
+            kernel.Bind<IWorkoutRecordModelService>().To<WorkoutRecordModelService>();
+            kernel.Bind<IBatteryService>().To<BatteryService>();
+            Share(kernel, typeof(RideModelCache), typeof(IRideModelCache));
+            foreach (var cache in Types.Where(t => Derives(t, typeof(ModelCache<>))))
+            {
+                Share(kernel, cache, cache.GetInterfaces().Where(i => i.IsGenericType && i.Namespace == typeof(IModelCache<>).Namespace).ToArray());
+            }
+
+            // Adapters and persistors, looked up by their closed generic interface.
+            foreach (var family in new[] {typeof(IAdapter<,>), typeof(ISyncAdapter<,>), typeof(IFilePersistor<>)})
+            {
+                foreach (var type in Types)
+                {
+                    Share(kernel, type, type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == family).ToArray());
+                }
+            }
+
+            // View models and commands are made anew each time; the shell is the one window.
+            foreach (var type in Types.Where(t => typeof(BaseViewModel).IsAssignableFrom(t) || typeof(Command).IsAssignableFrom(t)))
+            {
+                kernel.Bind(type).ToSelf().InTransientScope();
+            }
+            kernel.Rebind<ShellViewModel>().ToSelf();
+            kernel.Bind<CalendarViewModel>().To<WindowsCalendarViewModel>().InTransientScope();
+            kernel.Bind<Func<WorkoutRecordIndividualSyncCommand>>().ToMethod(ctx => () => ctx.Kernel.Get<WorkoutRecordIndividualSyncCommand>());
+            kernel.Bind<Func<WorkoutRecordGetLatestCommand>>().ToMethod(ctx => () => ctx.Kernel.Get<WorkoutRecordGetLatestCommand>());
+            kernel.Bind<Func<WorkoutRecordDeleteOnServerOnlyCommand>>().ToMethod(ctx => () => ctx.Kernel.Get<WorkoutRecordDeleteOnServerOnlyCommand>());
+
+            // Navigation modules: one each, found by the view model type they serve and by their own interfaces.
+            foreach (var module in Types.Where(t => Derives(t, typeof(NavigationModule<>))))
+            {
+                Share(kernel, module, module.GetInterfaces().Where(i => i.Namespace == typeof(IPlanNavigation).Namespace || i.IsGenericType && i.GetGenericTypeDefinition() == typeof(INavigationModule<>)).ToArray());
+            }
+            kernel.Bind(typeof(IWorkoutsTabNavigation<>)).To(typeof(WorkoutsTabNavigation<>));
+        }
+
+        /// <summary>
+        /// Classes of the client that a binding may name.
+        /// </summary>
+        private static readonly Type[] Types = typeof(BaseViewModel).Assembly.GetTypes()
+            .Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition).ToArray();
+
+        /// <summary>
+        /// Classes asked for by their own type without a binding are made once per kernel, as the
+        /// bound services are (Ninject's own self-binding makes a new one each time).
+        /// </summary>
+        private class KernelScopedSelfBindingResolver : NinjectComponent, IMissingBindingResolver
+        {
+            private readonly SelfBindingResolver _resolver = new SelfBindingResolver();
+
+            public IEnumerable<IBinding> Resolve(Multimap<Type, IBinding> bindings, IRequest request)
+            {
+                var resolved = _resolver.Resolve(bindings, request).ToList();
+                resolved.ForEach(binding => binding.ScopeCallback = StandardScopeCallbacks.Singleton);
+                return resolved;
+            }
+        }
+
+        private static bool Derives(Type type, Type genericBase)
+        {
+            for (var t = type.BaseType; t != null; t = t.BaseType)
+            {
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == genericBase)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Binds the class once and each service to that one instance.
+        /// </summary>
+        private static void Share(IKernel kernel, Type type, params Type[] services)
+        {
+            if (services.Length == 0)
+            {
+                return;
+            }
+            if (!kernel.GetBindings(type).Any())
+            {
+                kernel.Bind(type).ToSelf();
+            }
+            foreach (var service in services)
+            {
+                kernel.Bind(service).ToMethod(ctx => ctx.Kernel.Get(type));
+            }
         }
 
         /// <summary>
@@ -86,10 +246,32 @@ namespace ElneTia.Client.Desktop.Start
         }
 
         /// <summary>
-        /// Runs the start-up hooks in the order the code needs them and shows the first screen.
+        /// Runs the start-up hooks in the order the code needs them and shows the first screen:
+        /// the login screen while no member is signed in; a restored member goes on to sync as
+        /// LoginNavigation does. Returns the window's content.
         /// </summary>
-        public static void Start(IKernel kernel)
+        public static ShellViewModel Start(IKernel kernel)
         {
+            RxApp.MainThreadScheduler = kernel.Get<ISchedulerProvider>().MainThreadScheduler;
+            RxApp.DefaultExceptionHandler = kernel.Get<RxAppDefaultExceptionHandler>();
+            var accessor = kernel.Get<IAccessor>();
+            AfterIoCRegistrations.DoAfterRegistrationsSetup(accessor);
+            kernel.Get<ScriptRunner>().RunAll();
+
+            var presentation = kernel.Get<IPresentationEngine>();
+            var shell = kernel.Get<ShellViewModel>();
+            var memberService = kernel.Get<IMemberService>();
+            memberService.CurrentMemberChanged.Where(member => member == null)
+                .Subscribe(_ => presentation.Add<LoginViewModel>(RegionNames.ShellContent, removeSiblings: true));
+            if (memberService.CurrentMember == null)
+            {
+                presentation.Add<LoginViewModel>(RegionNames.ShellContent, removeSiblings: true);
+            }
+            else
+            {
+                presentation.Add<SyncViewModel>(RegionNames.ShellContent, getModel: () => kernel.Get<MemberModelCache>(), removeSiblings: true);
+            }
+            return shell;
         }
     }
 }

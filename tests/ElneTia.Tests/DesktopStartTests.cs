@@ -1,0 +1,110 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Reflection;
+using System.Threading.Tasks;
+using Ninject;
+using ElneTia.Client.Desktop;
+using ElneTia.Client.Desktop.Navigation;
+using ElneTia.Client.Desktop.Start;
+using ElneTia.Client.Desktop.ViewModels;
+using ElneTia.Interfaces;
+using ElneTia.NonPortable.Extensions;
+using Xunit;
+
+namespace ElneTia.Tests
+{
+    [Collection("Desktop")]
+    public class DesktopStartTests
+    {
+        public class Screen : ViewModel<string>
+        {
+            public Screen(IAccessor accessor) : base(accessor)
+            {
+            }
+
+            public Subject<string> Requests { get; } = new Subject<string>();
+        }
+
+        public class Other : ViewModel<string>
+        {
+            public Other(IAccessor accessor) : base(accessor)
+            {
+            }
+        }
+
+        public class ScreenNavigation : NavigationModule<Screen>
+        {
+            public ScreenNavigation(IAccessor accessor) : base(accessor)
+            {
+                On(vm => vm.Requests).Show<Other>().In(RegionNames.Notification).WithModel(m => m);
+            }
+        }
+
+        /// <summary>
+        /// A desktop kernel over a new data directory, as the program builds it.
+        /// </summary>
+        public static IKernel Kernel(params string[] args)
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "elnetia-desktop-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            FileHelpers.SetRoot(directory);
+            return DesktopKernel.Create(new DesktopCommandLineArgs(new[] {"--apiBaseUrl=http://127.0.0.1:9/", "--dataDirectory=" + directory}.Concat(args).ToArray()));
+        }
+
+        [Fact]
+        public void AddReusesOrReplacesAndRemovedScreensAreDeactivated()
+        {
+            using (var kernel = Kernel())
+            {
+                var engine = kernel.Get<IPresentationEngine>();
+                var first = engine.Add<Screen>(RegionNames.Modal, getModel: () => "a");
+                Assert.Same(first, engine.Add<Screen>(RegionNames.Modal, new ReuseInfo(true), () => "b"));
+                Assert.Equal("a", first.Model);
+                Assert.Same(first, engine.Add<Screen>(RegionNames.Modal, new ReuseInfo(true, false), () => "c"));
+                Assert.Equal("c", first.Model);
+                engine.Add<Other>(RegionNames.Modal);
+                Assert.Equal(2, engine.ItemsInRegion(RegionNames.Modal).Length);
+
+                var alone = engine.Add<Screen>(RegionNames.Modal, removeSiblings: true);
+                Assert.NotSame(first, alone);
+                Assert.Equal(new object[] {alone}, engine.ItemsInRegion(RegionNames.Modal));
+                Assert.False(first.IsActive);
+                Assert.True(alone.IsActive);
+            }
+        }
+
+        [Fact]
+        public async Task SubscriptionRouteFiresOnlyWhileTheScreenIsRegistered()
+        {
+            using (var kernel = Kernel())
+            {
+                kernel.Bind<INavigationModule<Screen>>().To<ScreenNavigation>();
+                var engine = kernel.Get<IPresentationEngine>();
+                var screen = engine.Add<Screen>(RegionNames.Modal);
+
+                screen.Requests.OnNext("x");
+                await WaitFor(() => engine.ItemsInRegion(RegionNames.Notification).Length == 1);
+                Assert.Equal("x", ((Other)engine.ItemsInRegion(RegionNames.Notification)[0]).Model);
+
+                engine.Remove(RegionNames.Modal, screen);
+                screen.Requests.OnNext("y");
+                await Task.Delay(200);
+                Assert.Single(engine.ItemsInRegion(RegionNames.Notification));
+            }
+        }
+
+        internal static async Task WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                await Task.Delay(20);
+            }
+        }
+    }
+}
