@@ -130,12 +130,8 @@ namespace ElneTia.Client.Desktop.Start
                 }
             }
 
-            // View models and commands are made anew each time; the shell is the one window.
-            foreach (var type in Types.Where(t => typeof(BaseViewModel).IsAssignableFrom(t) || typeof(Command).IsAssignableFrom(t)))
-            {
-                kernel.Bind(type).ToSelf().InTransientScope();
-            }
-            kernel.Rebind<ShellViewModel>().ToSelf();
+            // The shell is the one window; other view models are made anew each time.
+            kernel.Bind<ShellViewModel>().ToSelf();
             kernel.Bind<CalendarViewModel>().To<WindowsCalendarViewModel>().InTransientScope();
             kernel.Bind<Func<WorkoutRecordIndividualSyncCommand>>().ToMethod(ctx => () => ctx.Kernel.Get<WorkoutRecordIndividualSyncCommand>());
             kernel.Bind<Func<WorkoutRecordGetLatestCommand>>().ToMethod(ctx => () => ctx.Kernel.Get<WorkoutRecordGetLatestCommand>());
@@ -157,7 +153,8 @@ namespace ElneTia.Client.Desktop.Start
 
         /// <summary>
         /// Classes asked for by their own type without a binding are made once per kernel, as the
-        /// bound services are (Ninject's own self-binding makes a new one each time).
+        /// bound services are (Ninject's own self-binding makes a new one each time); view models
+        /// and commands are made anew each time.
         /// </summary>
         private class KernelScopedSelfBindingResolver : NinjectComponent, IMissingBindingResolver
         {
@@ -166,7 +163,8 @@ namespace ElneTia.Client.Desktop.Start
             public IEnumerable<IBinding> Resolve(Multimap<Type, IBinding> bindings, IRequest request)
             {
                 var resolved = _resolver.Resolve(bindings, request).ToList();
-                resolved.ForEach(binding => binding.ScopeCallback = StandardScopeCallbacks.Singleton);
+                var transient = typeof(BaseViewModel).IsAssignableFrom(request.Service) || typeof(Command).IsAssignableFrom(request.Service);
+                resolved.ForEach(binding => binding.ScopeCallback = transient ? StandardScopeCallbacks.Transient : StandardScopeCallbacks.Singleton);
                 return resolved;
             }
         }
