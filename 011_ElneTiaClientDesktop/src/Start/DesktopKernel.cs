@@ -42,7 +42,7 @@ namespace ElneTia.Client.Desktop.Start
         public static IKernel Create(DesktopCommandLineArgs options)
         {
             // Bindings default to kernel scope (one instance per kernel), as in the device service;
-            // view models and commands are bound transient in BindCore.
+            // classes with no binding are too, but view models and commands (see the resolver below).
             var kernel = new StandardKernel(new NinjectSettings
             {
                 DefaultScopeCallback = ctx => ctx.Kernel,
