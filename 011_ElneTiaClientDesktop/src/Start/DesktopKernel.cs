@@ -257,6 +257,8 @@ namespace ElneTia.Client.Desktop.Start
             kernel.Get<ScriptRunner>().RunAll();
 
             var presentation = kernel.Get<IPresentationEngine>();
+            // The plans region opens on the training phases.
+            presentation.Register(RegionNames.Plans, () => kernel.Get<PlanPhasesViewModel>());
             var shell = kernel.Get<ShellViewModel>();
             var memberService = kernel.Get<IMemberService>();
             memberService.CurrentMemberChanged.Where(member => member == null)
