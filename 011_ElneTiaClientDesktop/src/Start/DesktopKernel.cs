@@ -212,9 +212,9 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindServer(IKernel kernel, DesktopCommandLineArgs options)
         {
-            kernel.Bind<Client.Interfaces.IHttpClient>().ToMethod(_ => new Client.Services.ApiHttpClient(options.ApiBaseUrl));
-            kernel.Bind<Client.Interfaces.IHttpGetClient>().To<Client.Services.HttpGetClient>();
-            kernel.Bind<Client.Interfaces.INetworkConnectivityService>().To<Client.Services.NetworkConnectivityService>();
+            kernel.Bind<IHttpClient>().ToMethod(_ => new ApiHttpClient(options.ApiBaseUrl));
+            kernel.Bind<IHttpGetClient>().To<HttpGetClient>();
+            kernel.Bind<INetworkConnectivityService>().To<NetworkConnectivityService>();
         }
 
         /// <summary>
