@@ -1,11 +1,15 @@
 using System;
+using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using ElneTia.Client.Desktop.Interfaces;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Client.Desktop.ViewModels.Notifications;
 using ElneTia.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces.Devices;
+using ElneTia.Devices.Platform.Bluegiga.Devices;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Enum;
 
@@ -31,9 +35,14 @@ namespace ElneTia.Client.Desktop.Navigation
         {
             _systemInfoProvider = systemInfoProvider ?? throw new ArgumentNullException(nameof(systemInfoProvider));
 
-            // Calibration opens by itself in the ride modal region with an empty placeholder
-            // model.
-            _calibratePath = As().Show<SpindownViewModel>().ByItself().In(RegionNames.RideModal).WithModel(() => new object());
+            // Calibration opens by itself in the ride modal region with the calibration model of the
+            // ride's trainer, built as the devices page builds it.
+            _calibratePath = As().Show<SpindownViewModel>().ByItself().In(RegionNames.RideModal).WithModel((viewModel, _) =>
+            {
+                var trainer = viewModel.Model.Player.DeviceController.GetDevices<ITrainerDevice>().FirstOrDefault();
+                var deviceModel = GetDependency<IPhysicalDeviceModelFactory>().Create(trainer);
+                return trainer is InRideTwo ? new InRideTwoSpindownModel(accessor, deviceModel) : new SpindownCalibrationModel(accessor, deviceModel);
+            });
 
             _displayWorkoutRecordPath = As<WorkoutRecordModel>().Show<WorkoutRecordViewModel>().ByItself().In(RegionNames.Modal).WithModel(m => m);
             // Minimal mode has no in-view notification region, so the notice goes to the separate
