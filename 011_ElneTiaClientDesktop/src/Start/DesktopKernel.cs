@@ -20,7 +20,9 @@ using ElneTia.Client.Desktop.Services;
 using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Client.EventHandlers;
 using ElneTia.Client.Interfaces;
+using ElneTia.Client.Listeners;
 using ElneTia.Client.OneOffScripts;
+using ElneTia.Client.Player;
 using ElneTia.Client.Services;
 using ElneTia.FilePersistor;
 using ElneTia.Interfaces;
@@ -229,21 +231,20 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindRiding(IKernel kernel, DesktopCommandLineArgs options)
         {
-            kernel.Bind<Client.Services.RideService>().ToSelf();
-            kernel.Bind<Client.Interfaces.IRideService>().ToMethod(ctx => ctx.Kernel.Get<Client.Services.RideService>());
-            kernel.Bind<Client.Interfaces.IWorkoutPlayerFactory>().To<Client.Player.WorkoutPlayerFactory>();
+            kernel.Bind<RideService>().ToSelf();
+            kernel.Bind<IRideService>().ToMethod(ctx => ctx.Kernel.Get<RideService>());
+            kernel.Bind<IWorkoutPlayerFactory>().To<WorkoutPlayerFactory>();
             // The ride models that take a player factory are built with one by their navigations;
             // resolved on its own it gives the player of the ride in progress.
-            kernel.Bind<Func<Client.Interfaces.IWorkoutPlayer>>().ToMethod(ctx => () => ctx.Kernel.Get<Client.Services.RideService>().Current);
+            kernel.Bind<Func<IWorkoutPlayer>>().ToMethod(ctx => () => ctx.Kernel.Get<RideService>().Current);
             // The sync listener is both a ride listener and a completing listener, one instance.
-            kernel.Bind<Client.Listeners.SyncRideLifecycleListener>().ToSelf();
-            kernel.Bind<Client.Interfaces.IRideServiceListener>().ToMethod(ctx => ctx.Kernel.Get<Client.Listeners.SyncRideLifecycleListener>());
-            kernel.Bind<Client.Interfaces.IRideServiceListener>().To<Client.Listeners.RideServiceSoundListener>();
-            kernel.Bind<Client.Interfaces.IWorkoutCompletingListener>().ToMethod(ctx => ctx.Kernel.Get<Client.Listeners.SyncRideLifecycleListener>());
-            kernel.Bind<Client.Interfaces.IWorkoutCompletingListener>().To<Client.Listeners.MemberRecommendationsWorkoutCompletingListener>();
-            kernel.Bind<Client.Interfaces.IWorkoutCompletingListener>().To<Client.Listeners.UploadLogsOnWorkoutCompletingListener>();
-            kernel.Bind<Client.Interfaces.IFtpTestResultCalculator>().To<Client.Services.FtpTestResultCalculator>();
-            kernel.Bind<Client.Interfaces.ISoundService>().To<SoundServiceStandIn>();
+            kernel.Bind<SyncRideLifecycleListener>().ToSelf();
+            kernel.Bind<IRideServiceListener>().ToMethod(ctx => ctx.Kernel.Get<SyncRideLifecycleListener>());
+            kernel.Bind<IRideServiceListener>().To<RideServiceSoundListener>();
+            kernel.Bind<IWorkoutCompletingListener>().ToMethod(ctx => ctx.Kernel.Get<SyncRideLifecycleListener>());
+            kernel.Bind<IWorkoutCompletingListener>().To<MemberRecommendationsWorkoutCompletingListener>();
+            kernel.Bind<IWorkoutCompletingListener>().To<UploadLogsOnWorkoutCompletingListener>();
+            kernel.Bind<ISoundService>().To<SoundServiceStandIn>();
             kernel.Bind<IKeyboardShortcutHandler>().To<KeyboardShortcutHandler>();
         }
 
