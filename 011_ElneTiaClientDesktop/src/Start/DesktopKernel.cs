@@ -1,5 +1,13 @@
 using System;
 using Ninject;
+using ElneTia.Client.Desktop.Services;
+using ElneTia.Client.Interfaces;
+using ElneTia.Client.Services;
+using ElneTia.Devices.Client;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Ninject;
+using ElneTia.Embedded;
+using ElneTia.Embedded.Windows;
 using ElneTia.Interfaces;
 
 namespace ElneTia.Client.Desktop.Start
@@ -75,6 +83,21 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindDevices(IKernel kernel, DesktopCommandLineArgs options)
         {
+            // Bound here: the device layer's Bluetooth check reads the OS while it is set up.
+            kernel.Bind<ISystemInfoProvider>().To<DesktopSystemInfoProvider>();
+            kernel.Bind<DevicePersistence>().ToSelf();
+            kernel.Bind<IDevicePersistence>().ToMethod(ctx => ctx.Kernel.Get<DevicePersistence>());
+            kernel.Bind<IAntDeviceIdentityChangedListener>().ToMethod(ctx => ctx.Kernel.Get<DevicePersistence>());
+            kernel.Bind<IDeviceAutoconnector>().To<DeviceAutoconnector>();
+            kernel.Bind<ITrainerService>().To<TrainerService>();
+            kernel.Bind<ITrainerModeManager>().To<TrainerModeManager>();
+            kernel.Bind<IDeviceServiceStateHandler>().To<ZeroCalibrationHandler>();
+            kernel.Bind<IDeviceServiceStateHandler>().To<SpindownCalibrationHandler>();
+            kernel.Bind<IDeviceServiceStateHandler>().To<InrideSpindownCalibrationHandler>();
+            kernel.Bind<IDeviceStartupService>().To<DeviceStartupServiceDesktop>();
+            kernel.Bind<DeviceConnectedService>().ToSelf();
+            // The device service's device layer in normal mode, with the real DeviceController.
+            WebSocketKernel.SetupDevices(kernel, new CommandLineArgs(new string[0]), new ElneTiaDevicesModule());
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Ninject;
+using Ninject.Modules;
 using Ninject.Parameters;
 using Ninject.Planning.Bindings.Resolvers;
 using ElneTia.Client.Interfaces;
@@ -67,6 +68,23 @@ namespace ElneTia.Embedded.Windows
         {
             (kernel.Get<IFileLogger>() as WebSocketLogger)?.Initialize();
 
+            kernel.Bind<IAntDeviceIdentityChangedListener>().To<NullAntDeviceIdentityChangedListener>();
+            kernel.Bind<IDeviceAutoconnector>().To<FakeDeviceAutoconnector>().InSingletonScope();
+            // The trainer mode manager is always a stub in this wiring.
+            kernel.Bind<ITrainerModeManager>().To<StubTrainerModeManager>();
+            SetupDevices(kernel, options, new EmbeddedElneTiaDevicesModule());
+
+            // Registered last, after every connector and recorder it may depend on.
+            kernel.Bind<IWebsocketDeviceService>().To<WebsocketDeviceService>().InSingletonScope();
+        }
+
+        /// <summary>
+        /// The device layer: recorders, device service, the given devices module, hardware
+        /// connectors and scheduler. The caller binds IAntDeviceIdentityChangedListener,
+        /// IDeviceAutoconnector and ITrainerModeManager; the desktop client shares it.
+        /// </summary>
+        public static void SetupDevices(IKernel kernel, IStartupOptions options, INinjectModule devicesModule)
+        {
             // The "types" argument must match the RecordingNotifier constructor parameter name, or
             // Ninject ignores it.
             kernel.Bind<IRecordingNotifier>().To<RecordingNotifier>().WithConstructorArgument("types", options.Pipe);
@@ -81,12 +99,10 @@ namespace ElneTia.Embedded.Windows
             kernel.Bind<IDeviceFileRecorder>().ToMethod(ctx => ctx.Kernel.Get<IBluegigaRecorder>());
 
             kernel.Bind<IDeviceService>().To<WindowsDeviceService>().InSingletonScope();
-            kernel.Bind<IAntDeviceIdentityChangedListener>().To<NullAntDeviceIdentityChangedListener>();
-            kernel.Bind<IDeviceAutoconnector>().To<FakeDeviceAutoconnector>().InSingletonScope();
             kernel.Bind<IActionTracker>().To<NullActionTracker>().InSingletonScope();
             // The module is loaded after the device service and stub bindings so its registrations
             // can find them.
-            kernel.Load<EmbeddedElneTiaDevicesModule>();
+            kernel.Load(devicesModule);
 
             kernel.Bind<ITimeProvider>().ToConstant(new TimeProvider(() => DateTimeOffset.UtcNow));
 
@@ -156,14 +172,9 @@ namespace ElneTia.Embedded.Windows
             {
                 kernel.Bind<IANTHardwareConnector>().To<ANTHardwareConnector>().InSingletonScope();
             }
-            // CompuTrainer connectors and the trainer mode manager are always stubs in this
-            // wiring.
+            // CompuTrainer connectors are always stubs in this wiring.
             kernel.Bind<ICompuTrainerConnector>().To<DummyCompuTrainerConnector>().InSingletonScope();
             kernel.Bind<INativeCompuTrainerConnector>().To<StubNativeCompuTrainerConnector>().InSingletonScope();
-            kernel.Bind<ITrainerModeManager>().To<StubTrainerModeManager>();
-
-            // Registered last, after every connector and recorder it may depend on.
-            kernel.Bind<IWebsocketDeviceService>().To<WebsocketDeviceService>().InSingletonScope();
         }
     }
 }

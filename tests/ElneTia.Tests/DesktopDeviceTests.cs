@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using ElneTia.Client.Desktop.Repositories;
+using ElneTia.Client.Desktop.Start;
+using ElneTia.Client.Domain;
+using ElneTia.Client.Interfaces;
+using ElneTia.Client.Services;
+using ElneTia.Devices.Client;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces.Enum;
+using ElneTia.Devices.HAL.Bluetooth.Interfaces;
+using ElneTia.Devices.Platform.Blue;
+using ElneTia.Devices.Platform.Bluetooth;
+using ElneTia.Interfaces;
+using ElneTia.NonPortable;
+using ElneTia.NonPortable.Extensions;
+using Ninject;
+using Xunit;
+using Fake = ElneTia.Tests.DeviceLayerTests.Fake;
+
+namespace ElneTia.Tests
+{
+    using Device = ElneTia.Client.Domain.Device;
+
+    /// <summary>
+    /// The desktop kernel's device layer and update job; what other areas bind (logging, data, the
+    /// member) is replaced by fakes.
+    /// </summary>
+    public class DesktopDeviceTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+        private static IKernel Kernel(Member member, IQueryable<Device> devices, params string[] args)
+        {
+            FileHelpers.SetRoot(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            var kernel = DesktopKernel.Create(new DesktopCommandLineArgs(args.Append("--apiBaseUrl=http://127.0.0.1:1/").ToArray()));
+            kernel.Rebind<IFileLogger>().To<NullFileLogger>();
+            kernel.Rebind<IFileStore>().To<FileStore>();
+            kernel.Rebind<IMemberService>().ToConstant(Fake.Of<IMemberService>(("CurrentMember", member), ("CurrentMemberChanged", Observable.Never<Member>())));
+            kernel.Rebind<IUnitOfWork>().ToConstant(Fake.Of<IUnitOfWork>(("Query", devices)));
+            kernel.Rebind<IMessageBus>().ToConstant(Fake.Of<IMessageBus>());
+            kernel.Rebind<ISchedulerProvider>().ToConstant(Fake.Of<ISchedulerProvider>());
+            kernel.Rebind<MemberModelCache>().ToMethod(_ => null);
+            return kernel;
+        }
+
+        /// <summary>
+        /// A Bluetooth radio that announces what the test gives it and records connections.
+        /// </summary>
+        private class Radio : IBluetoothHardwareConnector
+        {
+            public readonly Subject<AdvertisingData> Ready = new Subject<AdvertisingData>();
+            public readonly TaskCompletionSource<AbstractBluetoothDevice> Connected = new TaskCompletionSource<AbstractBluetoothDevice>();
+            public IObservable<bool> IsAvailable { get; } = new BehaviorSubject<bool>(true);
+            public IObservable<AdvertisingData> AdvertisingDataReady => Ready;
+            public IObservable<AdvertisingData> AdvertisingDataLost => Observable.Never<AdvertisingData>();
+            public void ConnectDevice(AbstractBluetoothDevice device) => Connected.TrySetResult(device);
+            public bool DisconnectDevice(AbstractBluetoothDevice device) => true;
+            public void Initialize() { }
+            public void StartDiscovery() { }
+            public void StopDiscovery() { }
+            public void OnOpenedDevicePage() { }
+            public void RegisterDevice(AbstractBluetoothDevice device) { }
+        }
+
+        [Fact]
+        public async Task DeviceLayerRunsInProcessWithTheRealControllerAndReportsTheNetworks()
+        {
+            using (var kernel = Kernel(null, new Device[0].AsQueryable()))
+            {
+                Assert.IsType<DeviceController>(kernel.Get<IDeviceController>());
+                Assert.Equal(new[] { typeof(ZeroCalibrationHandler), typeof(SpindownCalibrationHandler), typeof(InrideSpindownCalibrationHandler) },
+                    kernel.GetAll<IDeviceServiceStateHandler>().Select(h => h.GetType()));
+                kernel.Get<IDeviceStartupService>().Initialize();
+                var devices = kernel.Get<IDeviceService>();
+
+                Assert.True(await devices.AntAvailable.FirstAsync(available => available).Timeout(Wait));
+                Assert.False(await devices.BluetoothAvailable.FirstAsync());
+            }
+        }
+
+        [Fact]
+        public async Task SavedDeviceIsConnectedWhenDiscovered()
+        {
+            var saved = new Device { DeviceId = "hr1", MemberId = 7, NetworkType = NetworkType.Btle, Paired = true };
+            using (var kernel = Kernel(new Member { Id = 7 }, new[] { saved }.AsQueryable()))
+            {
+                var radio = new Radio();
+                kernel.Rebind<IBluetoothHardwareConnector>().ToConstant(radio);
+                kernel.Get<IDeviceStartupService>().Initialize();
+
+                var advertising = new AdvertisingData("hr1") { Name = "HR", ReachedPacketThreshold = true };
+                advertising.AddService(ServiceUuids.HeartRate);
+                radio.Ready.OnNext(advertising);
+
+                Assert.Equal("hr1", (await radio.Connected.Task.WaitAsync(Wait)).Id);
+            }
+        }
+    }
+}
