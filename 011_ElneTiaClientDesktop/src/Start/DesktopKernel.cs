@@ -106,6 +106,13 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindHost(IKernel kernel, DesktopCommandLineArgs options)
         {
+            kernel.Bind<IUrlService>().To<DesktopUrlService>();
+            kernel.Bind<IAppLauncher>().To<DesktopAppLauncher>();
+            // GetBehavior<ICloseableBehavior>(region) of the presentation engine takes it from here.
+            kernel.Bind<Func<string, ICloseableBehavior>>().ToMethod(ctx =>
+                region => new CloseableBehavior(ctx.Kernel.Get<IPresentationEngine>(), region));
+            kernel.Bind<IClientDeviceInfoTracker>().To<DesktopClientDeviceInfoTracker>();
+            kernel.Bind<IReportingService>().To<DesktopRaygunReportingService>();
         }
 
         /// <summary>
