@@ -104,5 +104,34 @@ namespace ElneTia.Tests
                 Assert.Equal("hr1", (await radio.Connected.Task.WaitAsync(Wait)).Id);
             }
         }
+
+        private class UpdateFolder : Dictionary<string, byte[]>, IHttpGetClient
+        {
+            public Task<byte[]> GetAsync(string url) => Task.FromResult(this[url]);
+            public Task<Stream> GetStreamAsync(string url) => Task.FromResult<Stream>(new MemoryStream(this[url]));
+            public Task<HttpContentResult<string>> GetStringAsync(string url) => Task.FromResult(TryGetValue(url, out var content)
+                ? new HttpContentResult<string> { Content = Encoding.UTF8.GetString(content), StatusCode = HttpStatusCode.OK }
+                : new HttpContentResult<string> { StatusCode = HttpStatusCode.NotFound });
+        }
+
+        [Fact]
+        public async Task UpdateIsAnInstallerThatMatchesTheFeed()
+        {
+            var installer = Encoding.UTF8.GetBytes("installer 2.0.0");
+            var matching = Convert.ToBase64String(SHA512.HashData(installer));
+            // Without an update folder there is no check.
+            foreach (var (folder, sha512, found) in new[] { ("", matching, false), ("http://updates.test", matching, true), ("http://updates.test", Convert.ToBase64String(new byte[64]), false) })
+            {
+                using var kernel = Kernel(null, null, "--updateFolderUrl=" + folder);
+                kernel.Rebind<IHttpGetClient>().ToConstant(new UpdateFolder
+                {
+                    ["http://updates.test/Electron.json"] = Encoding.UTF8.GetBytes("{\"InstallerFolderUrl\":\"http://updates.test/app\"}"),
+                    ["http://updates.test/app/latest.yml"] = Encoding.UTF8.GetBytes(
+                        $"version: 2.0.0\npath: setup.exe\nsha512: {sha512}\nfiles:\n  - url: setup.exe\n    sha512: {sha512}\n    size: {installer.Length}\n"),
+                    ["http://updates.test/app/setup.exe"] = installer,
+                });
+                Assert.Equal(found, await kernel.Get<IAppUpdateService>().CheckForUpdates());
+            }
+        }
     }
 }

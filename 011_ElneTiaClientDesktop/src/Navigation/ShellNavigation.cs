@@ -82,6 +82,8 @@ namespace ElneTia.Client.Desktop.Navigation
 
         public Task RecommendFtpValueAsync(ViewModels.ShellViewModel viewModel, FtpRecommendationModel model) => _ftpValueRecommendationPath.Invoke(viewModel, model);
 
+        public Task UpdateAvailableAsync(ViewModels.ShellViewModel viewModel) => _updateNotificationsPath.Invoke(viewModel, Unit.Default);
+
         public Task FtpIsInvalidAsync(ViewModels.ShellViewModel viewModel, FtpIsInvalidModel model) => _ftpIsInvalidPath.Invoke(viewModel, model);
     }
 }

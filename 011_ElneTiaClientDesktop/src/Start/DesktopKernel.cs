@@ -113,6 +113,10 @@ namespace ElneTia.Client.Desktop.Start
                 region => new CloseableBehavior(ctx.Kernel.Get<IPresentationEngine>(), region));
             kernel.Bind<IClientDeviceInfoTracker>().To<DesktopClientDeviceInfoTracker>();
             kernel.Bind<IReportingService>().To<DesktopRaygunReportingService>();
+            kernel.Bind<IElectronInstallerService>().To<ElectronInstallerService>();
+            kernel.Bind<IElectronMigrationService>().To<ElectronMigrationService>();
+            kernel.Bind<IAppUpdateService>().To<AppUpdateService>()
+                .WithConstructorArgument("updateFolderUrl", options.UpdateFolderUrl);
         }
 
         /// <summary>

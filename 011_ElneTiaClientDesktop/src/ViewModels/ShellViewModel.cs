@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -85,6 +86,12 @@ namespace ElneTia.Client.Desktop.ViewModels
             // The flag is set off the UI scheduler after an await; it raises property change from
             // whatever thread the continuation runs on.
             IsUpdateAvailable = await this.GetDependency<IAppUpdateService>().CheckForUpdates();
+            if (IsUpdateAvailable)
+            {
+                // The notice offers the restart that launches the installer; shown on the UI
+                // thread like the other notices.
+                RxApp.MainThreadScheduler.Schedule(() => Navigation.UpdateAvailableAsync(this));
+            }
         }
 
         private async Task SubscribeToInternetConnection()
