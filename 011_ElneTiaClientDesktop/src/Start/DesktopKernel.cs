@@ -24,6 +24,11 @@ using ElneTia.Client.Listeners;
 using ElneTia.Client.OneOffScripts;
 using ElneTia.Client.Player;
 using ElneTia.Client.Services;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client;
+using ElneTia.Devices.Ninject;
+using ElneTia.Embedded.Windows;
+using ElneTia.Embedded;
 using ElneTia.FilePersistor;
 using ElneTia.Interfaces;
 using ElneTia.NonPortable;
@@ -253,6 +258,21 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindDevices(IKernel kernel, DesktopCommandLineArgs options)
         {
+            // Bound here: the device layer's Bluetooth check reads the OS while it is set up.
+            kernel.Bind<ISystemInfoProvider>().To<DesktopSystemInfoProvider>();
+            kernel.Bind<DevicePersistence>().ToSelf();
+            kernel.Bind<IDevicePersistence>().ToMethod(ctx => ctx.Kernel.Get<DevicePersistence>());
+            kernel.Bind<IAntDeviceIdentityChangedListener>().ToMethod(ctx => ctx.Kernel.Get<DevicePersistence>());
+            kernel.Bind<IDeviceAutoconnector>().To<DeviceAutoconnector>();
+            kernel.Bind<ITrainerService>().To<TrainerService>();
+            kernel.Bind<ITrainerModeManager>().To<TrainerModeManager>();
+            kernel.Bind<IDeviceServiceStateHandler>().To<ZeroCalibrationHandler>();
+            kernel.Bind<IDeviceServiceStateHandler>().To<SpindownCalibrationHandler>();
+            kernel.Bind<IDeviceServiceStateHandler>().To<InrideSpindownCalibrationHandler>();
+            kernel.Bind<IDeviceStartupService>().To<DeviceStartupServiceDesktop>();
+            kernel.Bind<DeviceConnectedService>().ToSelf();
+            // The device service's device layer in normal mode, with the real DeviceController.
+            WebSocketKernel.SetupDevices(kernel, new CommandLineArgs(new string[0]), new ElneTiaDevicesModule());
         }
 
         /// <summary>
@@ -261,6 +281,14 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindHost(IKernel kernel, DesktopCommandLineArgs options)
         {
+            kernel.Bind<IUrlService>().To<DesktopUrlService>();
+            kernel.Bind<IAppLauncher>().To<DesktopAppLauncher>();
+            kernel.Bind<IClientDeviceInfoTracker>().To<DesktopClientDeviceInfoTracker>();
+            kernel.Bind<IReportingService>().To<DesktopRaygunReportingService>();
+            kernel.Bind<IElectronInstallerService>().To<ElectronInstallerService>();
+            kernel.Bind<IElectronMigrationService>().To<ElectronMigrationService>();
+            kernel.Bind<IAppUpdateService>().To<AppUpdateService>()
+                .WithConstructorArgument("updateFolderUrl", options.UpdateFolderUrl);
         }
 
         /// <summary>
@@ -270,11 +298,16 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         public static ShellViewModel Start(IKernel kernel)
         {
+            // Reporting first, so that failures of the rest can be reported.
+            kernel.Get<IReportingService>().Initialize();
             RxApp.MainThreadScheduler = kernel.Get<ISchedulerProvider>().MainThreadScheduler;
             RxApp.DefaultExceptionHandler = kernel.Get<RxAppDefaultExceptionHandler>();
             var accessor = kernel.Get<IAccessor>();
             AfterIoCRegistrations.DoAfterRegistrationsSetup(accessor);
             kernel.Get<ScriptRunner>().RunAll();
+            kernel.Get<IDeviceStartupService>().Initialize();
+            kernel.Get<DeviceConnectedService>().Initialize();
+            kernel.Get<IRideService>().Initialize();
 
             var presentation = kernel.Get<IPresentationEngine>();
             // The plans region opens on the training phases.
