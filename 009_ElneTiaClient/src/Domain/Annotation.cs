@@ -5,6 +5,7 @@ namespace ElneTia.Client.Domain
 	using SQLite;
 	using ElneTia.Interfaces;
 	using ElneTia.Interfaces.Attributes;
+	using PreserveAttribute = ElneTia.Interfaces.Attributes.PreserveAttribute;
 
 	[Preserve(AllMembers = true)]
 	public class Annotation : IEntity<string>, IUpdatable

@@ -4,6 +4,7 @@ namespace ElneTia.Client.Domain
 	using SQLite;
 	using ElneTia.Interfaces;
 	using ElneTia.Interfaces.Attributes;
+	using PreserveAttribute = ElneTia.Interfaces.Attributes.PreserveAttribute;
 
 	/// <summary>
 	/// Local table of ANT manufacturer names, keyed by their id.

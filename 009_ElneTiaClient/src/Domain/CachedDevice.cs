@@ -3,6 +3,7 @@ namespace ElneTia.Client.Domain
 	using SQLite;
 	using ElneTia.Interfaces;
 	using ElneTia.Interfaces.Attributes;
+	using PreserveAttribute = ElneTia.Interfaces.Attributes.PreserveAttribute;
 	using ElneTia.Shared.Services.Interfaces.Enums;
 
 	/// <summary>

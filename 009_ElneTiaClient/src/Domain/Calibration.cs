@@ -4,6 +4,7 @@ namespace ElneTia.Client.Domain
 	using SQLite;
 	using ElneTia.Interfaces;
 	using ElneTia.Interfaces.Attributes;
+	using PreserveAttribute = ElneTia.Interfaces.Attributes.PreserveAttribute;
 
 	/// <summary>
 	/// Power meters must be auto-zeroed given some condition (e.g. temperature, power) so we save the resulting offset in order to do subsequent calibrations

@@ -5,6 +5,7 @@ namespace ElneTia.Client.Domain
 	using ElneTia.Devices.Client.Interfaces.Enum;
 	using ElneTia.Interfaces;
 	using ElneTia.Interfaces.Attributes;
+	using PreserveAttribute = ElneTia.Interfaces.Attributes.PreserveAttribute;
 	using ElneTia.Shared.Services.Interfaces.Enums;
 
 	/// <summary>

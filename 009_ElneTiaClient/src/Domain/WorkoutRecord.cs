@@ -41,7 +41,7 @@ namespace ElneTia.Client.Domain
             }
         }
 
-        [Indexed(Name = "idx_WorkoutRecord_MemberId", Order = 0, Unique = true)]
+        [Indexed(Name = "idx_WorkoutRecord_MemberId", Order = 0)]
         public int MemberId { get; set; }
 
         public int? WorkoutId { get; set; }
