@@ -1,6 +1,19 @@
 using System;
+using System.IO;
+using System.Linq;
 using Ninject;
+using SQLite;
+using ElneTia.Client.Domain;
+using ElneTia.Client.Interfaces;
+using ElneTia.Client.Repositories;
+using ElneTia.Client.Services;
+using ElneTia.Extensions;
 using ElneTia.Interfaces;
+using ElneTia.Interfaces.Enum;
+using ElneTia.NonPortable;
+using ElneTia.Repository;
+using ElneTia.Shared.Services.Interfaces;
+using ElneTia.Shared.Services.Services;
 
 namespace ElneTia.Client.Desktop.Start
 {
@@ -47,6 +60,31 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindLocalData(IKernel kernel, DesktopCommandLineArgs options)
         {
+            var database = Path.Combine(options.DataDirectory, SpecialFolder.Database.ToContainer());
+            kernel.Bind<SQLiteConnection>().ToMethod(ctx =>
+            {
+                Directory.CreateDirectory(database);
+                return new SQLiteConnection(Path.Combine(database, "ElneTia.db"));
+            });
+            // Every entity's repository, keyed by the entity's IEntity<TKey>; the typed ones below win.
+            kernel.Bind(typeof(IRepository<>)).ToMethod(ctx =>
+            {
+                var entity = ctx.Request.Service.GetGenericArguments()[0];
+                var key = entity.GetInterfaces().Single(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEntity<>)).GetGenericArguments()[0];
+                return ctx.Kernel.Get(typeof(SQLiteRepository<,>).MakeGenericType(entity, key));
+            });
+            kernel.Bind<IRepository<Workout>, IWorkoutRepository>().To<WorkoutRepository>();
+            kernel.Bind<IRepository<Plan>, IPlanRepository>().To<PlanRepository>();
+            kernel.Bind<IRepository<PlanWorkout>, IPlanWorkoutRepository>().To<PlanWorkoutRepository>();
+            kernel.Bind<IRepository<PlannedActivity>, IPlannedActivityRepository>().To<PlannedActivityRepository>();
+            kernel.Bind<IRepository<CalendarRecurrence>, ICalendarRecurrenceRepository>().To<CalendarRecurrenceRepository>();
+            kernel.Bind<IRepository<Team>, ITeamRepository>().To<TeamRepository>();
+            kernel.Bind<IRepository<TeamWorkout>, ITeamWorkoutRepository>().To<TeamWorkoutRepository>();
+            kernel.Bind<IAccountStore>().To<AccountStore>().WithConstructorArgument("dataDirectory", options.DataDirectory);
+            kernel.Bind<ICryptographyService>().To<CryptographyService>().WithConstructorArgument("dataDirectory", options.DataDirectory);
+            kernel.Bind<IFilePathProvider>().To<FilePathProvider>();
+            kernel.Bind<IAssemblyLocator>().To<AssemblyLocator>();
+            kernel.Bind<IJsonConvert>().To<NewtonsoftJsonConvert>();
         }
 
         /// <summary>
