@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reactive.Linq;
 using Ninject;
 using Ninject.Activation;
@@ -18,23 +19,32 @@ using ElneTia.Client.Desktop.Navigation;
 using ElneTia.Client.Desktop.Repositories;
 using ElneTia.Client.Desktop.Services;
 using ElneTia.Client.Desktop.ViewModels;
+using ElneTia.Client.Domain;
+using ElneTia.Client.Domain.Factory;
+using ElneTia.Client.Desktop.EventHandlers;
 using ElneTia.Client.EventHandlers;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Listeners;
 using ElneTia.Client.OneOffScripts;
 using ElneTia.Client.Player;
+using ElneTia.Client.Repositories;
 using ElneTia.Client.Services;
-using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client;
+using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Ninject;
-using ElneTia.Embedded.Windows;
 using ElneTia.Embedded;
+using ElneTia.Embedded.Windows;
+using ElneTia.Extensions;
 using ElneTia.FilePersistor;
 using ElneTia.Interfaces;
+using ElneTia.Interfaces.Enum;
+using ElneTia.Interfaces.Repository.EventHandler;
 using ElneTia.NonPortable;
+using ElneTia.Repository;
 using ElneTia.Shared.Services.Interfaces;
 using ElneTia.Shared.Services.Services;
 using ElneTia.UnitOfWork;
+using SQLite;
 using IMessageBus = ElneTia.Client.Interfaces.IMessageBus;
 using MessageBus = ElneTia.Client.Services.MessageBus;
 
@@ -90,6 +100,16 @@ namespace ElneTia.Client.Desktop.Start
             kernel.Bind<IMasterAdapter>().To<MasterAdapter>();
             kernel.Bind<IMasterPersistor>().To<MasterFilePersistor>();
             kernel.Bind<ICommitEventHandler>().To<EntitiesPersistedEventHandler>();
+            kernel.Bind(typeof(IRepositoryEventHandler<>)).To(typeof(EntityPersistedEventHandler<>));
+            kernel.Bind<IRepositoryEventHandler<Workout>>().To<WorkoutDeletedEventHandler>();
+            kernel.Bind<IRepositoryEventHandler<WorkoutRecord>>().To<WorkoutRecordDeletedEventHandler>();
+            // Entities keyed by a string get a new comb GUID as their id.
+            kernel.Bind(typeof(IFactory<>)).ToMethod(ctx =>
+            {
+                var entity = ctx.Request.Service.GetGenericArguments()[0];
+                var factory = typeof(IEntity<string>).IsAssignableFrom(entity) ? typeof(CombGuidDomainFactory<>) : typeof(DomainFactory<>);
+                return Activator.CreateInstance(factory.MakeGenericType(entity));
+            });
             kernel.Bind<IOneOffScript>().To<RenameOutdoorRideImageFilesToNewFormat>();
             kernel.Bind<IActionTracker>().To<ActionTracker>();
             kernel.Bind<IFakeIntervalService>().To<FakeIntervalService>();
@@ -212,6 +232,31 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindLocalData(IKernel kernel, DesktopCommandLineArgs options)
         {
+            var database = Path.Combine(options.DataDirectory, SpecialFolder.Database.ToContainer());
+            kernel.Bind<SQLiteConnection>().ToMethod(ctx =>
+            {
+                Directory.CreateDirectory(database);
+                return new SQLiteConnection(Path.Combine(database, "ElneTia.db"));
+            });
+            // Every entity's repository, keyed by the entity's IEntity<TKey>; the typed ones below win.
+            kernel.Bind(typeof(IRepository<>)).ToMethod(ctx =>
+            {
+                var entity = ctx.Request.Service.GetGenericArguments()[0];
+                var key = entity.GetInterfaces().Single(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEntity<>)).GetGenericArguments()[0];
+                return ctx.Kernel.Get(typeof(SQLiteRepository<,>).MakeGenericType(entity, key));
+            });
+            kernel.Bind<IRepository<Workout>, IWorkoutRepository>().To<WorkoutRepository>();
+            kernel.Bind<IRepository<Plan>, IPlanRepository>().To<PlanRepository>();
+            kernel.Bind<IRepository<PlanWorkout>, IPlanWorkoutRepository>().To<PlanWorkoutRepository>();
+            kernel.Bind<IRepository<PlannedActivity>, IPlannedActivityRepository>().To<PlannedActivityRepository>();
+            kernel.Bind<IRepository<CalendarRecurrence>, ICalendarRecurrenceRepository>().To<CalendarRecurrenceRepository>();
+            kernel.Bind<IRepository<Team>, ITeamRepository>().To<TeamRepository>();
+            kernel.Bind<IRepository<TeamWorkout>, ITeamWorkoutRepository>().To<TeamWorkoutRepository>();
+            kernel.Bind<IAccountStore>().To<AccountStore>().WithConstructorArgument("dataDirectory", options.DataDirectory);
+            kernel.Bind<ICryptographyService>().To<CryptographyService>().WithConstructorArgument("dataDirectory", options.DataDirectory);
+            kernel.Bind<IFilePathProvider>().To<FilePathProvider>();
+            kernel.Bind<IAssemblyLocator>().To<AssemblyLocator>();
+            kernel.Bind<IJsonConvert>().To<NewtonsoftJsonConvert>();
         }
 
         /// <summary>
