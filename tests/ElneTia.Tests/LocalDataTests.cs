@@ -6,7 +6,6 @@ using System.Text;
 using ElneTia.Client;
 using ElneTia.Client.Desktop.Start;
 using ElneTia.Client.Domain;
-using ElneTia.Client.Domain.Factory;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Services;
 using ElneTia.Interfaces;
@@ -25,16 +24,8 @@ namespace ElneTia.Tests
     {
         private static string NewDataDirectory() => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
-        /// <summary>
-        /// The unit of work and the entity factories are the core's bindings; they are given here as well.
-        /// </summary>
-        private static IKernel Kernel(string dataDirectory)
-        {
-            var kernel = DesktopKernel.Create(new DesktopCommandLineArgs(new[] {"--dataDirectory=" + dataDirectory}));
-            kernel.Rebind<IUnitOfWork>().ToMethod(ctx => new UnitOfWork.UnitOfWork(new ChangeList(), ctx.Kernel.Get<IAccessor>(), new NullProfiler()));
-            kernel.Rebind(typeof(IFactory<>)).To(typeof(DomainFactory<>));
-            return kernel;
-        }
+        private static IKernel Kernel(string dataDirectory) =>
+            DesktopKernel.Create(new DesktopCommandLineArgs(new[] {"--dataDirectory=" + dataDirectory}));
 
         [Fact]
         public void UnitOfWorkCommitsCreatesSavesAndDeletesToTheDatabaseAndRollsBackToNothing()
