@@ -34,6 +34,7 @@ namespace ElneTia.Tests
     /// The desktop kernel's device layer and update job; what other areas bind (logging, data, the
     /// member) is replaced by fakes.
     /// </summary>
+    [Collection("Desktop")]
     public class DesktopDeviceTests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);

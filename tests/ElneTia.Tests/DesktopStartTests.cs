@@ -55,6 +55,42 @@ namespace ElneTia.Tests
             return DesktopKernel.Create(new DesktopCommandLineArgs(new[] {"--apiBaseUrl=http://127.0.0.1:9/", "--dataDirectory=" + directory}.Concat(args).ToArray()));
         }
 
+        /// <summary>
+        /// The screens that a navigation module's routes show.
+        /// </summary>
+        private static Type[] Targets(object module)
+        {
+            var paths = (IEnumerable)typeof(NavigationModule<>).MakeGenericType(module.GetType().BaseType.GetGenericArguments())
+                .GetField("_navigationPaths", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
+            return paths.Cast<object>()
+                .Select(path => path.GetType().GetProperty("TargetInvokable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(path))
+                .Where(target => target != null)
+                .Select(target => target.GetType().GetGenericArguments()[1]).ToArray();
+        }
+
+        [Fact]
+        public void StartShowsLoginAndEveryScreenThatARouteShowsResolves()
+        {
+            Assert.Equal(1, Program.Main(new string[0]));
+            using (var kernel = Kernel())
+            {
+                DesktopKernel.Start(kernel);
+                var presentation = kernel.Get<IPresentationEngine>();
+                Assert.IsType<LoginViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.ShellContent)));
+                Assert.False(presentation.IsPastLoginAndSync());
+
+                var modules = typeof(LoginNavigation).Assembly.GetTypes()
+                    .Where(t => t.Namespace == typeof(LoginNavigation).Namespace && t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && t.BaseType.IsGenericType)
+                    .Concat(new[] {typeof(WorkoutRecordNavigation<WorkoutRecordViewModel>), typeof(WorkoutsTabNavigation<AllWorkoutsViewModel>)});
+                var targets = modules.SelectMany(module => Targets(kernel.Get(module))).Distinct().ToArray();
+                Assert.Contains(typeof(SyncViewModel), targets);
+                foreach (var target in targets)
+                {
+                    Assert.IsAssignableFrom(target, kernel.Get(target));
+                }
+            }
+        }
+
         [Fact]
         public void AddReusesOrReplacesAndRemovedScreensAreDeactivated()
         {

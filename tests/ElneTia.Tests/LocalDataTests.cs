@@ -20,6 +20,7 @@ namespace ElneTia.Tests
     /// The desktop kernel's local data over a temp data directory per test: the SQLite repositories through
     /// UnitOfWork, the entity queries, the workout-file cipher and the saved account.
     /// </summary>
+    [Collection("Desktop")]
     public class LocalDataTests
     {
         private static string NewDataDirectory() => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());

@@ -9,9 +9,10 @@ namespace ElneTia.Client.Desktop.Start
 {
     /// <summary>
     /// Stands in for the WPF dispatcher of the window's thread: one event-loop thread is the UI
-    /// thread, and its scheduler is the main-thread scheduler.
+    /// thread, and its scheduler is the main-thread scheduler. The thread is a background one and
+    /// ends with the program.
     /// </summary>
-    public class DispatcherService : IDispatcherService, ISchedulerProvider, IDisposable
+    public class DispatcherService : IDispatcherService, ISchedulerProvider
     {
         private readonly EventLoopScheduler _scheduler;
         private Thread _thread;
@@ -59,7 +60,5 @@ namespace ElneTia.Client.Desktop.Start
         }
 
         public void BeginInvokeOnMainThread(Action action) => _scheduler.Schedule(action);
-
-        public void Dispose() => _scheduler.Dispose();
     }
 }
