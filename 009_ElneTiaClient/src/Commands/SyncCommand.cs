@@ -442,13 +442,11 @@ namespace ElneTia.Client.Commands
         }
 
         /// <summary>
-        /// Runs under the same static semaphore as the whole sync. The returned lock task is
-        /// neither awaited nor disposed as a lock here, so this does not wait on the outer
-        /// AsyncLock held by ExecuteInternalAsync.
+        /// Runs under the static semaphore that ExecuteInternalAsync holds for the whole sync;
+        /// asking for it again here would wait on itself.
         /// </summary>
         private async Task<TEntity[]> Save(TModel[] batch)
         {
-            using (AsyncLock())
             {
                 try
                 {
