@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using ElneTia.Extensions;
+using ElneTia.Interfaces;
 
 namespace ElneTia.Client.Services
 {
-    public class HtmlStripperService
+    public class HtmlStripperService : ITextService
     {
         /// <summary>
         /// Temporary tag name for elements whose markup is dropped but whose content is kept.
@@ -40,7 +41,7 @@ namespace ElneTia.Client.Services
             parentNode.ChildNodes.Where(x => x.Name == RemovableNode).ToList().ForEach(x => { RemoveChild(x.ParentNode, x, true); });
         }
 
-        public string Sanitize(string input)
+        public string StripHtml(string input)
         {
             // Null, empty and whitespace-only input all give null, not an empty string.
             if (string.IsNullOrWhiteSpace(input))
