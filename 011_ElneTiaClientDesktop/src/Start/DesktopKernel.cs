@@ -11,6 +11,7 @@ using Ninject.Planning.Bindings;
 using Ninject.Planning.Bindings.Resolvers;
 using ReactiveUI;
 using ElneTia.Adapter;
+using ElneTia.Client.Calendar;
 using ElneTia.Client.Commands;
 using ElneTia.Client.Desktop.Interfaces;
 using ElneTia.Client.Desktop.Models;
@@ -21,6 +22,7 @@ using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Client.EventHandlers;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.OneOffScripts;
+using ElneTia.Client.Queries;
 using ElneTia.Client.Services;
 using ElneTia.FilePersistor;
 using ElneTia.Interfaces;
@@ -222,6 +224,17 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindSync(IKernel kernel, DesktopCommandLineArgs options)
         {
+            kernel.Bind<ISynchronizationService>().To<SynchronizationService>();
+            kernel.Bind<IRideDownloadService>().To<RideDownloadService>();
+            kernel.Bind<ICalendarDataSource>().To<EagerCalendarDataSource>();
+            kernel.Bind<IVideoPublishers>().To<VideoPublishers>();
+            kernel.Bind<IGetWorkoutVariantsByIdQuery>().To<GetWorkoutVariantsByIdQuery>();
+            kernel.Bind<ITextService>().To<HtmlStripperService>();
+            kernel.Bind<IImageSizeService>().To<ImageSizeService>();
+            kernel.Bind<IChartImageService>().To<ChartImageService>();
+            kernel.Bind<IJsonConvert>().To<JsonConvertService>();
+            kernel.Bind<IActivityTypeIconProvider>().To<ActivityTypeIconProvider>();
+            kernel.Bind<IReleaseNotesService>().To<ReleaseNotesService>();
         }
 
         /// <summary>

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Ninject;
+using SkiaSharp;
+using ElneTia.Client.Desktop.ViewModels;
+using ElneTia.Client.Domain;
+using ElneTia.Client.Interfaces;
+using ElneTia.Client.Services;
+using ElneTia.Interfaces;
+using ElneTia.Interfaces.Repository;
+using ElneTia.Interfaces.Repository.EventHandler;
+using ElneTia.Shared.Services.Services;
+using ElneTiaApi;
+using Xunit;
+using static ElneTia.Tests.DeviceLayerTests;
+using CourseData = ElneTia.Shared.Services.Domain.CourseData;
+
+namespace ElneTia.Tests
+{
+    [Collection("Desktop")]
+    public class SyncTests
+    {
+        /// <summary>
+        /// Entities kept in a list by Id; saves and deletes take effect at once.
+        /// </summary>
+        public class Memory<T> : ICanSave<T>, ICanDelete<T>, ICanQueryByLinq<T> where T : IEntity, new()
+        {
+            public readonly List<T> Items = new List<T>();
+            private static object Key(T e) => typeof(T).GetProperty("Id").GetValue(e);
+            public IQueryable<T> Query() => Items.ToList().AsQueryable();
+            public void Save(T e) { Delete(e); Items.Add(e); }
+            public void Delete(T e) => Items.RemoveAll(x => Equals(Key(x), Key(e)));
+            public T Create(IDictionary<string, object> args) => new T();
+            public T Create(Action<T> init, IDictionary<string, object> args) { var e = new T(); init?.Invoke(e); return e; }
+            public void CommitCreate(T e) { }
+            public void RollbackCreate(T e) { }
+            public void CommitSave(T e) { }
+            public void RollbackSave(T e) { }
+            public void CommitDelete(T e) { }
+            public void RollbackDelete(T e) { }
+            public string DataSystemName => "memory";
+            public void SaveChanges() { }
+            public bool IsAsync => false;
+            public IEnumerable<IRepositoryEventHandler<T>> EventHandlers => new IRepositoryEventHandler<T>[0];
+            public IUnitOfWork UnitOfWork => null;
+        }
+
+        /// <summary>
+        /// The desktop kernel against the stand-in server, with entities kept in memory.
+        /// </summary>
+        [Fact]
+        public async Task SyncTakesTheServersListWhileEnabledAndRideNotesAndDeletesReachTheServer()
+        {
+            using (var server = new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample")))
+            using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
+            {
+                kernel.Rebind(typeof(IRepository<>)).To(typeof(Memory<>));
+                kernel.Rebind<IMemberService>().ToConstant(Fake.Of<IMemberService>(("CurrentMember", new Member {Id = 100, Username = "rider"})));
+                kernel.Rebind<INetworkConnectivityService>().ToConstant(Fake.Of<INetworkConnectivityService>(("IsConnected", true)));
+                kernel.Get<IHttpClient>().SetCredentials("rider", "ride-on-1");
+                var categories = (Memory<PlanCategory>)kernel.Get<IRepository<PlanCategory>>();
+                categories.Items.Add(new PlanCategory {Id = 12, Name = "Old", Updated = new DateTime(2020, 1, 1)});
+                categories.Items.Add(new PlanCategory {Id = 99, Name = "Gone", Updated = new DateTime(2020, 1, 1)});
+                var sync = kernel.Get<ISynchronizationService>();
+                var screen = kernel.Get<SyncViewModel>();
+
+                var token = sync.CancelAndDisableSync("riding", false);
+                await sync.Sync();
+                Assert.False(screen.IsComplete);
+                Assert.Equal(new[] {"Old", "Gone"}, categories.Items.Select(c => c.Name));
+
+                sync.ReturnDisableSyncToken(token);
+                await sync.Sync();
+                await DesktopStartTests.WaitFor(() => screen.IsComplete);
+                Assert.Equal(new[] {(12, "Base"), (30, "Sample Base")}, categories.Items.Select(c => (c.Id, c.Name)).OrderBy(c => c.Id));
+                Assert.Equal(SynchronizingState.None, sync.State);
+
+                var ride = new WorkoutRecord {Id = "e41f0a7c-6d2b-4b8e-a3c5-7d1e9f2b4c03", Notes = "Windy."};
+                await sync.SyncNotes(ride);
+                var records = kernel.Get<ElneTia.Client.Api.ApiClientContext>().WorkoutRecords;
+                Assert.Equal("Windy.", (await records.GetAsync(Guid.Parse(ride.Id), default)).Notes);
+
+                ride.IsDeleted = true;
+                var delete = kernel.Get<ElneTia.Client.Commands.WorkoutRecordIndividualSyncCommand>();
+                delete.Entity = ride;
+                await sync.Execute(delete);
+                Assert.Null(await records.GetAsync(Guid.Parse(ride.Id), default));
+            }
+        }
+
+        [Fact]
+        public void StripHtmlKeepsParagraphsAndLineBreaksAsNewLines()
+        {
+            var text = new HtmlStripperService();
+
+            Assert.Equal("One\n\nTwo & three", text.StripHtml("<p class=\"x\">One</p><p>Two &amp; <b>three</b></p>"));
+            Assert.Equal("a\nb c", text.StripHtml("a<br/>b <i>c</i>"));
+            Assert.Null(text.StripHtml("  "));
+        }
+
+        [Fact]
+        public void ChartPngIsDrawnAtItsScaleWithTheCourseInPercentOfFtp()
+        {
+            var size = new ImageSize(40, 30, 2);
+            var course = new ICourseData[] {new CourseData {Seconds = 0, FtpPercent = 100}, new CourseData {Seconds = 60, FtpPercent = 100}};
+
+            var png = new ChartImageService().GeneratePngs(60, new[] {size}, course)[size];
+
+            Assert.Equal(Tuple.Create(80, 60), new ImageSizeService(Fake.Of<IFileStore>(("ReadArray", png))).GetDimensions(null));
+            // The axis tops out at twice the FTP, so a course at 100 % fills the lower half.
+            using (var bitmap = SKBitmap.Decode(png))
+            {
+                Assert.Equal(new SKColor(39, 169, 224), bitmap.GetPixel(40, 45));
+                Assert.NotEqual(new SKColor(39, 169, 224), bitmap.GetPixel(40, 15));
+            }
+            Assert.Contains("<svg", System.Text.Encoding.UTF8.GetString(new ChartImageService().GenerateSvgs(60, new[] {size}, course)[size]));
+            Assert.Throws<ArgumentException>(() => new ImageSizeService(Fake.Of<IFileStore>(("ReadArray", new byte[] {1, 2, 3}))).GetDimensions(null));
+        }
+    }
+}
