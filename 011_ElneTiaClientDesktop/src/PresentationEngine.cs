@@ -74,7 +74,11 @@ namespace ElneTia.Client.Desktop
             {
                 // Created outside the lock: a constructor may wait on other threads that read the regions.
                 viewModel = (BaseViewModel)_accessor.Get(type);
-                viewModel.SetModel(getModel?.Invoke());
+                // Without a model function the view model keeps the model it made itself.
+                if (getModel != null)
+                {
+                    viewModel.SetModel(getModel());
+                }
                 _navigationEngine.Register(viewModel);
             }
             else if (!reuseInfo.ReuseModel && getModel != null)

@@ -11,8 +11,11 @@ using ElneTia.Client.Desktop;
 using ElneTia.Client.Desktop.Navigation;
 using ElneTia.Client.Desktop.Start;
 using ElneTia.Client.Desktop.ViewModels;
+using ElneTia.Client.Interfaces;
+using ElneTia.Client.WellKnown;
 using ElneTia.Interfaces;
 using ElneTia.NonPortable.Extensions;
+using ElneTiaApi;
 using Xunit;
 
 namespace ElneTia.Tests
@@ -44,16 +47,23 @@ namespace ElneTia.Tests
             }
         }
 
-        /// <summary>
-        /// A desktop kernel over a new data directory, as the program builds it.
-        /// </summary>
-        public static IKernel Kernel(params string[] args)
+        public static string NewDirectory()
         {
             var directory = Path.Combine(Path.GetTempPath(), "elnetia-desktop-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(directory);
+            return directory;
+        }
+
+        /// <summary>
+        /// A desktop kernel over the data directory, as the program builds it.
+        /// </summary>
+        public static IKernel KernelIn(string directory, params string[] args)
+        {
             FileHelpers.SetRoot(directory);
             return DesktopKernel.Create(new DesktopCommandLineArgs(new[] {"--apiBaseUrl=http://127.0.0.1:9/", "--dataDirectory=" + directory}.Concat(args).ToArray()));
         }
+
+        public static IKernel Kernel(params string[] args) => KernelIn(NewDirectory(), args);
 
         /// <summary>
         /// The screens that a navigation module's routes show.
@@ -63,30 +73,70 @@ namespace ElneTia.Tests
             var paths = (IEnumerable)typeof(NavigationModule<>).MakeGenericType(module.GetType().BaseType.GetGenericArguments())
                 .GetField("_navigationPaths", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
             return paths.Cast<object>()
-                .Select(path => path.GetType().GetProperty("TargetInvokable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(path))
+                .Select(path => (path.GetType().GetProperty("TargetInvokable", BindingFlags.NonPublic | BindingFlags.Instance)
+                                 ?? path.GetType().BaseType.GetProperty("TargetInvokable", BindingFlags.NonPublic | BindingFlags.Instance)).GetValue(path))
                 .Where(target => target != null)
                 .Select(target => target.GetType().GetGenericArguments()[1]).ToArray();
         }
 
+        /// <summary>
+        /// Signs the sample member in on the login screen shown and goes on through sync to the calendar.
+        /// </summary>
+        public static async Task SignIn(IPresentationEngine presentation)
+        {
+            var login = (LoginViewModel)presentation.ItemsInRegion(RegionNames.ShellContent).Single();
+            login.Username = "rider";
+            login.Password = "ride-on-1";
+            await login.Login.Execute(null);
+            var sync = Assert.IsType<SyncViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.ShellContent)));
+            await WaitFor(() => sync.IsComplete, 120);
+            await sync.Dismiss.Execute(null);
+        }
+
         [Fact]
-        public void StartShowsLoginAndEveryScreenThatARouteShowsResolves()
+        public async Task LoginLeadsThroughSyncToTheCalendarSurvivesARestartAndLogOutShowsLoginAgain()
         {
             Assert.Equal(1, Program.Main(new string[0]));
-            using (var kernel = Kernel())
+            var directory = NewDirectory();
+            using (var server = new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample")))
             {
-                DesktopKernel.Start(kernel);
-                var presentation = kernel.Get<IPresentationEngine>();
-                Assert.IsType<LoginViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.ShellContent)));
-                Assert.False(presentation.IsPastLoginAndSync());
-
-                var modules = typeof(LoginNavigation).Assembly.GetTypes()
-                    .Where(t => t.Namespace == typeof(LoginNavigation).Namespace && t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && t.BaseType.IsGenericType)
-                    .Concat(new[] {typeof(WorkoutRecordNavigation<WorkoutRecordViewModel>), typeof(WorkoutsTabNavigation<AllWorkoutsViewModel>)});
-                var targets = modules.SelectMany(module => Targets(kernel.Get(module))).Distinct().ToArray();
-                Assert.Contains(typeof(SyncViewModel), targets);
-                foreach (var target in targets)
+                var apiBaseUrl = "--apiBaseUrl=" + server.Start();
+                using (var kernel = KernelIn(directory, apiBaseUrl))
                 {
-                    Assert.IsAssignableFrom(target, kernel.Get(target));
+                    DesktopKernel.Start(kernel);
+                    var presentation = kernel.Get<IPresentationEngine>();
+                    var login = Assert.IsType<LoginViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.ShellContent)));
+                    Assert.False(presentation.IsPastLoginAndSync());
+                    login.Username = "rider";
+                    login.Password = "wrong";
+                    await login.Login.Execute(null);
+                    Assert.True(login.ShowInvalidUsernamePassword);
+
+                    await SignIn(presentation);
+                    Assert.IsType<WindowsCalendarViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.Main)));
+                    Assert.IsType<NavigationViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.ShellContent)));
+                    Assert.True(presentation.IsPastLoginAndSync());
+
+                    // Every screen that a route shows resolves, now that a member is signed in.
+                    var modules = typeof(LoginNavigation).Assembly.GetTypes()
+                        .Where(t => t.Namespace == typeof(LoginNavigation).Namespace && t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && t.BaseType.IsGenericType)
+                        .Concat(new[] {typeof(WorkoutRecordNavigation<WorkoutRecordViewModel>), typeof(WorkoutsTabNavigation<AllWorkoutsViewModel>)});
+                    foreach (var target in modules.SelectMany(module => Targets(kernel.Get(module))).Distinct())
+                    {
+                        Assert.IsAssignableFrom(target, kernel.Get(target));
+                    }
+                }
+
+                // The saved account and the member row bring the member back through sync.
+                using (var kernel = KernelIn(directory, apiBaseUrl))
+                {
+                    DesktopKernel.Start(kernel);
+                    var presentation = kernel.Get<IPresentationEngine>();
+                    Assert.IsType<SyncViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.ShellContent)));
+
+                    await kernel.Get<ProfileViewModel>().LogOut.Execute();
+                    await WaitFor(() => presentation.ItemsInRegion(RegionNames.ShellContent).SingleOrDefault() is LoginViewModel);
+                    Assert.Empty(kernel.Get<IAccountStore>().FindAccounts(Strings.AccountStoreServiceId));
                 }
             }
         }

@@ -12,6 +12,7 @@ using Ninject.Planning.Bindings;
 using Ninject.Planning.Bindings.Resolvers;
 using ReactiveUI;
 using ElneTia.Adapter;
+using ElneTia.Client.Calendar;
 using ElneTia.Client.Commands;
 using ElneTia.Client.Desktop.Interfaces;
 using ElneTia.Client.Desktop.Models;
@@ -27,6 +28,7 @@ using ElneTia.Client.Interfaces;
 using ElneTia.Client.Listeners;
 using ElneTia.Client.OneOffScripts;
 using ElneTia.Client.Player;
+using ElneTia.Client.Queries;
 using ElneTia.Client.Repositories;
 using ElneTia.Client.Services;
 using ElneTia.Devices.Client;
@@ -158,7 +160,7 @@ namespace ElneTia.Client.Desktop.Start
             }
 
             // The shell is the one window; other view models are made anew each time.
-            kernel.Bind<ShellViewModel>().ToSelf();
+            Share(kernel, typeof(ShellViewModel), typeof(ShellViewModel).GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IPresentModel<>)).ToArray());
             kernel.Bind<CalendarViewModel>().To<WindowsCalendarViewModel>().InTransientScope();
             kernel.Bind<Func<WorkoutRecordIndividualSyncCommand>>().ToMethod(ctx => () => ctx.Kernel.Get<WorkoutRecordIndividualSyncCommand>());
             kernel.Bind<Func<WorkoutRecordGetLatestCommand>>().ToMethod(ctx => () => ctx.Kernel.Get<WorkoutRecordGetLatestCommand>());
@@ -274,6 +276,16 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindSync(IKernel kernel, DesktopCommandLineArgs options)
         {
+            kernel.Bind<ISynchronizationService>().To<SynchronizationService>();
+            kernel.Bind<IRideDownloadService>().To<RideDownloadService>();
+            kernel.Bind<ICalendarDataSource>().To<EagerCalendarDataSource>();
+            kernel.Bind<IVideoPublishers>().To<VideoPublishers>();
+            kernel.Bind<IGetWorkoutVariantsByIdQuery>().To<GetWorkoutVariantsByIdQuery>();
+            kernel.Bind<ITextService>().To<HtmlStripperService>();
+            kernel.Bind<IImageSizeService>().To<ImageSizeService>();
+            kernel.Bind<IChartImageService>().To<ChartImageService>();
+            kernel.Bind<IActivityTypeIconProvider>().To<ActivityTypeIconProvider>();
+            kernel.Bind<IReleaseNotesService>().To<ReleaseNotesService>();
         }
 
         /// <summary>
@@ -369,6 +381,9 @@ namespace ElneTia.Client.Desktop.Start
             {
                 presentation.Add<SyncViewModel>(RegionNames.ShellContent, getModel: () => kernel.Get<MemberModelCache>(), removeSiblings: true);
             }
+            // Syncs once a member is signed in and loads the model caches after each sync; after the
+            // first screen, which listens for the end of the sync.
+            kernel.Get<MemberDataLoader>().Start();
             return shell;
         }
     }
