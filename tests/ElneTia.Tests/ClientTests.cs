@@ -116,5 +116,12 @@ namespace ElneTia.Tests
 
             Assert.Equal(new[] { "Ant", "Btle", "Bluegiga" }, lifecycle.Paired);
         }
+
+        [Fact]
+        public void AndJoinsTwoSeparatelyWrittenPredicates()
+        {
+            System.Linq.Expressions.Expression<Func<int, bool>> even = x => x % 2 == 0;
+            Assert.Equal(new[] { 4 }, new[] { 1, 2, 3, 4 }.Where(ElneTia.Client.Extensions.ExpressionExtensions.And(even, x => x > 2).Compile()));
+        }
     }
 }

@@ -16,9 +16,8 @@ namespace ElneTia.Client.Extensions
             if (left.IsConstant(true)) return right;
             if (right.IsConstant(true)) return left;
 
-            // Reuses left's parameters, so right's body must refer to the same parameter object or
-            // the lambda won't bind.
-            var result = Expression.Lambda<Func<T, bool>>(Expression.AndAlso(left.Body, right.Body), left.Parameters);
+            // Right is invoked with left's parameter: its own parameter object is another one.
+            var result = Expression.Lambda<Func<T, bool>>(Expression.AndAlso(left.Body, Expression.Invoke(right, left.Parameters)), left.Parameters);
 
             return result;
         }
