@@ -95,6 +95,8 @@ namespace ElneTia.Client.Desktop.Start
             kernel.Bind<ISchedulerProvider>().ToMethod(ctx => ctx.Kernel.Get<DispatcherService>());
             kernel.Bind<IMessageBus>().To<MessageBus>();
             kernel.Bind<IFileStore>().To<FileStore>();
+            // The logger writes nothing before it has a file.
+            kernel.Bind<FileLogger>().ToSelf().OnActivation((ctx, logger) => logger.Initialize(ctx.Kernel.Get<ISystemInfoProvider>()));
             Share(kernel, typeof(FileLogger), typeof(IFileLogger), typeof(ILogFileManager));
             kernel.Bind<IProfiler>().To<NullProfiler>();
             kernel.Bind<IChangeList>().To<ChangeList>().InTransientScope();
