@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using System.Reactive.Linq;
+using Ninject;
 using ElneTia.NonPortable.Extensions;
 
 namespace ElneTia.Client.Desktop.Start
@@ -23,6 +26,14 @@ namespace ElneTia.Client.Desktop.Start
             using (var kernel = DesktopKernel.Create(options))
             {
                 DesktopKernel.Start(kernel);
+                // Stands in for the window: each change of what the regions show is printed.
+                var presentation = kernel.Get<IPresentationEngine>();
+                presentation.RegionsChanged
+                    .Select(_ => string.Join("; ", typeof(RegionNames).GetFields().Select(f => (string)f.GetValue(null))
+                        .Where(region => presentation.ItemsInRegion(region).Any())
+                        .Select(region => region + ": " + string.Join(", ", presentation.ItemsInRegion(region).Select(item => item.GetType().Name)))))
+                    .DistinctUntilChanged()
+                    .Subscribe(Console.WriteLine);
                 Console.WriteLine("Press Enter to shutdown...");
                 Console.ReadLine();
             }
