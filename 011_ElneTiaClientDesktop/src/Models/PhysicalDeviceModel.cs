@@ -12,6 +12,7 @@ using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Devices.Platform.CompuTrainer;
 using ElneTia.Extensions;
 using ElneTia.Interfaces;
+using ElneTia.Shared.Services.Interfaces.Enums;
 
 namespace ElneTia.Client.Desktop.Models
 {
@@ -45,7 +46,19 @@ namespace ElneTia.Client.Desktop.Models
             _devicePersistence = devicePersistence;
 
             Name = device.DeviceInformation?.Name ?? device.Name;
-            SensorType = device.DeviceInformation?.SensorType ?? default;
+            // The screens name a sensor by its category (DeviceViewModel's table), not by the
+            // device class's own sensor type.
+            SensorType = device.DeviceInformation?.DeviceCategory switch
+            {
+                DeviceCategory.Cadence => SensorType.CadenceSensor,
+                DeviceCategory.HeartRate => SensorType.HeartRateSensor,
+                DeviceCategory.Power => SensorType.PowerMeter,
+                DeviceCategory.Speed => SensorType.SpeedMeter,
+                DeviceCategory.Trainer => SensorType.ElectronicTrainer,
+                DeviceCategory.VirtualPower => SensorType.VirtualPower,
+                DeviceCategory.SpeedCadence => SensorType.SpeedCadenceMeter,
+                _ => SensorType.Unknown,
+            };
             NetworkType = device.Network;
             State = device.State;
             ProvidesPowerData = device is IPowerDevice;

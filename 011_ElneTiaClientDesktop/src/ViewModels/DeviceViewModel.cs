@@ -457,15 +457,15 @@ namespace ElneTia.Client.Desktop.ViewModels
 
         private void OnSpindownCalibratableChanged((bool, DeviceState) observedChange)
         {
-            // Spindown is offered only while the device is Enabled and reports support for it.
-            IsSpindownCalibratable = observedChange.Item2 == DeviceState.Enabled && observedChange.Item1;
+            // Spindown is offered only while the device is Connected and reports support for it.
+            IsSpindownCalibratable = observedChange.Item2 == DeviceState.Connected && observedChange.Item1;
         }
 
         private void OnZeroCalibratableChanged((bool, DeviceState) observedChange)
         {
-            // Zero-offset calibration follows the same rule: the device must be Enabled and
+            // Zero-offset calibration follows the same rule: the device must be Connected and
             // support it.
-            IsZeroOffsetCalibratable = observedChange.Item2 == DeviceState.Enabled && observedChange.Item1;
+            IsZeroOffsetCalibratable = observedChange.Item2 == DeviceState.Connected && observedChange.Item1;
         }
 
         public ReactiveCommand<Unit, IDevice> Forget { get; }
