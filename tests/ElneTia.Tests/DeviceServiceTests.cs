@@ -191,12 +191,15 @@ namespace ElneTia.Tests
             var kernel = BuildKernel("--disableBluetooth", "--disableAntDongleDetection");
             kernel.Bind<ElneTia.Devices.Commands.Interfaces.IConsoleViewUpdater>().To<ConsoleViewUpdater>().InSingletonScope();
             kernel.Load<CommandsModule>();
-            Devices.Commands.Program.Run(kernel, new StringReader("version true\nscan -Action=on\nscan -Action=off\nnosuch\nversion true extra\nconnect -DeviceId=none\n"));
+            Devices.Commands.Program.Run(kernel, new StringReader("version true\nscan -Action=on\nscan -Action=off\nnosuch\nversion true extra\nconnect -DeviceId=none\nwatchDevices -Power -Throttle=1\nwatchDevices -Nope\n"));
             var output = console.ToString();
             Assert.Contains("Unknown command 'nosuch'", output);
             Assert.Contains("[Error] version: Sequence contains more than one element", output);
             Assert.Contains("Stopping device service scan", output);
             Assert.Contains("Device with Id: 'none' not found", output);
+            var watched = kernel.Get<AllDevicesWatchArgs>();
+            Assert.True(watched.Power && !watched.Speed && watched.Throttle == 1);
+            Assert.Contains("[Error] watchDevices: Command '-Nope' had unexpected args: -Nope", output);
         }
     }
 }
