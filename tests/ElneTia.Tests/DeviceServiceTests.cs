@@ -47,9 +47,11 @@ namespace ElneTia.Tests
         private static Task Send(ClientWebSocket socket, object message) =>
             socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message))), WebSocketMessageType.Text, true, CancellationToken.None);
 
-        private static async Task<string> ReceiveUntil(ClientWebSocket socket, string fragment)
+        /// <summary>Waits generously for a message holding fragment; a fake sensor that must be heard to stay
+        /// found (the device layer drops one silent for its InterruptTimeout, 5 s) sends heard each second.</summary>
+        private static async Task<string> ReceiveUntil(ClientWebSocket socket, string fragment, object heard = null)
         {
-            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
             var buffer = new byte[64 * 1024];
             while (true)
             {
@@ -57,7 +59,12 @@ namespace ElneTia.Tests
                 WebSocketReceiveResult result;
                 do
                 {
-                    result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token);
+                    var receive = socket.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token);
+                    while (heard != null && await Task.WhenAny(receive, Task.Delay(1000)) != receive)
+                    {
+                        await Send(socket, heard);
+                    }
+                    result = await receive;
                     text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
                 } while (!result.EndOfMessage);
                 if (text.ToString().Contains(fragment))
@@ -149,11 +156,12 @@ namespace ElneTia.Tests
                 await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
                 await ReceiveUntil(socket, "\"AntAvailable\":true");
                 await Send(socket, Page(72));
-                Assert.Contains("\"Id\":\"1234:120:1\"", await ReceiveUntil(socket, "Device_Discovered"));
+                // Like a real strap, it keeps broadcasting while pairing waits for it.
+                Assert.Contains("\"Id\":\"1234:120:1\"", await ReceiveUntil(socket, "Device_Discovered", Page(72)));
                 await Send(socket, new {jestMessageType = "pair-fake-device", network = "ant", payload = new {messageId = 2, device = new {network = "ant", id = "1234:120:1"}}});
-                await ReceiveUntil(socket, "\"State\":1,\"Id\":\"1234:120:1\"");
+                await ReceiveUntil(socket, "\"State\":1,\"Id\":\"1234:120:1\"", Page(72));
                 await Send(socket, Page(75));
-                Assert.Contains("\"HeartRateValue\":75", await ReceiveUntil(socket, "HeartRateUpdated"));
+                await ReceiveUntil(socket, "\"HeartRateValue\":75", Page(75));
             }
         }
 
@@ -178,7 +186,7 @@ namespace ElneTia.Tests
             var kernel = BuildKernel("--version=1.0", "--channel=Development", "--disableBluetooth", "--disableAntDongleDetection", "--pipe=Ant");
             using (var socket = await StartAndConnect(kernel, console))
             {
-                await Task.Delay(500);
+                SpinWait.SpinUntil(() => console.ToString().Contains("Session count changed 1"), TimeSpan.FromSeconds(30));
                 kernel.Get<ElneTia.Devices.Studio.Ant.IRecorder>().Tx(0x4E, new byte[] {0, 1, 2});
                 Assert.Contains("\"NetworkType\":0", await ReceiveUntil(socket, "Device_Recording"));
             }

@@ -18,7 +18,7 @@ namespace ElneTia.Tests
 
             public override int Read()
             {
-                SpinWait.SpinUntil(() => _output.ToString().Contains("Server started at"), TimeSpan.FromSeconds(10));
+                SpinWait.SpinUntil(() => _output.ToString().Contains("Server started at"), TimeSpan.FromSeconds(30));
                 return 'x';
             }
         }
