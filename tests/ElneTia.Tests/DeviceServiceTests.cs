@@ -108,7 +108,9 @@ namespace ElneTia.Tests
             {
                 await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
                 await Send(socket, new {jestMessageType = "pair-fake-device", network = "ble", payload = new {messageId = 1, device = new {network = "ble", advertisingData = new {id = "pm1", rssi = -50, name = "Fake PM", services = new[] {service}}}}});
-                Assert.Contains("\"Id\":\"pm1\"", await ReceiveUntil(socket, "Device_Discovered"));
+                var discovered = await ReceiveUntil(socket, "Device_Discovered");
+                Assert.Contains("\"Id\":\"pm1\"", discovered);
+                Assert.Contains("\"OptionalCadenceOnly\":true", discovered);
                 await Send(socket, new {commandType = "DeviceService.ConnectDevice", DeviceId = "pm1"});
                 await Send(socket, new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 2, deviceId = "pm1", serviceUUID = service, uuid = "00002a63-0000-1000-8000-00805f9b34fb", value = new[] {0, 0, 200, 0}}});
                 Assert.Contains("\"PowerValue\":200", await ReceiveUntil(socket, "DevicePowerChanged"));
@@ -139,8 +141,38 @@ namespace ElneTia.Tests
                 Assert.Contains("\"value\":[102,244,1]", await ReceiveUntil(socket, "[102,"));
                 await Send(socket, new {commandType = "DeviceService.Calibrate", DeviceId = "k1"});
                 await ReceiveUntil(socket, "\"value\":[73]");
+                // An all-zero spindown result from the trainer is a failure.
+                await Send(socket, new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 2, deviceId = "k1", serviceUUID = "00001818-0000-1000-8000-00805f9b34fb", uuid = "a026e005-0a7d-4ab3-97fa-f1500f9feb8b", value = new[] {2, 90, 0, 0, 0, 0, 0, 0}}});
+                Assert.Contains("SpindownCalibrationFailure", await ReceiveUntil(socket, "CalibrationController.Spindown"));
                 await Send(socket, new {commandType = "DeviceService.CancelCalibration", DeviceId = "k1"});
                 await ReceiveUntil(socket, "SpindownCalibrationFailure");
+            }
+        }
+
+        [Fact]
+        public async Task TestModeTacxOverBluetoothTakesRiderWeightAndCalibrates()
+        {
+            // FE-C over the Tacx characteristics: each write waits for a page the trainer notifies (general data, channel 5),
+            // and is acknowledged when it is resent after four more.
+            var page = new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 2, deviceId = "t1", serviceUUID = "6e40fec1-b5a3-f393-e0a9-e50e24dcca9e", uuid = "6e40fec2-b5a3-f393-e0a9-e50e24dcca9e", value = new[] {164, 9, 78, 5, 16, 25, 0, 0, 0, 0, 255, 36, 0}}};
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--version=jest-devices-test", "--channel=Development");
+            using (var socket = await StartAndConnect(kernel, console))
+            {
+                await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
+                await Send(socket, new {jestMessageType = "pair-fake-device", network = "ble", payload = new {messageId = 1, device = new {network = "ble", advertisingData = new {id = "t1", rssi = -50, name = "Tacx Flux 1", services = new[] {"6e40fec1-b5a3-f393-e0a9-e50e24dcca9e"}}}}});
+                await ReceiveUntil(socket, "Device_Discovered");
+                await Send(socket, new {commandType = "DeviceService.ConnectDevice", DeviceId = "t1"});
+                await ReceiveUntil(socket, "\"State\":1,\"Id\":\"t1\"");
+                await Send(socket, new {commandType = "DeviceService.SetRiderWeight", DeviceId = "t1", WeightKg = 81.2});
+                await Send(socket, new {commandType = "DeviceService.Calibrate", DeviceId = "t1"});
+                foreach (var _ in new int[10])
+                {
+                    await Send(socket, page);
+                }
+                // Frames: sync, length, 0x4F, channel, page 0x37 with 8120 (81.2 kg in hundredths), then page 0x01.
+                await ReceiveUntil(socket, "\"value\":[164,9,79,5,55,184,31,", page);
+                await ReceiveUntil(socket, "\"value\":[164,3,79,5,1,", page);
             }
         }
 

@@ -21,7 +21,7 @@ namespace ElneTia.Devices.Platform.ANT.Messages
             return new ANTMessage()
             {
                 Id = (byte) ANTMessageID.BROADCAST_DATA_0x4F,
-                Size = 4,
+                Size = 9,
                 Data = new byte[]
                 {
                     Channel, 

@@ -17,7 +17,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
    /// Power meter exposed over the cycling power profile: forwards power, cadence and speed from
    /// the measurement characteristic and runs zero-offset calibration through the control point.
    /// </summary>
-   public class CyclingPower : AbstractCyclingPower, IZeroCalibratable
+   public class CyclingPower : AbstractCyclingPower, IZeroCalibratable, IOptionalCadenceOnlyDevice
    {
       #region Properties
 

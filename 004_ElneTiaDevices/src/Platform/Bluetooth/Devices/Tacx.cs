@@ -21,7 +21,7 @@ using ElneTia.Shared.Services.Interfaces.Enums;
 
 namespace ElneTia.Devices.Platform.Bluetooth.Devices
 {
-    public class Tacx : AbstractBluetoothDevice, IUpdatableCadenceDevice, ITrainerDevice, IRequiresRiderWeight
+    public class Tacx : AbstractBluetoothDevice, IUpdatableCadenceDevice, IFecCalibratable, ITrainerDevice, IRequiresRiderWeight
     {
         private readonly FecDevice _fecDevice;
         private IDisposable _speedCadenceBehavior;

@@ -15,8 +15,8 @@ namespace ElneTia.Devices.Platform.ANT.Pages.CalibrationPages
 			Offset = (dataPayload[6]) | (dataPayload[7] << 8);
 			Updated = DateTime.Now;
 
-			// An all-zero result is treated as failure.
-			if (Time == 0 && Temperature == 0 && Offset == 0)
+			// An all-zero result, whose temperature converts to -300, is treated as failure.
+			if (Time == 0 && Temperature == -300f && Offset == 0)
 				Status = CalibrationStatus.Failure;
 		}
 
