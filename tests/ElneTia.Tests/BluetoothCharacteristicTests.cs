@@ -132,8 +132,8 @@ namespace ElneTia.Tests
             Feed(controlPoint, 0x02, 0x49);
             // 1850 ms, (25 + 300) * 100, offset 16
             Feed(controlPoint, 0x02, 0x5A, 0x3A, 0x07, 0xF4, 0x7E, 0x10, 0x00);
-            // time 0, temperature 0 (raw 30000), offset 0: a failed spindown
-            Feed(controlPoint, 0x02, 0x5A, 0x00, 0x00, 0x30, 0x75, 0x00, 0x00);
+            // all zero (temperature converts to -300): a failed spindown
+            Feed(controlPoint, 0x02, 0x5A, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00);
 
             Assert.Equal(new[] { true, false, false }, ready);
             Assert.Equal(1.85f, results[0].Time, 3);

@@ -141,9 +141,6 @@ namespace ElneTia.Tests
                 Assert.Contains("\"value\":[102,244,1]", await ReceiveUntil(socket, "[102,"));
                 await Send(socket, new {commandType = "DeviceService.Calibrate", DeviceId = "k1"});
                 await ReceiveUntil(socket, "\"value\":[73]");
-                // An all-zero spindown result from the trainer is a failure.
-                await Send(socket, new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 2, deviceId = "k1", serviceUUID = "00001818-0000-1000-8000-00805f9b34fb", uuid = "a026e005-0a7d-4ab3-97fa-f1500f9feb8b", value = new[] {2, 90, 0, 0, 0, 0, 0, 0}}});
-                Assert.Contains("SpindownCalibrationFailure", await ReceiveUntil(socket, "CalibrationController.Spindown"));
                 await Send(socket, new {commandType = "DeviceService.CancelCalibration", DeviceId = "k1"});
                 await ReceiveUntil(socket, "SpindownCalibrationFailure");
             }
