@@ -47,9 +47,11 @@ namespace ElneTia.Tests
         private static Task Send(ClientWebSocket socket, object message) =>
             socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message))), WebSocketMessageType.Text, true, CancellationToken.None);
 
-        private static async Task<string> ReceiveUntil(ClientWebSocket socket, string fragment)
+        /// <summary>Waits generously for a message holding fragment; a fake sensor that must be heard to stay
+        /// found (the device layer drops one silent for its InterruptTimeout, 5 s) sends heard each second.</summary>
+        private static async Task<string> ReceiveUntil(ClientWebSocket socket, string fragment, object heard = null)
         {
-            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
             var buffer = new byte[64 * 1024];
             while (true)
             {
@@ -57,7 +59,12 @@ namespace ElneTia.Tests
                 WebSocketReceiveResult result;
                 do
                 {
-                    result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token);
+                    var receive = socket.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token);
+                    while (heard != null && await Task.WhenAny(receive, Task.Delay(1000)) != receive)
+                    {
+                        await Send(socket, heard);
+                    }
+                    result = await receive;
                     text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
                 } while (!result.EndOfMessage);
                 if (text.ToString().Contains(fragment))
@@ -101,7 +108,9 @@ namespace ElneTia.Tests
             {
                 await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
                 await Send(socket, new {jestMessageType = "pair-fake-device", network = "ble", payload = new {messageId = 1, device = new {network = "ble", advertisingData = new {id = "pm1", rssi = -50, name = "Fake PM", services = new[] {service}}}}});
-                Assert.Contains("\"Id\":\"pm1\"", await ReceiveUntil(socket, "Device_Discovered"));
+                var discovered = await ReceiveUntil(socket, "Device_Discovered");
+                Assert.Contains("\"Id\":\"pm1\"", discovered);
+                Assert.Contains("\"OptionalCadenceOnly\":true", discovered);
                 await Send(socket, new {commandType = "DeviceService.ConnectDevice", DeviceId = "pm1"});
                 await Send(socket, new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 2, deviceId = "pm1", serviceUUID = service, uuid = "00002a63-0000-1000-8000-00805f9b34fb", value = new[] {0, 0, 200, 0}}});
                 Assert.Contains("\"PowerValue\":200", await ReceiveUntil(socket, "DevicePowerChanged"));
@@ -138,6 +147,33 @@ namespace ElneTia.Tests
         }
 
         [Fact]
+        public async Task TestModeTacxOverBluetoothTakesRiderWeightAndCalibrates()
+        {
+            // FE-C over the Tacx characteristics: each write waits for a page the trainer notifies (general data, channel 5),
+            // and is acknowledged when it is resent after four more.
+            var page = new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 2, deviceId = "t1", serviceUUID = "6e40fec1-b5a3-f393-e0a9-e50e24dcca9e", uuid = "6e40fec2-b5a3-f393-e0a9-e50e24dcca9e", value = new[] {164, 9, 78, 5, 16, 25, 0, 0, 0, 0, 255, 36, 0}}};
+            var console = CaptureConsole();
+            var kernel = BuildKernel("--version=jest-devices-test", "--channel=Development");
+            using (var socket = await StartAndConnect(kernel, console))
+            {
+                await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
+                await Send(socket, new {jestMessageType = "pair-fake-device", network = "ble", payload = new {messageId = 1, device = new {network = "ble", advertisingData = new {id = "t1", rssi = -50, name = "Tacx Flux 1", services = new[] {"6e40fec1-b5a3-f393-e0a9-e50e24dcca9e"}}}}});
+                await ReceiveUntil(socket, "Device_Discovered");
+                await Send(socket, new {commandType = "DeviceService.ConnectDevice", DeviceId = "t1"});
+                await ReceiveUntil(socket, "\"State\":1,\"Id\":\"t1\"");
+                await Send(socket, new {commandType = "DeviceService.SetRiderWeight", DeviceId = "t1", WeightKg = 81.2});
+                await Send(socket, new {commandType = "DeviceService.Calibrate", DeviceId = "t1"});
+                foreach (var _ in new int[10])
+                {
+                    await Send(socket, page);
+                }
+                // Frames: sync, length, 0x4F, channel, page 0x37 with 8120 (81.2 kg in hundredths), then page 0x01.
+                await ReceiveUntil(socket, "\"value\":[164,9,79,5,55,184,31,", page);
+                await ReceiveUntil(socket, "\"value\":[164,3,79,5,1,", page);
+            }
+        }
+
+        [Fact]
         public async Task TestModeFakeAntHeartRateStrapIsDiscoveredPairedAndReportsHeartRate()
         {
             // Broadcast data 0x4E: channel, 8-byte page (heart rate in byte 7), flag, device 1234, type 120, transmission 1.
@@ -149,11 +185,12 @@ namespace ElneTia.Tests
                 await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
                 await ReceiveUntil(socket, "\"AntAvailable\":true");
                 await Send(socket, Page(72));
-                Assert.Contains("\"Id\":\"1234:120:1\"", await ReceiveUntil(socket, "Device_Discovered"));
+                // Like a real strap, it keeps broadcasting while pairing waits for it.
+                Assert.Contains("\"Id\":\"1234:120:1\"", await ReceiveUntil(socket, "Device_Discovered", Page(72)));
                 await Send(socket, new {jestMessageType = "pair-fake-device", network = "ant", payload = new {messageId = 2, device = new {network = "ant", id = "1234:120:1"}}});
-                await ReceiveUntil(socket, "\"State\":1,\"Id\":\"1234:120:1\"");
+                await ReceiveUntil(socket, "\"State\":1,\"Id\":\"1234:120:1\"", Page(72));
                 await Send(socket, Page(75));
-                Assert.Contains("\"HeartRateValue\":75", await ReceiveUntil(socket, "HeartRateUpdated"));
+                await ReceiveUntil(socket, "\"HeartRateValue\":75", Page(75));
             }
         }
 
@@ -178,7 +215,7 @@ namespace ElneTia.Tests
             var kernel = BuildKernel("--version=1.0", "--channel=Development", "--disableBluetooth", "--disableAntDongleDetection", "--pipe=Ant");
             using (var socket = await StartAndConnect(kernel, console))
             {
-                await Task.Delay(500);
+                SpinWait.SpinUntil(() => console.ToString().Contains("Session count changed 1"), TimeSpan.FromSeconds(30));
                 kernel.Get<ElneTia.Devices.Studio.Ant.IRecorder>().Tx(0x4E, new byte[] {0, 1, 2});
                 Assert.Contains("\"NetworkType\":0", await ReceiveUntil(socket, "Device_Recording"));
             }
@@ -191,12 +228,15 @@ namespace ElneTia.Tests
             var kernel = BuildKernel("--disableBluetooth", "--disableAntDongleDetection");
             kernel.Bind<ElneTia.Devices.Commands.Interfaces.IConsoleViewUpdater>().To<ConsoleViewUpdater>().InSingletonScope();
             kernel.Load<CommandsModule>();
-            Devices.Commands.Program.Run(kernel, new StringReader("version true\nscan -Action=on\nscan -Action=off\nnosuch\nversion true extra\nconnect -DeviceId=none\n"));
+            Devices.Commands.Program.Run(kernel, new StringReader("version true\nscan -Action=on\nscan -Action=off\nnosuch\nversion true extra\nconnect -DeviceId=none\nwatchDevices -Power -Throttle=1\nwatchDevices -Nope\n"));
             var output = console.ToString();
             Assert.Contains("Unknown command 'nosuch'", output);
             Assert.Contains("[Error] version: Sequence contains more than one element", output);
             Assert.Contains("Stopping device service scan", output);
             Assert.Contains("Device with Id: 'none' not found", output);
+            var watched = kernel.Get<AllDevicesWatchArgs>();
+            Assert.True(watched.Power && !watched.Speed && watched.Throttle == 1);
+            Assert.Contains("[Error] watchDevices: Command '-Nope' had unexpected args: -Nope", output);
         }
     }
 }
