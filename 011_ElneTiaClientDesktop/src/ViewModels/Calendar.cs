@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive;
+using System.Reactive.Linq;
+using ReactiveUI;
 using ElneTia.Client.Calendar;
 using ElneTia.Client.Interfaces;
 
@@ -19,6 +21,10 @@ namespace ElneTia.Client.Desktop.ViewModels
         {
             _dataSource = dataSource ?? throw new ArgumentNullException(nameof(dataSource));
             _memberService = memberService ?? throw new ArgumentNullException(nameof(memberService));
+            // As 009's calendar does: the source reloads once the changes go quiet, on the UI thread
+            // and once for all the days.
+            PossiblyUpdated = _dataSource.DataIsDirty.Throttle(TimeSpan.FromSeconds(2)).ObserveOn(RxApp.MainThreadScheduler)
+                .Do(_ => Initialize()).Publish().RefCount();
         }
 
         public DateTime Today => _dataSource.Today;
@@ -26,9 +32,9 @@ namespace ElneTia.Client.Desktop.ViewModels
         public DateTime? DayOfLastPlanItem => _dataSource.DayOfLastPlanItem;
 
         /// <summary>
-        /// Signals that the data behind the days may have changed.
+        /// Signals that the data behind the days may have changed, once the source has read it again.
         /// </summary>
-        public IObservable<Unit> PossiblyUpdated => _dataSource.DataIsDirty;
+        public IObservable<Unit> PossiblyUpdated { get; }
 
         public void Initialize() => _dataSource.Initialize(_memberService.CurrentMember);
 
