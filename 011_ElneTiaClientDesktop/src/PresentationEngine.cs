@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using ReactiveUI;
 using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Interfaces;
 
@@ -80,6 +82,9 @@ namespace ElneTia.Client.Desktop
                     viewModel.SetModel(getModel());
                 }
                 _navigationEngine.Register(viewModel);
+                // A Close command run closes the view model, as its view did.
+                var closed = (type.GetProperty("Close")?.GetValue(viewModel) as IReactiveCommand)?.IsExecuting.SkipWhile(executing => !executing).Where(executing => !executing);
+                closed?.Subscribe(_ => Remove(regionName, viewModel));
             }
             else if (!reuseInfo.ReuseModel && getModel != null)
             {
