@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using Ninject;
+using ElneTia.Client.Desktop;
+using ElneTia.Client.Desktop.Models;
+using ElneTia.Client.Desktop.Repositories;
+using ElneTia.Client.Desktop.Start;
+using ElneTia.Client.Desktop.ViewModels;
+using ElneTia.Client.Desktop.ViewModels.Notifications;
+using ElneTia.Client.Domain;
+using ElneTia.Client.Interfaces;
+using ElneTia.Client.Player;
+using ElneTia.Client.Services;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client.TrainerModes;
+using ElneTia.Interfaces;
+using ElneTiaApi;
+using Xunit;
+using Fake = ElneTia.Tests.DeviceLayerTests.Fake;
+
+namespace ElneTia.Tests
+{
+    [Collection("Desktop")]
+    public class DesktopRideTests
+    {
+        /// <summary>
+        /// Signs in, opens the sample endurance workout (FTP 250; warmup 40 % to 65 % over five
+        /// minutes) and rides it from its screen with no trainer for two minutes, on a clock the
+        /// test moves; then pauses.
+        /// </summary>
+        private static async Task<RideViewModel> Ride(IKernel kernel)
+        {
+            var clock = new HistoricalScheduler(DateTimeOffset.Now);
+            kernel.Rebind<IWorkoutPlayerFactory>().To<WorkoutPlayerFactory>()
+                .WithConstructorArgument("deviceScheduler", Fake.Of<IDeviceScheduler>(("GetSharedEventLooperScheduler", clock)));
+            DesktopKernel.Start(kernel);
+            var presentation = kernel.Get<IPresentationEngine>();
+            await DesktopStartTests.SignIn(presentation);
+            var workout = presentation.Add<WorkoutViewModel>(RegionNames.Modal,
+                getModel: () => kernel.Get<IModelCache<WorkoutModel>>().Data.Single(w => w.Name == "Sample Endurance"));
+            await workout.Load.Execute(null);
+
+            var ride = Assert.IsType<RideViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.Ride)));
+            Assert.Same(kernel.Get<RideModelCache>().Current, ride.Model);
+            await ride.PlayPause.Execute(null);
+            // No power device: the rider rides on anyway.
+            await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.RideNotification).Length == 1);
+            await ((NoPowerViewModel)presentation.ItemsInRegion(RegionNames.RideNotification)[0]).IgnoreNoPowerWarning.Execute();
+            await DesktopStartTests.WaitFor(() => ride.State == PlayerState.Running);
+            clock.AdvanceBy(TimeSpan.FromSeconds(120));
+            Assert.Equal(120, ride.Model.Player.Ticks);
+            Assert.Equal(new ErgMode(125), kernel.Get<IDeviceController>().TrainerMode);
+
+            await ride.PlayPause.Execute(null);
+            clock.AdvanceBy(TimeSpan.FromSeconds(30));
+            Assert.Equal(120, ride.Model.Player.Ticks);
+            await DesktopStartTests.WaitFor(() => ride.State == PlayerState.Paused);
+            return ride;
+        }
+
+        /// <summary>
+        /// Ends the ride through its end prompt: saved, it is shown on the calendar; discarded, the
+        /// workouts are.
+        /// </summary>
+        private static async Task<WorkoutRecord> End(IKernel kernel, RideViewModel ride, bool save)
+        {
+            var presentation = kernel.Get<IPresentationEngine>();
+            await ride.EndWorkout.Execute(null);
+            var end = presentation.ItemsInRegion(RegionNames.RideNotification).OfType<WorkoutEndViewModel>().Single();
+            await (save ? end.Save : end.Discard).Execute();
+            await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.Ride).Length == 0 && (save
+                ? presentation.ItemsInRegion(RegionNames.Modal).OfType<WorkoutRecordViewModel>().Any()
+                : presentation.ItemsInRegion(RegionNames.Main).OfType<WorkoutsViewModel>().Any()));
+            return kernel.Get<IUnitOfWork>().Query<WorkoutRecord>().Single(r => r.Id == ride.Model.Player.WorkoutRecord.Id);
+        }
+
+        private static ApiServer Server() => new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample"));
+
+        [Fact]
+        public async Task RideFollowsTheCourseInErgPausesExtendsTheWarmupAndSavingUploadsTheRecord()
+        {
+            using (var server = Server())
+            using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
+            {
+                var ride = await Ride(kernel);
+                var player = ride.Model.Player;
+                await ride.ExtendIntervalCommand.Execute(1);
+                Assert.Equal(360, player.CurrentInterval.End);
+                Assert.Equal(1860, player.CurrentCourse.TotalTicks);
+
+                var record = await End(kernel, ride, true);
+                Assert.Equal(1, record.WorkoutId);
+                Assert.Equal(121, kernel.Get<IWorkoutRecordFileService>().Read(record).WorkoutData.Length);
+                // The upload may wait for the record's hold and the sync lock.
+                var records = kernel.Get<ElneTia.Client.Api.ApiClientContext>().WorkoutRecords;
+                var end = DateTime.UtcNow.AddSeconds(90);
+                while (await records.GetAsync(Guid.Parse(record.Id), default) == null)
+                {
+                    Assert.True(DateTime.UtcNow < end, "not uploaded");
+                    await Task.Delay(500);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task DiscardedRideIsMarkedDeletedAndNotUploaded()
+        {
+            using (var server = Server())
+            using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
+            {
+                var record = await End(kernel, await Ride(kernel), false);
+
+                Assert.True(record.IsDeleted);
+                Assert.Null(await kernel.Get<ElneTia.Client.Api.ApiClientContext>().WorkoutRecords.GetAsync(Guid.Parse(record.Id), default));
+            }
+        }
+    }
+}
