@@ -116,6 +116,11 @@ namespace ElneTia.Tests
 
                 Assert.True(record.IsDeleted);
                 Assert.Null(await kernel.Get<ElneTia.Client.Api.ApiClientContext>().WorkoutRecords.GetAsync(Guid.Parse(record.Id), default));
+
+                // The ride is over, so logging out logs out.
+                var presentation = kernel.Get<IPresentationEngine>();
+                await kernel.Get<ProfileViewModel>().LogOut.Execute();
+                await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.ShellContent).SingleOrDefault() is LoginViewModel);
             }
         }
     }

@@ -795,6 +795,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             ShellViewModel.AppState = appState;
             Logger.WriteLine($"DoQuit [AppFlow] - Discard: {discard}, appState: {appState}", GetType().Name);
             Model.IsDiscarding = discard;
+            Model.IsClosing = true;
 
             var player = Model.Player;
 
