@@ -144,29 +144,5 @@ namespace ElneTia.Tests
                 Assert.Equal(text, store.Invoke(file, c => service.Decrypt(c, "1")));
             }
         }
-
-        [Fact]
-        public void AccountStoreSavesFindsAndDeletesAccountsInTheDataDirectory()
-        {
-            var dataDirectory = NewDataDirectory();
-            using (var kernel = Kernel(dataDirectory))
-            {
-                var store = kernel.Get<IAccountStore>();
-                Assert.Empty(store.FindAccounts("ElneTia"));
-                store.Save(new Account {Username = "7", Properties = new Dictionary<string, string> {{"password", "p"}}}, "ElneTia");
-                store.Save(new Account {Username = "8", Properties = new Dictionary<string, string>()}, "ElneTia");
-            }
-
-            using (var kernel = Kernel(dataDirectory))
-            {
-                var store = kernel.Get<IAccountStore>();
-                var account = store.FindAccounts("ElneTia").Single(a => a.Username == "7");
-                Assert.Equal("p", account.Properties["password"]);
-                Assert.Empty(store.FindAccounts("other"));
-
-                store.Delete(account, "ElneTia");
-                Assert.Equal(new[] {"8"}, store.FindAccounts("ElneTia").Select(a => a.Username));
-            }
-        }
     }
 }

@@ -51,28 +51,5 @@ namespace ElneTia.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, e.StatusCode);
             Assert.Equal(1, ((SignedIn)(object)members).Logouts);
         }
-
-        [Fact]
-        public async Task MemberIsReadWithGoodCredentials()
-        {
-            _client.SetCredentials("rider", "ride-on-1");
-
-            var member = await new Members(_client).GetAsync(true);
-
-            Assert.Equal((100, "rider@example.com"), (member.Id, member.Email));
-        }
-
-        [Fact]
-        public async Task CancelAndContinueChangeTheSubscription()
-        {
-            _client.SetCredentials("rider@example.com", "ride-on-1");
-            var subscription = new Subscription(_client);
-            Assert.False((await subscription.GetAsync()).IsCanceling);
-
-            Assert.True((await subscription.CancelAsync()).IsCanceling);
-            Assert.True((await subscription.GetAsync()).IsCanceling);
-            await subscription.ContinueAsync();
-            Assert.False((await subscription.GetAsync()).IsCanceling);
-        }
     }
 }

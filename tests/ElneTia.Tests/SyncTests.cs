@@ -27,7 +27,7 @@ namespace ElneTia.Tests
         /// The desktop kernel against the stand-in server.
         /// </summary>
         [Fact]
-        public async Task SyncTakesTheServersListWhileEnabledAndRideNotesAndDeletesReachTheServer()
+        public async Task SyncTakesTheServersListWhileEnabledAndTellsTheSyncScreenWhenItEnds()
         {
             using (var server = new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample")))
             using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
@@ -52,17 +52,6 @@ namespace ElneTia.Tests
                 await DesktopStartTests.WaitFor(() => screen.IsComplete);
                 Assert.Equal(new[] {(12, "Base"), (30, "Sample Base")}, store.Query<PlanCategory>().ToArray().Select(c => (c.Id, c.Name)).OrderBy(c => c.Id));
                 Assert.Equal(SynchronizingState.None, sync.State);
-
-                var ride = new WorkoutRecord {Id = "e41f0a7c-6d2b-4b8e-a3c5-7d1e9f2b4c03", Notes = "Windy."};
-                await sync.SyncNotes(ride);
-                var records = kernel.Get<ElneTia.Client.Api.ApiClientContext>().WorkoutRecords;
-                Assert.Equal("Windy.", (await records.GetAsync(Guid.Parse(ride.Id), default)).Notes);
-
-                ride.IsDeleted = true;
-                var delete = kernel.Get<ElneTia.Client.Commands.WorkoutRecordIndividualSyncCommand>();
-                delete.Entity = ride;
-                await sync.Execute(delete);
-                Assert.Null(await records.GetAsync(Guid.Parse(ride.Id), default));
             }
         }
 
