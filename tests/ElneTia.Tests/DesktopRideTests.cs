@@ -75,7 +75,7 @@ namespace ElneTia.Tests
             await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.Ride).Length == 0 && (save
                 ? presentation.ItemsInRegion(RegionNames.Modal).OfType<WorkoutRecordViewModel>().Any()
                 : presentation.ItemsInRegion(RegionNames.Main).OfType<WorkoutsViewModel>().Any()));
-            return kernel.Get<IUnitOfWork>().Query<WorkoutRecord>().Single(r => r.Id == ride.Model.Player.WorkoutRecord.Id);
+            return ride.Model.Player.WorkoutRecord as WorkoutRecord;
         }
 
         private static ApiServer Server() => new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample"));
@@ -92,7 +92,8 @@ namespace ElneTia.Tests
                 Assert.Equal(360, player.CurrentInterval.End);
                 Assert.Equal(1860, player.CurrentCourse.TotalTicks);
 
-                var record = await End(kernel, ride, true);
+                var id = (await End(kernel, ride, true)).Id;
+                var record = kernel.Get<IUnitOfWork>().Query<WorkoutRecord>().Single(r => r.Id == id);
                 Assert.Equal(1, record.WorkoutId);
                 Assert.Equal(121, kernel.Get<IWorkoutRecordFileService>().Read(record).WorkoutData.Length);
                 // The upload may wait for the record's hold and the sync lock.
@@ -107,17 +108,18 @@ namespace ElneTia.Tests
         }
 
         [Fact]
-        public async Task DiscardedRideIsMarkedDeletedAndNotUploaded()
+        public async Task DiscardedRideLeavesNoRecordAndLoggingOutAfterItLogsOut()
         {
             using (var server = Server())
             using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
             {
                 var record = await End(kernel, await Ride(kernel), false);
 
-                Assert.True(record.IsDeleted);
+                // The ride is over, so syncs run again: the one that follows drops the record.
+                await DesktopStartTests.WaitFor(() => !kernel.Get<IUnitOfWork>().Query<WorkoutRecord>().Any(r => r.Id == record.Id));
                 Assert.Null(await kernel.Get<ElneTia.Client.Api.ApiClientContext>().WorkoutRecords.GetAsync(Guid.Parse(record.Id), default));
 
-                // The ride is over, so logging out logs out.
+                // Logging out logs out.
                 var presentation = kernel.Get<IPresentationEngine>();
                 await kernel.Get<ProfileViewModel>().LogOut.Execute();
                 await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.ShellContent).SingleOrDefault() is LoginViewModel);

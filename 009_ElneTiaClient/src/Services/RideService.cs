@@ -35,6 +35,11 @@ namespace ElneTia.Client.Services
                     IsRiding = isRiding;
                     _isRidingChanged.OnNext(isRiding);
                 });
+
+            // A discarded ride is over: its player is closed, which hands back what the ride held
+            // (the sync listener's disable token). A completed ride hands it back while completing.
+            _currentPlayer.Select(p => p?.WorkoutDiscarded ?? Observable.Never<object>()).Switch()
+                .Subscribe(_ => CloseCurrentPlayer());
         }
 
         public IObservable<IWorkoutPlayer> CurrentPlayer => _currentPlayer;
