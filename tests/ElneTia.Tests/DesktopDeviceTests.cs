@@ -4,12 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reactive.Linq;
-using System.Reactive.Subjects;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using ElneTia.Client.Desktop.Repositories;
-using ElneTia.Client.Desktop.Start;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Services;
@@ -21,7 +19,6 @@ using ElneTia.Devices.Platform.Blue;
 using ElneTia.Devices.Platform.Bluetooth;
 using ElneTia.Interfaces;
 using ElneTia.NonPortable;
-using ElneTia.NonPortable.Extensions;
 using Ninject;
 using Xunit;
 using Fake = ElneTia.Tests.DeviceLayerTests.Fake;
@@ -41,8 +38,7 @@ namespace ElneTia.Tests
 
         private static IKernel Kernel(Member member, IQueryable<Device> devices, params string[] args)
         {
-            FileHelpers.SetRoot(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
-            var kernel = DesktopKernel.Create(new DesktopCommandLineArgs(args.Append("--apiBaseUrl=http://127.0.0.1:1/").ToArray()));
+            var kernel = DesktopStartTests.Kernel(args);
             kernel.Rebind<IFileLogger>().To<NullFileLogger>();
             kernel.Rebind<IFileStore>().To<FileStore>();
             kernel.Rebind<IMemberService>().ToConstant(Fake.Of<IMemberService>(("CurrentMember", member), ("CurrentMemberChanged", Observable.Never<Member>())));
@@ -51,25 +47,6 @@ namespace ElneTia.Tests
             kernel.Rebind<ISchedulerProvider>().ToConstant(Fake.Of<ISchedulerProvider>());
             kernel.Rebind<MemberModelCache>().ToMethod(_ => null);
             return kernel;
-        }
-
-        /// <summary>
-        /// A Bluetooth radio that announces what the test gives it and records connections.
-        /// </summary>
-        private class Radio : IBluetoothHardwareConnector
-        {
-            public readonly Subject<AdvertisingData> Ready = new Subject<AdvertisingData>();
-            public readonly TaskCompletionSource<AbstractBluetoothDevice> Connected = new TaskCompletionSource<AbstractBluetoothDevice>();
-            public IObservable<bool> IsAvailable { get; } = new BehaviorSubject<bool>(true);
-            public IObservable<AdvertisingData> AdvertisingDataReady => Ready;
-            public IObservable<AdvertisingData> AdvertisingDataLost => Observable.Never<AdvertisingData>();
-            public void ConnectDevice(AbstractBluetoothDevice device) => Connected.TrySetResult(device);
-            public bool DisconnectDevice(AbstractBluetoothDevice device) => true;
-            public void Initialize() { }
-            public void StartDiscovery() { }
-            public void StopDiscovery() { }
-            public void OnOpenedDevicePage() { }
-            public void RegisterDevice(AbstractBluetoothDevice device) { }
         }
 
         [Fact]
@@ -94,7 +71,8 @@ namespace ElneTia.Tests
             var saved = new Device { DeviceId = "hr1", MemberId = 7, NetworkType = NetworkType.Btle, Paired = true };
             using (var kernel = Kernel(new Member { Id = 7 }, new[] { saved }.AsQueryable()))
             {
-                var radio = new Radio();
+                var radio = new DesktopHostTests.Radio();
+                radio.Available.OnNext(true);
                 kernel.Rebind<IBluetoothHardwareConnector>().ToConstant(radio);
                 kernel.Get<IDeviceStartupService>().Initialize();
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -20,7 +19,6 @@ using ElneTia.Devices.Platform.Blue;
 using ElneTia.Devices.Platform.Bluetooth;
 using ElneTia.Devices.Platform.Bluetooth.Interfaces;
 using ElneTia.Interfaces;
-using ElneTiaApi;
 using Ninject;
 using Xunit;
 using static ElneTia.Tests.DesktopStartTests;
@@ -40,10 +38,11 @@ namespace ElneTia.Tests
         /// A Bluetooth radio plugged in when the test says: it announces what the test gives it,
         /// connects what it is asked to and records what is written to the devices' control points.
         /// </summary>
-        private class Radio : IBluetoothHardwareConnector
+        internal class Radio : IBluetoothHardwareConnector
         {
             public readonly BehaviorSubject<bool> Available = new BehaviorSubject<bool>(false);
             public readonly Subject<AdvertisingData> Ready = new Subject<AdvertisingData>();
+            public readonly TaskCompletionSource<AbstractBluetoothDevice> Connected = new TaskCompletionSource<AbstractBluetoothDevice>();
             public readonly ConcurrentQueue<(IControlPoint Point, byte[] Data)> Writes = new ConcurrentQueue<(IControlPoint, byte[])>();
             public IObservable<bool> IsAvailable => Available;
             public IObservable<AdvertisingData> AdvertisingDataReady => Ready;
@@ -62,6 +61,7 @@ namespace ElneTia.Tests
                     point.WriteToCharacteristic.Subscribe(w => Writes.Enqueue((point, w.Data)));
                 }
                 device.OnDeviceConnected();
+                Connected.TrySetResult(device);
             }
 
             public void Announce(string id, string name)
@@ -90,8 +90,6 @@ namespace ElneTia.Tests
             await WaitFor(() => presentation.ItemsInRegion(region).OfType<T>().Any());
             return presentation.ItemsInRegion(region).OfType<T>().Last();
         }
-
-        private static ApiServer Server() => new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample"));
 
         [Fact]
         public async Task DevicesFollowTheRadiosAndCalibrationsReachTheDevice()

@@ -9,7 +9,6 @@ using ElneTia.Client.Desktop;
 using ElneTia.Client.Desktop.Start;
 using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Client.Desktop.ViewModels.Notifications;
-using ElneTiaApi;
 using Xunit;
 using static ElneTia.Tests.DesktopStartTests;
 
@@ -24,7 +23,7 @@ namespace ElneTia.Tests
     {
         private static async Task SignedIn(Func<IKernel, IPresentationEngine, WindowsCalendarViewModel, Task> job)
         {
-            using (var server = new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample")))
+            using (var server = Server())
             using (var kernel = Kernel("--apiBaseUrl=" + server.Start()))
             {
                 DesktopKernel.Start(kernel);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
@@ -18,7 +17,6 @@ using ElneTia.Client.Services;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.TrainerModes;
 using ElneTia.Interfaces;
-using ElneTiaApi;
 using Xunit;
 using Fake = ElneTia.Tests.DeviceLayerTests.Fake;
 
@@ -78,12 +76,10 @@ namespace ElneTia.Tests
             return ride.Model.Player.WorkoutRecord as WorkoutRecord;
         }
 
-        private static ApiServer Server() => new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample"));
-
         [Fact]
         public async Task RideFollowsTheCourseInErgPausesExtendsTheWarmupAndSavingUploadsTheRecord()
         {
-            using (var server = Server())
+            using (var server = DesktopStartTests.Server())
             using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
             {
                 var ride = await Ride(kernel);
@@ -110,7 +106,7 @@ namespace ElneTia.Tests
         [Fact]
         public async Task DiscardedRideLeavesNoRecordAndLoggingOutAfterItLogsOut()
         {
-            using (var server = Server())
+            using (var server = DesktopStartTests.Server())
             using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
             {
                 var record = await End(kernel, await Ride(kernel), false);

@@ -66,6 +66,11 @@ namespace ElneTia.Tests
         public static IKernel Kernel(params string[] args) => KernelIn(NewDirectory(), args);
 
         /// <summary>
+        /// The stand-in server on its sample data.
+        /// </summary>
+        public static ApiServer Server() => new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample"));
+
+        /// <summary>
         /// The screens that a navigation module's routes show.
         /// </summary>
         private static Type[] Targets(object module)
@@ -98,7 +103,7 @@ namespace ElneTia.Tests
         {
             Assert.Equal(1, Program.Main(new string[0]));
             var directory = NewDirectory();
-            using (var server = new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample")))
+            using (var server = Server())
             {
                 var apiBaseUrl = "--apiBaseUrl=" + server.Start();
                 using (var kernel = KernelIn(directory, apiBaseUrl))

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -18,7 +17,7 @@ namespace ElneTia.Tests
     /// </summary>
     public class ServerTests : IDisposable
     {
-        private readonly ApiServer _server = new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample"));
+        private readonly ApiServer _server = DesktopStartTests.Server();
         private readonly ApiHttpClient _client;
 
         public ServerTests() => _client = new ApiHttpClient(_server.Start());

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ninject;
@@ -13,7 +12,6 @@ using ElneTia.Interfaces;
 using ElneTia.Interfaces.Repository;
 using ElneTia.Interfaces.Repository.EventHandler;
 using ElneTia.Shared.Services.Services;
-using ElneTiaApi;
 using Xunit;
 using static ElneTia.Tests.DeviceLayerTests;
 using CourseData = ElneTia.Shared.Services.Domain.CourseData;
@@ -29,7 +27,7 @@ namespace ElneTia.Tests
         [Fact]
         public async Task SyncTakesTheServersListWhileEnabledAndTellsTheSyncScreenWhenItEnds()
         {
-            using (var server = new ApiServer(Path.Combine(AppContext.BaseDirectory, "sample")))
+            using (var server = DesktopStartTests.Server())
             using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
             {
                 kernel.Rebind<IMemberService>().ToConstant(Fake.Of<IMemberService>(("CurrentMember", new Member {Id = 100, Username = "rider"})));
