@@ -147,7 +147,7 @@ namespace ElneTia.Tests
         }
 
         [Fact]
-        public async Task TestModeTacxOverBluetoothTakesRiderWeightAndCalibrates()
+        public async Task TestModeTacxOverBluetoothTakesRiderWeightCalibratesAndTakesErgModes()
         {
             // FE-C over the Tacx characteristics: each write waits for a page the trainer notifies (general data, channel 5),
             // and is acknowledged when it is resent after four more.
@@ -170,6 +170,16 @@ namespace ElneTia.Tests
                 // Frames: sync, length, 0x4F, channel, page 0x37 with 8120 (81.2 kg in hundredths), then page 0x01.
                 await ReceiveUntil(socket, "\"value\":[164,9,79,5,55,184,31,", page);
                 await ReceiveUntil(socket, "\"value\":[164,3,79,5,1,", page);
+                // ERG: page 0x31 with the target in quarter-watts; the channel event "transfer completed" after a write
+                // acknowledges it, so the next command goes out and the session goes on.
+                var transferCompleted = new {jestMessageType = "update-characteristic-from-device", network = "ble", payload = new {messageId = 3, deviceId = "t1", serviceUUID = "6e40fec1-b5a3-f393-e0a9-e50e24dcca9e", uuid = "6e40fec2-b5a3-f393-e0a9-e50e24dcca9e", value = new[] {0xA4, 3, 0x40, 5, 1, 5, 0xE6}}};
+                foreach (var (power, frame) in new[] {(230, ",152,3,"), (250, ",232,3,")})
+                {
+                    await Send(socket, new {commandType = "DeviceService.SetDeviceTrainerMode", DeviceId = "t1", TrainerMode = new {Mode = 1, Power = power}});
+                    Assert.Contains(frame, await ReceiveUntil(socket, "\"value\":[164,9,79,5,49,", page));
+                    await Send(socket, transferCompleted);
+                    await ReceiveUntil(socket, $"target:{power * 4}) SUCCESS");
+                }
             }
         }
 

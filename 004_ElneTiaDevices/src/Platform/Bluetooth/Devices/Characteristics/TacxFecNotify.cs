@@ -51,7 +51,11 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics
             var dataPayload = (antResponse as IDataAntResponse)?.DataPayload;
 
             TacxAntHardwareConnector?.DoMessageReceived(antMessage);
-            FecDevice.HandlePage(antResponse, dataPayload);
+            // Only data responses are pages; a channel event (0x40) is for the connector's commands alone.
+            if (dataPayload != null)
+            {
+                FecDevice.HandlePage(antResponse, dataPayload);
+            }
         }
         public virtual bool IsOptional => false;
 
