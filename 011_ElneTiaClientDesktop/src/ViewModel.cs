@@ -30,6 +30,7 @@ namespace ElneTia.Client.Desktop
                 if (EqualityComparer<TModel>.Default.Equals(_model, value))
                     return;
                 this.RaiseAndSetIfChanged(ref _model, value);
+                this.RaisePropertyChanged(nameof(ModelExists));
                 OnModelChanged();
             }
         }

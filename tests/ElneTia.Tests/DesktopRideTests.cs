@@ -4,6 +4,9 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Ninject;
+using OxyPlot;
+using ElneTia.Devices.Client;
+using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Client.Desktop;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.Repositories;
@@ -25,36 +28,38 @@ namespace ElneTia.Tests
     [Collection("Desktop")]
     public class DesktopRideTests
     {
+        private readonly HistoricalScheduler _clock = new HistoricalScheduler(DateTimeOffset.Now);
+
         /// <summary>
         /// Signs in, opens the sample endurance workout (FTP 250; warmup 40 % to 65 % over five
         /// minutes) and rides it from its screen with no trainer for two minutes, on a clock the
         /// test moves; then pauses.
         /// </summary>
-        private static async Task<RideViewModel> Ride(IKernel kernel)
+        private async Task<RideViewModel> Ride(IKernel kernel)
         {
-            var clock = new HistoricalScheduler(DateTimeOffset.Now);
             kernel.Rebind<IWorkoutPlayerFactory>().To<WorkoutPlayerFactory>()
-                .WithConstructorArgument("deviceScheduler", Fake.Of<IDeviceScheduler>(("GetSharedEventLooperScheduler", clock)));
+                .WithConstructorArgument("deviceScheduler", Fake.Of<IDeviceScheduler>(("GetSharedEventLooperScheduler", _clock)));
             DesktopKernel.Start(kernel);
             var presentation = kernel.Get<IPresentationEngine>();
             await DesktopStartTests.SignIn(presentation);
             var workout = presentation.Add<WorkoutViewModel>(RegionNames.Modal,
                 getModel: () => kernel.Get<IModelCache<WorkoutModel>>().Data.Single(w => w.Name == "Sample Endurance"));
-            await workout.Load.Execute(null);
+            // Its file read, the screen offers Load.
+            await DesktopStartTests.Click(workout.Load);
 
             var ride = Assert.IsType<RideViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.Ride)));
             Assert.Same(kernel.Get<RideModelCache>().Current, ride.Model);
-            await ride.PlayPause.Execute(null);
+            await DesktopStartTests.Click(ride.PlayPause);
             // No power device: the rider rides on anyway.
             await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.RideNotification).Length == 1);
             await ((NoPowerViewModel)presentation.ItemsInRegion(RegionNames.RideNotification)[0]).IgnoreNoPowerWarning.Execute();
             await DesktopStartTests.WaitFor(() => ride.State == PlayerState.Running);
-            clock.AdvanceBy(TimeSpan.FromSeconds(120));
+            _clock.AdvanceBy(TimeSpan.FromSeconds(120));
             Assert.Equal(120, ride.Model.Player.Ticks);
             Assert.Equal(new ErgMode(125), kernel.Get<IDeviceController>().TrainerMode);
 
-            await ride.PlayPause.Execute(null);
-            clock.AdvanceBy(TimeSpan.FromSeconds(30));
+            await DesktopStartTests.Click(ride.PlayPause);
+            _clock.AdvanceBy(TimeSpan.FromSeconds(30));
             Assert.Equal(120, ride.Model.Player.Ticks);
             await DesktopStartTests.WaitFor(() => ride.State == PlayerState.Paused);
             return ride;
@@ -67,7 +72,7 @@ namespace ElneTia.Tests
         private static async Task<WorkoutRecord> End(IKernel kernel, RideViewModel ride, bool save)
         {
             var presentation = kernel.Get<IPresentationEngine>();
-            await ride.EndWorkout.Execute(null);
+            await DesktopStartTests.Click(ride.EndWorkout);
             var end = presentation.ItemsInRegion(RegionNames.RideNotification).OfType<WorkoutEndViewModel>().Single();
             await (save ? end.Save : end.Discard).Execute();
             await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.Ride).Length == 0 && (save
@@ -119,6 +124,63 @@ namespace ElneTia.Tests
                 var presentation = kernel.Get<IPresentationEngine>();
                 await kernel.Get<ProfileViewModel>().LogOut.Execute();
                 await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.ShellContent).SingleOrDefault() is LoginViewModel);
+            }
+        }
+    
+        /// <summary>
+        /// A click on the chart at a tick, as the window's mouse-up on its plot, laid out as drawn.
+        /// </summary>
+        private static void ClickChart(PlotViewModel plot, int tick)
+        {
+            SvgExporter.ExportToString(plot.PlotModel, 1200, 400, false);
+            var x = plot.PlotModel.DefaultXAxis.Transform(tick + 0.5);
+            plot.PlotModel.HandleMouseUp(plot.PlotModel, new OxyMouseEventArgs { Position = new ScreenPoint(x, 200) });
+        }
+
+        [Fact]
+        public async Task ChartJumpsMoveThePlayerRewindComesBackAndAJumpThatDropsRiddenSamplesAsksFirst()
+        {
+            using (var server = DesktopStartTests.Server())
+            using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
+            {
+                var ride = await Ride(kernel);
+                var player = ride.Model.Player;
+                // A power meter from 120 s on, so the samples after it are ridden ones.
+                var controller = (DeviceController)kernel.Get<IDeviceController>();
+                var meter = Fake.Of<IPowerDevice>(("Id", "meter"), ("State", DeviceState.Connected));
+                controller.RegisterDevice(meter);
+                controller.SendDevicePowerUpdate(meter, 180);
+                await DesktopStartTests.Click(ride.PlayPause);
+                await DesktopStartTests.WaitFor(() => ride.State == PlayerState.Running);
+                _clock.AdvanceBy(TimeSpan.FromSeconds(180));
+                await DesktopStartTests.Click(ride.PlayPause);
+                await DesktopStartTests.WaitFor(() => ride.State == PlayerState.Paused);
+                Assert.Equal(300, player.Ticks);
+
+                // Ahead at 600 s nothing ridden is dropped: the player moves at once, and Rewind brings it back.
+                Assert.False(ride.CanRewind);
+                ClickChart(ride.PlotViewModel, 600);
+                Assert.Equal(600, player.Ticks);
+                await DesktopStartTests.Click(ride.Rewind);
+                Assert.Equal(300, player.Ticks);
+                await DesktopStartTests.WaitFor(() => !ride.CanRewind);
+
+                // Back at 120 s the ridden samples after it would be dropped: the warning asks first.
+                ClickChart(ride.PlotViewModel, 120);
+                var presentation = kernel.Get<IPresentationEngine>();
+                await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.RideNotification).OfType<WorkoutDataLossWarningViewModel>().Any());
+                Assert.Equal(300, player.Ticks);
+                await presentation.ItemsInRegion(RegionNames.RideNotification).OfType<WorkoutDataLossWarningViewModel>().Single().Continue.Execute();
+                Assert.Equal(120, player.Ticks);
+                await DesktopStartTests.WaitFor(() => ride.PlotViewModel.TimeAxisTick == 120);
+
+                await DesktopStartTests.Click(ride.PlayPause);
+                await DesktopStartTests.WaitFor(() => ride.State == PlayerState.Running);
+                _clock.AdvanceBy(TimeSpan.FromSeconds(30));
+                await DesktopStartTests.Click(ride.PlayPause);
+                await DesktopStartTests.WaitFor(() => ride.State == PlayerState.Paused);
+                var record = await End(kernel, ride, true);
+                Assert.Equal(Enumerable.Range(0, 151), kernel.Get<IWorkoutRecordFileService>().Read(record).WorkoutData.Select(d => d.Ticks));
             }
         }
     }

@@ -6,7 +6,9 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Ninject;
+using ReactiveUI;
 using ElneTia.Client.Desktop;
 using ElneTia.Client.Desktop.Navigation;
 using ElneTia.Client.Desktop.Start;
@@ -186,6 +188,15 @@ namespace ElneTia.Tests
                 await Task.Delay(200);
                 Assert.Single(engine.ItemsInRegion(RegionNames.Notification));
             }
+        }
+
+        /// <summary>
+        /// Runs a command as a click does: once it can execute.
+        /// </summary>
+        internal static async Task Click<TParam, TResult>(ReactiveCommand<TParam, TResult> command, TParam parameter = default)
+        {
+            await WaitFor(() => ((ICommand)command).CanExecute(parameter));
+            await command.Execute(parameter);
         }
 
         internal static async Task WaitFor(Func<bool> condition, int seconds = 30)

@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using ElneTia.Client.Interfaces;
+using ReactiveUI;
 
 namespace ElneTia.Client.Desktop.ViewModels
 {
@@ -36,6 +38,10 @@ namespace ElneTia.Client.Desktop.ViewModels
                 Data = Model.Player.WorkoutData?.ToList()
             };
             plotViewModel.Initialize(false);
+            // A safe jump on the chart and Rewind move the player at once; a jump that would drop
+            // ridden samples asks first.
+            plotViewModel.TimeChangedRequested.Subscribe(Model.Player.ChangeTicks);
+            plotViewModel.DestructiveTimeChangeRequested.Subscribe(targetTick => ShowDataLossWarning.ExecuteCommand(targetTick));
             return plotViewModel;
         }
     }

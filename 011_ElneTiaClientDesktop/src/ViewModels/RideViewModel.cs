@@ -233,6 +233,22 @@ namespace ElneTia.Client.Desktop.ViewModels
                 })
                 .RegisterWith(this);
 
+            // The charts' position line follows the player's ticks, also when a jump moves them, and
+            // Rewind is offered while the main chart can rewind.
+            this.WhenAnyObservable(vm => vm.Model.Player.TotalTimeUpdated)
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(ticks =>
+                {
+                    PlotViewModel?.ChangeTime(ticks);
+                    PlotViewModelLeft?.ChangeTime(ticks);
+                    PlotViewModelRight?.ChangeTime(ticks);
+                })
+                .RegisterWith(this);
+
+            this.WhenAnyValue(vm => vm.PlotViewModel.CanRewind)
+                .Subscribe(canRewind => CanRewind = canRewind)
+                .RegisterWith(this);
+
             this.WhenAnyValue(vm => vm.Model.SupportedTrainerModes)
                 .ToProperty(this, vm => vm.SupportedTrainerModes,
                     out _supportedTrainerModes)
