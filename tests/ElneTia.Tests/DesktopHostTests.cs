@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -44,6 +45,7 @@ namespace ElneTia.Tests
             public readonly Subject<AdvertisingData> Ready = new Subject<AdvertisingData>();
             public readonly TaskCompletionSource<AbstractBluetoothDevice> Connected = new TaskCompletionSource<AbstractBluetoothDevice>();
             public readonly ConcurrentQueue<(IControlPoint Point, byte[] Data)> Writes = new ConcurrentQueue<(IControlPoint, byte[])>();
+            public readonly ConcurrentQueue<string> Disconnected = new ConcurrentQueue<string>();
             public IObservable<bool> IsAvailable => Available;
             public IObservable<AdvertisingData> AdvertisingDataReady => Ready;
             public IObservable<AdvertisingData> AdvertisingDataLost => Observable.Never<AdvertisingData>();
@@ -52,7 +54,11 @@ namespace ElneTia.Tests
             public void StopDiscovery() { }
             public void OnOpenedDevicePage() { }
             public void RegisterDevice(AbstractBluetoothDevice device) { }
-            public bool DisconnectDevice(AbstractBluetoothDevice device) => true;
+            public bool DisconnectDevice(AbstractBluetoothDevice device)
+            {
+                Disconnected.Enqueue(device.Id);
+                return true;
+            }
 
             public void ConnectDevice(AbstractBluetoothDevice device)
             {
@@ -146,6 +152,11 @@ namespace ElneTia.Tests
             await Shown<CalibrationSuccessViewModel>(presentation, RegionNames.Notification);
             var spindown = Assert.Single(Calibrations("trainer"));
             Assert.Equal((16, 1.85f, (byte)255), (spindown.Offset, spindown.Time.Value, spindown.AutoZeroStatus));
+
+            // The connected trainer can be forgotten: unpaired for the member and disconnected.
+            await Click(trainer.Forget);
+            Assert.False(unitOfWork.Query<Device>().Single(d => d.DeviceId == "trainer").Paired);
+            Assert.Equal(new[] { "trainer" }, radio.Disconnected);
         }
 
         [Fact]
@@ -197,7 +208,7 @@ namespace ElneTia.Tests
         private class Browser : DesktopUrlService
         {
             public readonly ConcurrentQueue<string> Opened = new ConcurrentQueue<string>();
-            public Browser(IMemberService memberService) : base(memberService) { }
+            public Browser(IMemberService memberService, IFileLogger fileLogger) : base(memberService, fileLogger) { }
             public override void Open(string url) => Opened.Enqueue(url);
         }
 
@@ -233,7 +244,8 @@ namespace ElneTia.Tests
                 Assert.Single(presentation.ItemsInRegion(RegionNames.Notification).OfType<CalendarOnboardingViewModel>());
             }
 
-            // Shown once per member: not again after a restart.
+            // Shown once per member: not again after a restart. Where the OS has no URL opener (none on these
+            // machines), a link is written to the log and the client goes on.
             using (var kernel = KernelIn(directory, apiBaseUrl))
             {
                 DesktopKernel.Start(kernel);
@@ -244,6 +256,19 @@ namespace ElneTia.Tests
                 await WaitFor(presentation.IsPastLoginAndSync);
                 await Task.Delay(1000);
                 Assert.Empty(presentation.ItemsInRegion(RegionNames.Notification).OfType<CalendarOnboardingViewModel>());
+
+                await Click(((NavigationViewModel)presentation.ItemsInRegion(RegionNames.ShellContent).Single()).NavigateToSupport);
+                var helpCenter = (await Shown<SupportViewModel>(presentation, RegionNames.Modal)).ViewHelpCenter;
+                Assert.True(helpCenter.CanExecute(null));
+                helpCenter.Execute(null);
+                string Log() => string.Concat(Directory.GetFiles(directory, "*.log", SearchOption.AllDirectories).Select(file =>
+                {
+                    using var log = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    return new StreamReader(log).ReadToEnd();
+                }));
+                await WaitFor(() => Log().Contains("the page to open: http://support.ridecoach.example/"));
+                await Click(((NavigationViewModel)presentation.ItemsInRegion(RegionNames.ShellContent).Single()).NavigateToProfile);
+                await Shown<ProfileViewModel>(presentation, RegionNames.Modal);
             }
         }
     }

@@ -78,6 +78,9 @@ namespace ElneTia.Tests
             await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.Ride).Length == 0 && (save
                 ? presentation.ItemsInRegion(RegionNames.Modal).OfType<WorkoutRecordViewModel>().Any()
                 : presentation.ItemsInRegion(RegionNames.Main).OfType<WorkoutsViewModel>().Any()));
+            // The ride is over: log-out is allowed again and its workout is not in progress.
+            await DesktopStartTests.WaitFor(() => kernel.Get<ProfileViewModel>().AllowLogout);
+            Assert.False(presentation.Add<WorkoutViewModel>(RegionNames.Modal, getModel: () => ride.WorkoutModel).IsInProgress);
             return ride.Model.Player.WorkoutRecord as WorkoutRecord;
         }
 
@@ -120,10 +123,13 @@ namespace ElneTia.Tests
                 await DesktopStartTests.WaitFor(() => !kernel.Get<IUnitOfWork>().Query<WorkoutRecord>().Any(r => r.Id == record.Id));
                 Assert.Null(await kernel.Get<ElneTia.Client.Api.ApiClientContext>().WorkoutRecords.GetAsync(Guid.Parse(record.Id), default));
 
-                // Logging out logs out.
+                // Logging out from the profile logs out, and only the login screen is left.
                 var presentation = kernel.Get<IPresentationEngine>();
-                await kernel.Get<ProfileViewModel>().LogOut.Execute();
+                await DesktopStartTests.Click(((NavigationViewModel)presentation.ItemsInRegion(RegionNames.ShellContent).Single()).NavigateToProfile);
+                await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.Modal).OfType<ProfileViewModel>().Any());
+                await DesktopStartTests.Click(presentation.ItemsInRegion(RegionNames.Modal).OfType<ProfileViewModel>().Single().LogOut);
                 await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.ShellContent).SingleOrDefault() is LoginViewModel);
+                Assert.Empty(presentation.ItemsInRegion(RegionNames.Modal));
             }
         }
     

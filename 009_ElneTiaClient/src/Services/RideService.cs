@@ -35,11 +35,6 @@ namespace ElneTia.Client.Services
                     IsRiding = isRiding;
                     _isRidingChanged.OnNext(isRiding);
                 });
-
-            // A discarded ride is over: its player is closed, which hands back what the ride held
-            // (the sync listener's disable token). A completed ride hands it back while completing.
-            _currentPlayer.Select(p => p?.WorkoutDiscarded ?? Observable.Never<object>()).Switch()
-                .Subscribe(_ => CloseCurrentPlayer());
         }
 
         public IObservable<IWorkoutPlayer> CurrentPlayer => _currentPlayer;
@@ -51,7 +46,7 @@ namespace ElneTia.Client.Services
         public IObservable<bool> IsRidingChanged => _isRidingChanged;
 
         /// <summary>
-        /// Hands this service to every ride listener.
+        /// Hands this service to every ride listener, then closes each player whose ride ends.
         /// </summary>
         public void Initialize()
         {
@@ -59,6 +54,12 @@ namespace ElneTia.Client.Services
             {
                 listener.Initialize(this);
             }
+
+            // A ride that is saved or discarded is over: its player is closed, which hands back what
+            // the ride held (the sync listener's disable token; a completed ride hands it back while
+            // completing). Subscribed after the listeners, so they see the ride end before the close.
+            _currentPlayer.Select(p => p?.WorkoutDiscarded.Merge(p.WorkoutCompleted) ?? Observable.Never<object>()).Switch()
+                .Subscribe(_ => CloseCurrentPlayer());
         }
 
         public void Open(IWorkoutPlayer player, string workoutRecordGuid)

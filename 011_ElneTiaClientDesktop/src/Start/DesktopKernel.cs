@@ -373,8 +373,13 @@ namespace ElneTia.Client.Desktop.Start
             presentation.Register(RegionNames.Plans, () => kernel.Get<PlanPhasesViewModel>());
             var shell = kernel.Get<ShellViewModel>();
             var memberService = kernel.Get<IMemberService>();
+            // At log-out the screens past log-in leave the Modal region before the login screen shows.
             memberService.CurrentMemberChanged.Where(member => member == null)
-                .Subscribe(_ => presentation.Add<LoginViewModel>(RegionNames.ShellContent, removeSiblings: true));
+                .Subscribe(_ =>
+                {
+                    presentation.RemoveAll(RegionNames.Modal);
+                    presentation.Add<LoginViewModel>(RegionNames.ShellContent, removeSiblings: true);
+                });
             if (memberService.CurrentMember == null)
             {
                 presentation.Add<LoginViewModel>(RegionNames.ShellContent, removeSiblings: true);

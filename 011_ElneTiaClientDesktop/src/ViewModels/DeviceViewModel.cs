@@ -97,8 +97,8 @@ namespace ElneTia.Client.Desktop.ViewModels
                 }
             }, throttle: 500);
 
-            // Forget can run only while the device is Enabled or already Forgotten.
-            Forget = ReactiveCommand.CreateFromTask(_ => Model.Forget(), this.WhenAny(vm => vm.Model.State, state => state.Value == DeviceState.Enabled || state.Value == DeviceState.Forgotten));
+            // Forget can run only while the device is Connected or already Forgotten.
+            Forget = ReactiveCommand.CreateFromTask(_ => Model.Forget(), this.WhenAny(vm => vm.Model.State, state => state.Value == DeviceState.Connected || state.Value == DeviceState.Forgotten));
 
             this.WhenAny(vm => vm.Model.Name, vm => vm.Model.CustomName, FormatName)
                 .BindTo(this, vm => vm.Name)
