@@ -45,7 +45,6 @@ namespace ElneTia.Tests
             kernel.Rebind<IUnitOfWork>().ToConstant(Fake.Of<IUnitOfWork>(("Query", devices)));
             kernel.Rebind<IMessageBus>().ToConstant(Fake.Of<IMessageBus>());
             kernel.Rebind<ISchedulerProvider>().ToConstant(Fake.Of<ISchedulerProvider>());
-            kernel.Rebind<MemberModelCache>().ToMethod(_ => null);
             return kernel;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
@@ -15,9 +16,12 @@ using ElneTia.Client.Desktop.ViewModels.Notifications;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Services;
+using ElneTia.Devices.Client.Interfaces;
+using ElneTia.Devices.Client.Interfaces.Devices;
 using ElneTia.Devices.HAL.Bluetooth.Interfaces;
 using ElneTia.Devices.Platform.Blue;
 using ElneTia.Devices.Platform.Bluetooth;
+using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
 using ElneTia.Devices.Platform.Bluetooth.Interfaces;
 using ElneTia.Interfaces;
 using Ninject;
@@ -70,11 +74,25 @@ namespace ElneTia.Tests
                 Connected.TrySetResult(device);
             }
 
-            public void Announce(string id, string name)
+            public void Announce(string id, string name, byte[] service = null)
             {
                 var advertising = new AdvertisingData(id) { Name = name, ReachedPacketThreshold = true };
-                advertising.AddService(ServiceUuids.CyclingPower);
+                advertising.AddService(service ?? ServiceUuids.CyclingPower);
                 Ready.OnNext(advertising);
+            }
+
+            /// <summary>
+            /// Announces a device and connects it; once connected the device service registers it with the controller.
+            /// </summary>
+            public async Task<AbstractBluetoothDevice> Connect(IKernel kernel, string id, string name, byte[] service)
+            {
+                Announce(id, name, service);
+                var devices = kernel.Get<IDeviceService>();
+                IDevice device = null;
+                await WaitFor(() => (device = kernel.Get<IDeviceDiscoveryTracking>().DiscoveredDevices.FirstOrDefault(d => d.Id == id)) != null);
+                devices.ConnectDevice(device);
+                await WaitFor(() => kernel.Get<IDeviceController>().GetDevices<IDevice>().Contains(device));
+                return (AbstractBluetoothDevice)device;
             }
 
             /// <summary>
@@ -165,9 +183,16 @@ namespace ElneTia.Tests
             using var server = Server();
             var url = server.Start();
             using var kernel = Kernel("--apiBaseUrl=" + url);
+            var radio = new Radio();
+            radio.Available.OnNext(true);
+            kernel.Rebind<IBluetoothHardwareConnector>().ToConstant(radio);
             DesktopKernel.Start(kernel);
             var presentation = kernel.Get<IPresentationEngine>();
             await SignIn(presentation);
+            // The member's weight reaches a trainer that takes it and the wheel a speed sensor, also when the profile changes them.
+            var tacx = (IRequiresRiderWeight)await radio.Connect(kernel, "tacx", "Tacx Flux 2", ServiceUuids.TacxBle);
+            var wheel = await radio.Connect(kernel, "wheel", "Speed", ServiceUuids.CyclingSpeedCadence);
+            Assert.Equal(72.5, tacx.RiderWeight);
             var client = new ApiHttpClient(url);
             client.SetCredentials("rider", "ride-on-1");
 
@@ -180,11 +205,20 @@ namespace ElneTia.Tests
             Assert.True(profile.FtpError && profile.WeightError);
             profile.Ftp = 265;
             profile.Weight = 70;
+            profile.WheelCircumference = 2300;
             Assert.False(profile.FtpError || profile.WeightError);
-            await profile.Save.Execute();
+            await Click(profile.Save);
             var pushed = await new Members(client).GetAsync();
             Assert.Equal((265, 70.0), (pushed.Ftp, pushed.WeightKg));
             Assert.Equal(265, kernel.Get<IUnitOfWork>().Query<Member>().Single().Ftp);
+            await WaitFor(() => tacx.RiderWeight == 70);
+            var speed = new List<double?>();
+            ((ISpeedDevice)wheel).SpeedUpdated.Subscribe(update => speed.Add(update.Value));
+            // One wheel revolution in 1024/1024 s: 2.3 m/s.
+            var measurement = wheel.AllCharacteristics.OfType<CyclingSpeedCadenceMeasurement>().Single();
+            measurement.HandleAttributeReceived(new ElneTia.Devices.Platform.Bluetooth.Interfaces.Attribute(new byte[] { 0x01, 0x10, 0, 0, 0, 0x00, 0x04 }));
+            measurement.HandleAttributeReceived(new ElneTia.Devices.Platform.Bluetooth.Interfaces.Attribute(new byte[] { 0x01, 0x11, 0, 0, 0, 0x00, 0x08 }));
+            Assert.Equal(8.28, speed.Last().Value, 4);
 
             // The subscription screen loads, then cancels and continues once the rider confirms.
             await profile.ViewSubscriptionCommand.Execute(null);

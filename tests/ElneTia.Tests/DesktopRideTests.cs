@@ -7,6 +7,8 @@ using Ninject;
 using OxyPlot;
 using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces.Devices;
+using ElneTia.Devices.HAL.Bluetooth.Interfaces;
+using ElneTia.Devices.Platform.Bluetooth;
 using ElneTia.Client.Desktop;
 using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.Repositories;
@@ -29,6 +31,7 @@ namespace ElneTia.Tests
     public class DesktopRideTests
     {
         private readonly HistoricalScheduler _clock = new HistoricalScheduler(DateTimeOffset.Now);
+        private readonly DesktopHostTests.Radio _radio = new DesktopHostTests.Radio();
 
         /// <summary>
         /// Signs in, opens the sample endurance workout (FTP 250; warmup 40 % to 65 % over five
@@ -39,6 +42,8 @@ namespace ElneTia.Tests
         {
             kernel.Rebind<IWorkoutPlayerFactory>().To<WorkoutPlayerFactory>()
                 .WithConstructorArgument("deviceScheduler", Fake.Of<IDeviceScheduler>(("GetSharedEventLooperScheduler", _clock)));
+            _radio.Available.OnNext(true);
+            kernel.Rebind<IBluetoothHardwareConnector>().ToConstant(_radio);
             DesktopKernel.Start(kernel);
             var presentation = kernel.Get<IPresentationEngine>();
             await DesktopStartTests.SignIn(presentation);
@@ -117,14 +122,24 @@ namespace ElneTia.Tests
             using (var server = DesktopStartTests.Server())
             using (var kernel = DesktopStartTests.Kernel("--apiBaseUrl=" + server.Start()))
             {
-                var record = await End(kernel, await Ride(kernel), false);
+                var ride = await Ride(kernel);
+                // Calibrate with no trainer does nothing and the ride goes on; with one that can spin down the
+                // spindown screen opens.
+                var presentation = kernel.Get<IPresentationEngine>();
+                await DesktopStartTests.Click(ride.Calibrate);
+                Assert.Empty(presentation.ItemsInRegion(RegionNames.RideModal));
+                Assert.Same(ride, Assert.Single(presentation.ItemsInRegion(RegionNames.Ride)));
+                await _radio.Connect(kernel, "trainer", "KICKR", ServiceUuids.CyclingPower);
+                await DesktopStartTests.Click(ride.Calibrate);
+                Assert.IsType<SpindownViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.RideModal)));
+
+                var record = await End(kernel, ride, false);
 
                 // The ride is over, so syncs run again: the one that follows drops the record.
                 await DesktopStartTests.WaitFor(() => !kernel.Get<IUnitOfWork>().Query<WorkoutRecord>().Any(r => r.Id == record.Id));
                 Assert.Null(await kernel.Get<ElneTia.Client.Api.ApiClientContext>().WorkoutRecords.GetAsync(Guid.Parse(record.Id), default));
 
                 // Logging out from the profile logs out, and only the login screen is left.
-                var presentation = kernel.Get<IPresentationEngine>();
                 await DesktopStartTests.Click(((NavigationViewModel)presentation.ItemsInRegion(RegionNames.ShellContent).Single()).NavigateToProfile);
                 await DesktopStartTests.WaitFor(() => presentation.ItemsInRegion(RegionNames.Modal).OfType<ProfileViewModel>().Any());
                 await DesktopStartTests.Click(presentation.ItemsInRegion(RegionNames.Modal).OfType<ProfileViewModel>().Single().LogOut);

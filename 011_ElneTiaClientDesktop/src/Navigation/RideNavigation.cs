@@ -36,10 +36,10 @@ namespace ElneTia.Client.Desktop.Navigation
             _systemInfoProvider = systemInfoProvider ?? throw new ArgumentNullException(nameof(systemInfoProvider));
 
             // Calibration opens by itself in the ride modal region with the calibration model of the
-            // ride's trainer, built as the devices page builds it.
+            // ride's trainer that can spin down, built as the devices page builds it.
             _calibratePath = As().Show<SpindownViewModel>().ByItself().In(RegionNames.RideModal).WithModel((viewModel, _) =>
             {
-                var trainer = viewModel.Model.Player.DeviceController.GetDevices<ITrainerDevice>().FirstOrDefault();
+                var trainer = SpindownTrainer(viewModel);
                 var deviceModel = GetDependency<IPhysicalDeviceModelFactory>().Create(trainer);
                 return trainer is InRideTwo ? new InRideTwoSpindownModel(accessor, deviceModel) : new SpindownCalibrationModel(accessor, deviceModel);
             });
@@ -181,7 +181,14 @@ namespace ElneTia.Client.Desktop.Navigation
             await Close(viewModel);
         }
 
-        public Task CalibrateAsync(RideViewModel viewModel) => _calibratePath.Invoke(viewModel, Unit.Default);
+        /// <summary>
+        /// With no trainer that can spin down, Calibrate does nothing and the ride goes on.
+        /// </summary>
+        public Task CalibrateAsync(RideViewModel viewModel) =>
+            SpindownTrainer(viewModel) == null ? Task.CompletedTask : _calibratePath.Invoke(viewModel, Unit.Default);
+
+        private static ITrainerDevice SpindownTrainer(RideViewModel viewModel) =>
+            viewModel.Model.Player.DeviceController.GetDevices<ITrainerDevice>().FirstOrDefault(trainer => trainer is ISpindownCalibratable);
 
         public Task ChangeVideoAsync(RideViewModel viewModel) => _changeVideoPath.Invoke(viewModel, Unit.Default);
 
