@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using Mono.Options;
 using ElneTia.Device.Commands.Interfaces;
 
 namespace ElneTia.Devices.Commands
@@ -22,23 +20,7 @@ namespace ElneTia.Devices.Commands
 
         public void Execute(string[] args)
 		{
-			var parsedArgs = new WatchArgs();
-
-			var options = new OptionSet()
-				.Add("Speed", v => parsedArgs.Speed = v != null)
-				.Add("Cadence", v => parsedArgs.Cadence = v != null)
-				.Add("HeartRate", v => parsedArgs.HeartRate = v != null)
-				.Add("Power", v => parsedArgs.Power = v != null)
-				.Add("CyclingDynamics", v => parsedArgs.CyclingDynamics = v != null)
-				.Add<double>("Throttle=", v => parsedArgs.Throttle = v);
-
-			var extra = options.Parse(args);
-
-			if(extra.Any())
-			{
-				throw new Exception($"Command '{string.Join(" ", args)}' had unexpected args: {string.Join(" ", extra)} ");
-			}
-
+			var parsedArgs = WatchArgs.Parse(args);
 			var command = _commandFactory();
 			command.Args = parsedArgs;
 			var didSucceed = command.Exec();

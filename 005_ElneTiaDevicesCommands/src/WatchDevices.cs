@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using Mono.Options;
 using ElneTia.Device.Commands.Interfaces;
 
 namespace ElneTia.Devices.Commands
@@ -22,21 +20,7 @@ namespace ElneTia.Devices.Commands
 
         public void Execute( string[] args )
         {
-            var parsedArgs = new WatchArgs();
-
-            var p = new OptionSet()
-            {
-                    { "Speed", v => parsedArgs.Speed = v != null },
-                    { "Cadence", v => parsedArgs.Cadence = v != null },
-                    { "HeartRate", v => parsedArgs.HeartRate = v != null },
-                    { "Power", v => parsedArgs.Power = v != null },
-                    { "CyclingDynamics", v => parsedArgs.CyclingDynamics = v != null },
-                    { "Throttle=", (double v) => parsedArgs.Throttle = v },
-            };
-            var r = p.Parse( args );
-
-            if( r.Any() ) throw new Exception( $"Command '{string.Join( " ", args )}' had unexpected args: {string.Join( " ", r )} " );
-
+            var parsedArgs = WatchArgs.Parse( args );
             var cmd = _commandFactory();
             cmd.Args = parsedArgs;
 
