@@ -90,9 +90,7 @@ namespace ElneTia.Client.Desktop.Start
                 type => ctx.Kernel.Get(type),
                 type => ctx.Kernel.CanResolve(ctx.Kernel.CreateRequest(type, null, new IParameter[0], false, true)),
                 type => ctx.Kernel.GetAll(type)));
-            kernel.Bind<DispatcherService>().ToSelf();
-            kernel.Bind<IDispatcherService>().ToMethod(ctx => ctx.Kernel.Get<DispatcherService>());
-            kernel.Bind<ISchedulerProvider>().ToMethod(ctx => ctx.Kernel.Get<DispatcherService>());
+            Share(kernel, typeof(DispatcherService), typeof(IDispatcherService), typeof(ISchedulerProvider));
             kernel.Bind<IMessageBus>().To<MessageBus>();
             kernel.Bind<IFileStore>().To<FileStore>();
             // The logger writes nothing before it has a file.
@@ -295,17 +293,14 @@ namespace ElneTia.Client.Desktop.Start
         /// </summary>
         private static void BindRiding(IKernel kernel, DesktopCommandLineArgs options)
         {
-            kernel.Bind<RideService>().ToSelf();
-            kernel.Bind<IRideService>().ToMethod(ctx => ctx.Kernel.Get<RideService>());
+            Share(kernel, typeof(RideService), typeof(IRideService));
             kernel.Bind<IWorkoutPlayerFactory>().To<WorkoutPlayerFactory>();
             // The ride models that take a player factory are built with one by their navigations;
             // resolved on its own it gives the player of the ride in progress.
             kernel.Bind<Func<IWorkoutPlayer>>().ToMethod(ctx => () => ctx.Kernel.Get<RideService>().Current);
             // The sync listener is both a ride listener and a completing listener, one instance.
-            kernel.Bind<SyncRideLifecycleListener>().ToSelf();
-            kernel.Bind<IRideServiceListener>().ToMethod(ctx => ctx.Kernel.Get<SyncRideLifecycleListener>());
+            Share(kernel, typeof(SyncRideLifecycleListener), typeof(IRideServiceListener), typeof(IWorkoutCompletingListener));
             kernel.Bind<IRideServiceListener>().To<RideServiceSoundListener>();
-            kernel.Bind<IWorkoutCompletingListener>().ToMethod(ctx => ctx.Kernel.Get<SyncRideLifecycleListener>());
             kernel.Bind<IWorkoutCompletingListener>().To<MemberRecommendationsWorkoutCompletingListener>();
             kernel.Bind<IWorkoutCompletingListener>().To<UploadLogsOnWorkoutCompletingListener>();
             kernel.Bind<ISoundService>().To<SoundServiceStandIn>();
@@ -319,9 +314,7 @@ namespace ElneTia.Client.Desktop.Start
         {
             // Bound here: the device layer's Bluetooth check reads the OS while it is set up.
             kernel.Bind<ISystemInfoProvider>().To<DesktopSystemInfoProvider>();
-            kernel.Bind<DevicePersistence>().ToSelf();
-            kernel.Bind<IDevicePersistence>().ToMethod(ctx => ctx.Kernel.Get<DevicePersistence>());
-            kernel.Bind<IAntDeviceIdentityChangedListener>().ToMethod(ctx => ctx.Kernel.Get<DevicePersistence>());
+            Share(kernel, typeof(DevicePersistence), typeof(IDevicePersistence), typeof(IAntDeviceIdentityChangedListener));
             kernel.Bind<IDeviceAutoconnector>().To<DeviceAutoconnector>();
             kernel.Bind<ITrainerService>().To<TrainerService>();
             kernel.Bind<ITrainerModeManager>().To<TrainerModeManager>();
