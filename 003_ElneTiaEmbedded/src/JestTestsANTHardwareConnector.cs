@@ -315,6 +315,7 @@ namespace ElneTia.Embedded
                 if (_antDevice.getNumChannels() <= 4)
                 {
                     _legacyAntDeviceConnected.OnNext(true);
+                    _antDevice.Dispose();
                     _antDevice = null;
                     return;
                 }
