@@ -117,6 +117,9 @@ namespace ElneTia.Embedded.WebSocketDevice
             {
                 Console.WriteLine("Got websocket message " + str);
                 jestTestsWebSocketMessageHandler.OnReceivedWebSocketMessage(str);
+            }, (e) =>
+            {
+                Console.WriteLine("WebSocketSession: Saw exception reading websocket messages: " + e);
             });
 
             Observable.FromEventPattern<JestTestWebSocketMessage>(
@@ -181,16 +184,16 @@ namespace ElneTia.Embedded.WebSocketDevice
                 return;
             }
 
+            var queuedErgWrite = Interlocked.Exchange(ref _queuedErgWrite, null);
             try
             {
-                _queuedErgWrite.Execute(this);
+                queuedErgWrite.Execute(this);
             }
             catch (Exception e)
             {
                 _reporting.LogAndReport("WebSocketService", new Exception("Unable to Execute command: " + e));
             }
 
-            _queuedErgWrite = null;
             await Task.Delay(_ergThrottleAmountMs, token);
         }
     }
