@@ -75,6 +75,11 @@ namespace ElneTia.Embedded.WebSocketDevice
 
             Observable
                 .FromAsync(_server.AcceptWebSocketAsync)
+                .Catch<WebSocket, Exception>(ex =>
+                {
+                    Log("Accept failed: " + ex.Message);
+                    return Observable.Empty<WebSocket>();
+                })
                 .DoWhile(() => !token.IsCancellationRequested)
                 .Subscribe(CreateSession);
 
