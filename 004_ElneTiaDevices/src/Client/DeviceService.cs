@@ -64,6 +64,8 @@ namespace ElneTia.Devices.Client
         protected readonly IFileLogger FileLogger;
         protected readonly IDeviceScheduler DeviceScheduler;
         protected readonly ICompuTrainerConnector CompuTrainerConnector;
+        private IDisposable _compuTrainerDisconnectionWatcher;
+        private IDisposable _compuTrainerConnectionWatcher;
 
         public DeviceService(
             IDeviceDiscoveryTracking deviceDiscoveryTracking,
@@ -185,6 +187,8 @@ namespace ElneTia.Devices.Client
             _bluegigaAdapter?.Dispose();
 
             Log("Disposing CompuTrainer connector...");
+            _compuTrainerDisconnectionWatcher?.Dispose();
+            _compuTrainerConnectionWatcher?.Dispose();
             CompuTrainerConnector?.Dispose();
 
             Log("Disposing ANT connector...");
@@ -330,7 +334,8 @@ namespace ElneTia.Devices.Client
         /// </summary>
         protected virtual void WatchCompuTrainerForDisconnection()
         {
-            Observable.Timer(
+            _compuTrainerDisconnectionWatcher?.Dispose();
+            _compuTrainerDisconnectionWatcher = Observable.Timer(
                 TimeSpan.Zero,
                 TimeSpan.FromSeconds(.5),
                 DeviceScheduler.GetTaskPoolScheduler())
@@ -352,7 +357,8 @@ namespace ElneTia.Devices.Client
         /// </summary>
         protected virtual void WatchForCompuTrainerConnection()
         {
-            Observable.Timer(
+            _compuTrainerConnectionWatcher?.Dispose();
+            _compuTrainerConnectionWatcher = Observable.Timer(
                 TimeSpan.Zero,
                 TimeSpan.FromSeconds(.5),
                 DeviceScheduler.GetTaskPoolScheduler())
