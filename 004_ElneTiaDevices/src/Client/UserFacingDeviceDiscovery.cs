@@ -255,9 +255,9 @@ namespace ElneTia.Devices.Client
                 return;
             }
 
-            // An ANT device that is neither connected nor disconnected is swapped at once. A
-            // connected or disconnected one stays shown until the Bluetooth link proves itself.
-            if (match.AntDevice.State != DeviceState.Connected && match.AntDevice.State != DeviceState.Disconnected)
+            // An ANT device that is not connected is swapped at once. A connected one stays
+            // shown until the Bluetooth link proves itself.
+            if (match.AntDevice.State != DeviceState.Connected)
             {
                 PutDeviceTransition(match, $"bluetooth device discovery reported by {source} is replacing an unconnected ANT device");
                 return;
