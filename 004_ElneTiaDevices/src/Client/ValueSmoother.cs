@@ -41,7 +41,7 @@ namespace ElneTia.Devices.Client
                 shouldReset = () => false;
             // Each step copies the list to a new array, so arrays already emitted don't change
             // when the list is trimmed later.
-            return @this
+            return Observable.Defer(() => @this
                 .Scan(new LinkedList<Timestamped<T>>(), (accumulated, v) =>
                 {
                     var timeSpan = timeSpanSource();
@@ -70,7 +70,7 @@ namespace ElneTia.Devices.Client
 
                     return accumulated;
                 })
-                .Select(list => list.Select(timestamped => timestamped.Value).ToArray());
+                .Select(list => list.Select(timestamped => timestamped.Value).ToArray()));
         }
 
         /// <summary>
