@@ -230,6 +230,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
                     });
                     var error = kickrCalibrateCommand.Error.Subscribe(_ =>
                     {
+                        IsCalibrating = false;
                         observer.OnError(new CalibrationRequestFailedException());
                     });
                     // Whichever of completion or failure fires first ends the spindown; Amb then
