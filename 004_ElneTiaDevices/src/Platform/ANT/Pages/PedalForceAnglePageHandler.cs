@@ -30,7 +30,7 @@ namespace ElneTia.Devices.Platform.ANT.Pages
                 EndAngleInBinaryRadians = dataPayload[3],
                 StartPeakAngleInBinaryRadians = dataPayload[4],
                 EndPeakAngleInBinaryRadians = dataPayload[5],
-                TorqueInNewtonMetres = 32 * (dataPayload[6] | (dataPayload[7] << 8))
+                TorqueInNewtonMetres = (dataPayload[6] | (dataPayload[7] << 8)) / 32
             };
             _callback.Invoke(pontent);
         }
