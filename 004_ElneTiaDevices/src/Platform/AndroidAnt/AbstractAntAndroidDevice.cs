@@ -62,9 +62,9 @@ namespace ElneTia.Devices.Platform.AndroidAnt
         public override void Connect()
         {
             UserIntendsToConnect = true;
-            // The transition to connecting happens only for states other than Disconnected,
-            // Connected or Interrupted; the manager is called in every case.
-            if (State != DeviceState.Disconnected && State != DeviceState.Connected && State != DeviceState.Interrupted)
+            // The transition to connecting happens only from Disconnected or Interrupted;
+            // the manager is called in every case.
+            if (State == DeviceState.Disconnected || State == DeviceState.Interrupted)
             {
                 TransitionToConnecting();
             }
@@ -78,9 +78,9 @@ namespace ElneTia.Devices.Platform.AndroidAnt
         public override void Disconnect()
         {
             UserIntendsToConnect = false;
-            // This is the exact complement of the check in Connect, so the transition to
-            // disconnecting applies only from these three states.
-            if (State == DeviceState.Disconnected || State == DeviceState.Connected || State == DeviceState.Interrupted)
+            // The transition to disconnecting applies only from Connecting, Connected or
+            // Interrupted.
+            if (State == DeviceState.Connecting || State == DeviceState.Connected || State == DeviceState.Interrupted)
             {
                 TransitionToDisconnecting();
             }
