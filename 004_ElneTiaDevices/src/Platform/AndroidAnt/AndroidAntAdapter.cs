@@ -74,7 +74,7 @@ namespace ElneTia.Devices.Platform.AndroidAnt
         {
             State = AdapterState.StandBy;
 
-            lock (_syncRoot)
+            lock (_discoveredDevices)
             {
                 // Shutdown only empties the discovered map; lost devices stay kept and are reused
                 // if they are seen again.
@@ -96,7 +96,7 @@ namespace ElneTia.Devices.Platform.AndroidAnt
         {
             // A device seen again moves back from lost to discovered as the same object, and is
             // not registered with the hardware connector a second time.
-            lock (_lostDevices)
+            lock (_discoveredDevices)
             {
                 if (_lostDevices.ContainsKey(deviceInfo.Id))
                 {
