@@ -166,7 +166,7 @@ namespace ElneTia.Devices.Platform.AndroidAnt.Devices
             var requestedUpdate = new SpindownUpdate {Status = SpindownUpdateStatus.Requested};
             // Replay(1) with an immediate Connect starts the sequence now and hands a late
             // subscriber the latest status instead of missing Requested or InProgress.
-            var allUpdates = readyUpdate.Merge(resultUpdate)
+            var allUpdates = readyUpdate.TakeUntil(resultUpdate).Merge(resultUpdate)
                 .StartWith(requestedUpdate)
                 .Replay(1);
             allUpdates.Connect();
