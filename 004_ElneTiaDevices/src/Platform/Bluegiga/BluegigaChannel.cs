@@ -315,9 +315,10 @@ namespace ElneTia.Devices.Platform.Bluegiga
          }
          else
          {
-            // With nothing to enable, no completion event will arrive, so the required reads never
-            // start from this path.
+            // With nothing to enable, no completion event will arrive, so the required reads start
+            // directly from this path.
             _isEnablingNotificationsAndIndications = false;
+            ReadCharacteristics();
          }
       }
 
@@ -413,10 +414,10 @@ namespace ElneTia.Devices.Platform.Bluegiga
          _onCommandSend(new BLECommandATTClientReadByHandle(ChannelNumber, attHandle));
 
          // Each polling read request triggers another read of the same handle. This subscription
-         // is not added to _subscriptions.
+         // is added to _subscriptions.
          if (characteristic is IPollingReadCharacteristic)
          {
-            (characteristic as IPollingReadCharacteristic)!.ReadRequested.Subscribe(_ => _onCommandSend(new BLECommandATTClientReadByHandle(ChannelNumber, attHandle)));
+            _subscriptions.Add((characteristic as IPollingReadCharacteristic)!.ReadRequested.Subscribe(_ => _onCommandSend(new BLECommandATTClientReadByHandle(ChannelNumber, attHandle))));
          }
       }
 
