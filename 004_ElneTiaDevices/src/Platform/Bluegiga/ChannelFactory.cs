@@ -110,11 +110,12 @@ namespace ElneTia.Devices.Platform.Bluegiga
                     catch
                     {
                         // receiving Error 0x181 / Client Procedure... I think, if dongle power cycled.
+                        channel.Release();
                     }
                 }
 
-                // Channels are dropped here even if their disconnect command failed. Their event
-                // handlers stay attached, because only OnDisconnected detaches them.
+                // Channels are dropped here even if their disconnect command failed. Those channels
+                // are released above, because no disconnect event will detach them.
                 _map.Clear();
             }
         }
@@ -156,6 +157,17 @@ namespace ElneTia.Devices.Platform.Bluegiga
             }
 
             public AbstractBluegigaDevice Device => _device;
+
+            public void Release()
+            {
+                _device = null;
+                _subscriptions.ForEach(disposable => disposable.Dispose());
+                _subscriptions.Clear();
+                BluegigaAdapter.Bglib.BLEEventConnectionDisconnected -= OnDisconnected;
+                BluegigaAdapter.Bglib.BLEEventATTClientAttributeValue -= OnAttributeValue;
+                BluegigaAdapter.Bglib.BLEEventATTClientFindInformationFound -= OnFindInformationFound;
+                BluegigaAdapter.Bglib.BLEEventATTClientProcedureCompleted -= OnProcedureCompleted;
+            }
 
             public void RegisterDevice(AbstractBluegigaDevice device)
             {
@@ -576,6 +588,18 @@ namespace ElneTia.Devices.Platform.Bluegiga
                             GetType().Name);
                         _device.Disconnect();
                     }
+                    else if (_isReadingOptionalCharacteristics)
+                    {
+                        if (_optionalReadCharacteristicQueue.Any())
+                        {
+                            _currentCharacteristic = _optionalReadCharacteristicQueue.Dequeue();
+                            ReadCharacteristic(_currentCharacteristic);
+                        }
+                        else
+                        {
+                            _isReadingOptionalCharacteristics = false;
+                        }
+                    }
 
                     return;
                 }
@@ -588,11 +612,11 @@ namespace ElneTia.Devices.Platform.Bluegiga
                 // subscribe to the readrequested
                 if (characteristic is IPollingReadCharacteristic)
                 {
-                    (characteristic as IPollingReadCharacteristic).ReadRequested.Subscribe(
+                    _subscriptions.Add((characteristic as IPollingReadCharacteristic).ReadRequested.Subscribe(
                         _ => BluegigaAdapter.SendCommand(
                             BluegigaAdapter.Bglib.BLECommandATTClientReadByHandle(
                                 Number,
-                                attHandle)));
+                                attHandle))));
                 }
             }
         }
