@@ -101,7 +101,8 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
             // controller's calling thread.
             yield return deviceController.TrainerModeChanged.ObserveOn(_deviceScheduler.GetTaskPoolScheduler())
                 .Subscribe(_ => SetTrainerMode(deviceController.TrainerMode));
-            // Cadence is published on CadenceUpdated but is not forwarded to the controller here.
+            // Cadence is published on CadenceUpdated and forwarded to the controller here.
+            yield return CadenceUpdated.Subscribe(deviceController.SendDeviceCadenceUpdate);
             yield return PowerUpdated.Subscribe(deviceController.SendDevicePowerUpdate);
             yield return SpeedUpdated.Subscribe(deviceController.SendDeviceSpeedUpdate);
         }
