@@ -143,6 +143,7 @@ namespace ElneTia.Devices.Platform.Bluetooth
         /// </summary>
         private void OnAdvertisingDataLost(AdvertisingData ad)
         {
+            lock (_lostDevices)
             lock (_discoveredDevices)
             {
                 if (!_discoveredDevices.ContainsKey(ad.Id))
