@@ -147,7 +147,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics
                 // Control is dropped and requested again, so the periodic request keeps running
                 // until the machine grants it.
                 _haveControl = false;
-                RequestControl();
+                if (_requestControlTimer == null) RequestControl();
             }
             else TrackingLastFileLogger.LastInstance?.WriteLine($"OpCode request failed! Response={attribute.Value.AsDebugString()}", nameof(FtmsFitnessMachineControlPoint));
         }
