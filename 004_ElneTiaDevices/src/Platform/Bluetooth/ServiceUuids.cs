@@ -69,7 +69,7 @@ namespace ElneTia.Devices.Platform.Bluetooth
             new ServiceUuid(Guid.Parse("E9410100-B434-446B-B5CC-36592FC4C724"), KineticInRide, true),
             new ServiceUuid(Guid.Parse("E9410200-B434-446B-B5CC-36592FC4C724"), KineticSmartControl, true),
             new ServiceUuid(Guid.Parse("6E40FEC1-B5A3-F393-E0A9-E50E24DCCA9E"), TacxBle, true),
-            new ServiceUuid(Guid.Parse("347B0001-7635-8B40-8918-8FF3949CE592"), Elite, true),
+            new ServiceUuid(Guid.Parse("347B0001-7635-408B-8918-8FF3949CE592"), Elite, true),
             new ServiceUuid(Guid.Parse("c0f4013a-a837-4165-bab9-654ef70747c6"), PowerBeam, true),
             new ServiceUuid(Guid.Parse("a026ee0b-0a7d-4ab3-97fa-f1500f9feb8b"), WahooAdvancedFitnessMachine, true)
         };
