@@ -29,6 +29,8 @@ namespace ElneTia.Devices.Platform.CompuTrainer
 
         private readonly ISubject<ITrainerMode> _trainerModeChangedSubject = new Subject<ITrainerMode>();
 
+        private IDisposable _reconnectSubscription;
+
         public CompuTrainerDevice(string id,
             IDeviceService deviceService,
             IDeviceController deviceController,
@@ -125,7 +127,9 @@ namespace ElneTia.Devices.Platform.CompuTrainer
             // This polls right away and then once a second. Locate is only tried while the device
             // is not connected, and each successful locate asks the device service to connect this
             // device.
-            Observable.Timer(TimeSpan.Zero, TimeSpan.FromSeconds(1), _deviceScheduler.GetTaskPoolScheduler())
+            _reconnectSubscription?.Dispose();
+            _reconnectSubscription = Observable.Timer(TimeSpan.Zero, TimeSpan.FromSeconds(1), _deviceScheduler.GetTaskPoolScheduler())
+                .TakeWhile(_ => State != DeviceState.Connected)
                 .Where(_ => State != DeviceState.Connected && _connector.Locate())
                 .Subscribe(_ => DeviceService.ConnectDevice(this));
         }
@@ -172,6 +176,7 @@ namespace ElneTia.Devices.Platform.CompuTrainer
         public override void Disconnect()
         {
             // The connector is released before the base class runs its own disconnect steps.
+            _reconnectSubscription?.Dispose();
             _connector.Dispose();
 
             base.Disconnect();
