@@ -263,6 +263,7 @@ namespace ElneTia.Devices.Platform.CompuTrainer.Devices
                 }
 
                 // Check for possible ports
+                _port = null;
                 WriteVerboseLog("Possible CompuTrainer found at " + string.Join(" | ", possiblePorts));
                 // Tries ports in list order and stops at the first one that passes the handshake.
                 foreach (string possiblePort in possiblePorts)
