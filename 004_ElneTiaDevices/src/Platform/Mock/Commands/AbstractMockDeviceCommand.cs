@@ -106,10 +106,14 @@ namespace ElneTia.Devices.Platform.Mock.Commands
                 throw new ArgumentNullException(nameof(friendlyId), "Mock devices must have a unique ID");
             }
 
-            // Setting these through AssignProperty marks both as changed, so the first copy
-            // applies them.
+            // Setting these through AssignProperty marks both as changed (a default cadence is
+            // recorded explicitly), so the first copy applies them.
             FriendlyId = friendlyId;
             Cadence = cadence;
+            if (!UpdatedPropertyNames.Contains(nameof(Cadence)))
+            {
+                UpdatedPropertyNames.Add(nameof(Cadence));
+            }
         }
     }
 
