@@ -32,7 +32,7 @@ namespace ElneTia.Devices.Recording.Bluegiga
 
                     return null;
                 }
-            );
+            ).Replay(1).RefCount();
 
             IsAvailable = AvailableDongleConnection.Select(connection => connection != null);
         }
