@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using JetBrains.Annotations;
@@ -25,6 +26,7 @@ namespace ElneTia.Devices.Studio
         protected const string Extension = ".log";
         private readonly BufferBlock<string> _block = new BufferBlock<string>();
         private readonly object _sync = new object();
+        private readonly SemaphoreSlim _writeGate = new SemaphoreSlim(1, 1);
         private bool _halt;
         private bool _wroteNetworkType;
 
@@ -90,6 +92,7 @@ namespace ElneTia.Devices.Studio
                 return;
             }
 
+            await _writeGate.WaitAsync();
             try
             {
                 lock (_sync)
@@ -128,6 +131,10 @@ namespace ElneTia.Devices.Studio
             }
             catch
             {
+            }
+            finally
+            {
+                _writeGate.Release();
             }
         }
 
@@ -231,8 +238,16 @@ namespace ElneTia.Devices.Studio
         /// </summary>
         public void StartNew(string partition = null)
         {
-            this.CurrentPartition = partition;
-            StartNewInternal();
+            _writeGate.Wait();
+            try
+            {
+                this.CurrentPartition = partition;
+                StartNewInternal();
+            }
+            finally
+            {
+                _writeGate.Release();
+            }
         }
 
         /// <summary>
