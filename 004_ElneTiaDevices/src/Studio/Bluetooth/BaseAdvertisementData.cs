@@ -28,7 +28,7 @@ namespace ElneTia.Devices.Studio.Bluetooth
         public virtual bool IsSimilarTo(BaseAdvertisementData ad)
         {
             return BleId.Equals(ad.BleId)
-                   && Name.Equals(ad.Name)
+                   && string.Equals(Name, ad.Name)
                    && Services.ContentEquals(ad.Services);
         }
     }
