@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using ElneTia.Extensions;
@@ -19,6 +20,8 @@ namespace ElneTia.Adapter
         private readonly MemberInfo propertyRight;
         private readonly MemberInfo rootPropertyLeft;
         private readonly MemberInfo rootPropertyRight;
+        private readonly MemberInfo[] leftMemberPath;
+        private readonly MemberInfo[] rightMemberPath;
 
         /// <summary>
         /// Each direction has four converter slots. When more than one is set, MapLeftToRight and
@@ -67,9 +70,21 @@ namespace ElneTia.Adapter
             // For a path like x => x.A.B the root is A, so writes land on x.A rather than on x. A
             // single-member path leaves the root null and writes straight onto the instance.
             rootPropertyLeft = leftMembers.Length >= 2 ? leftMembers[leftMembers.Length - 2] : null;
+            leftMemberPath = leftMembers.Cast<MemberInfo>().ToArray();
 
             var rightMembers = expressionB.GetMemberInfoPath();
             rootPropertyRight = rightMembers.Length >= 2 ? rightMembers[rightMembers.Length - 2] : null;
+            rightMemberPath = rightMembers.Cast<MemberInfo>().ToArray();
+        }
+
+        private static object GetOwner(MemberInfo[] path, object instance)
+        {
+            for (var i = 0; i < path.Length - 1; i++)
+            {
+                instance = path[i].DoGetValue(instance);
+            }
+
+            return instance;
         }
 
 
@@ -271,9 +286,9 @@ namespace ElneTia.Adapter
 
             // The null check reads the member through the root object, not through funcLeft. For a
             // value-type member the boxed value is never null, so the default is never used.
-            if (defaultRightCalled && propertyLeft.DoGetValue(rootPropertyLeft != null ? rootPropertyLeft.DoGetValue(left) : left) == null)
+            if (defaultRightCalled && propertyLeft.DoGetValue(GetOwner(leftMemberPath, left)) == null)
             {
-                propertyRight.DoSetValue(rootPropertyRight != null ? rootPropertyRight.DoGetValue(right) : right, defaultRight);
+                propertyRight.DoSetValue(GetOwner(rightMemberPath, right), defaultRight);
                 return;
             }
 
@@ -281,7 +296,7 @@ namespace ElneTia.Adapter
             // being assignable to the right member.
             if (convertLeftToRight == null && convertLeftToRightAdapter == null && convertLeftToRightSimple == null && convertLeftToRightSimpleAdapter == null)
             {
-                propertyRight.DoSetValue(rootPropertyRight != null ? rootPropertyRight.DoGetValue(right) : right, funcLeft(left));
+                propertyRight.DoSetValue(GetOwner(rightMemberPath, right), funcLeft(left));
                 return;
             }
 
@@ -290,13 +305,13 @@ namespace ElneTia.Adapter
             if (convertLeftToRight != null || convertLeftToRightSimple != null)
             {
                 var newValue = convertLeftToRight != null ? convertLeftToRight(funcLeft(left), left, right) : convertLeftToRightSimple(funcLeft(left));
-                propertyRight.DoSetValue(rootPropertyRight != null ? rootPropertyRight.DoGetValue(right) : right, newValue);
+                propertyRight.DoSetValue(GetOwner(rightMemberPath, right), newValue);
                 return;
             }
 
             {
                 var newValue = convertLeftToRightAdapter != null ? convertLeftToRightAdapter(adapter, funcLeft(left), left, right) : convertLeftToRightSimpleAdapter(adapter, funcLeft(left));
-                propertyRight.DoSetValue(rootPropertyRight != null ? rootPropertyRight.DoGetValue(right) : right, newValue);
+                propertyRight.DoSetValue(GetOwner(rightMemberPath, right), newValue);
             }
         }
 
@@ -311,15 +326,15 @@ namespace ElneTia.Adapter
 
             // As in the other direction, a null test on a value-type member never passes, so
             // defaultLeft applies only to reference or nullable members.
-            if (defaultLeftCalled && propertyRight.DoGetValue(rootPropertyRight != null ? rootPropertyRight.DoGetValue(right) : right) == null)
+            if (defaultLeftCalled && propertyRight.DoGetValue(GetOwner(rightMemberPath, right)) == null)
             {
-                propertyLeft.DoSetValue(rootPropertyLeft != null ? rootPropertyLeft.DoGetValue(left) : left, defaultLeft);
+                propertyLeft.DoSetValue(GetOwner(leftMemberPath, left), defaultLeft);
                 return;
             }
 
             if (convertRightToLeft == null && convertRightToLeftAdapter == null && convertRightToLeftSimple == null && convertRightToLeftSimpleAdapter == null)
             {
-                propertyLeft.DoSetValue(rootPropertyLeft != null ? rootPropertyLeft.DoGetValue(left) : left, funcRight(right));
+                propertyLeft.DoSetValue(GetOwner(leftMemberPath, left), funcRight(right));
                 return;
             }
 
@@ -328,13 +343,13 @@ namespace ElneTia.Adapter
             if (convertRightToLeft != null || convertRightToLeftSimple != null)
             {
                 var newValue = convertRightToLeft != null ? convertRightToLeft(funcRight(right), right, left) : convertRightToLeftSimple(funcRight(right));
-                propertyLeft.DoSetValue(rootPropertyLeft != null ? rootPropertyLeft.DoGetValue(left) : left, newValue);
+                propertyLeft.DoSetValue(GetOwner(leftMemberPath, left), newValue);
                 return;
             }
 
             {
                 var newValue = convertRightToLeftAdapter != null ? convertRightToLeftAdapter(adapter, funcRight(right), right, left) : convertRightToLeftSimpleAdapter(adapter, funcRight(right));
-                propertyLeft.DoSetValue(rootPropertyLeft != null ? rootPropertyLeft.DoGetValue(left) : left, newValue);
+                propertyLeft.DoSetValue(GetOwner(leftMemberPath, left), newValue);
             }
         }
     }
