@@ -48,12 +48,12 @@ namespace ElneTia
             lock (_points)
             {
                 // Stored points at or after the new tick are superseded by it (a resend or a
-                // rewind), so they leave the total and power counts.
+                // rewind), so they leave all the running counts.
                 var pointsToRemove = _points.Values.Where(x => x.Data.Ticks >= point.Data.Ticks).ToList();
                 _totalPointCount = _totalPointCount - pointsToRemove.Count + 1;
-                _effectiveHrPointCount += point.Data.HeartRate > 0 ? 1 : 0;
-                EffectivePointCount += point.Data.HasValues ? 1 : 0;
-                _effectiveCadenceCount += point.Data.Cadence > 0 ? 1 : 0;
+                _effectiveHrPointCount += (point.Data.HeartRate > 0 ? 1 : 0) - pointsToRemove.Count(x => x.Data.HeartRate > 0);
+                EffectivePointCount += (point.Data.HasValues ? 1 : 0) - pointsToRemove.Count(x => x.Data.HasValues);
+                _effectiveCadenceCount += (point.Data.Cadence > 0 ? 1 : 0) - pointsToRemove.Count(x => x.Data.Cadence > 0);
                 _powerPointCount -= pointsToRemove.Count(x => x.Data.Power.HasValue);
                 if (point.Data.Power != null)
                 {
@@ -73,6 +73,9 @@ namespace ElneTia
             _points.Clear();
             _totalPointCount = 0;
             _powerPointCount = 0;
+            EffectivePointCount = 0;
+            _effectiveCadenceCount = 0;
+            _effectiveHrPointCount = 0;
         }
 
         private void DoAccumulations(WorkoutPoint point)
