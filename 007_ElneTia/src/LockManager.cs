@@ -34,8 +34,8 @@ namespace ElneTia
                 var semaphores = _semaphores.Values.ToArray();
                 _semaphores.Clear();
 
-                // Only semaphores free right now are disposed here. A held one is disposed when
-                // its handle is released.
+                // Only semaphores free right now are disposed here. A held one is released, not
+                // disposed, when its handle is released, so callers still waiting on it can proceed.
                 semaphores.Where(x => x.Wait(TimeSpan.Zero)).ForEach(s => s.Dispose());
             }
         }
@@ -82,6 +82,14 @@ namespace ElneTia
                 throw new TimeoutException("Unable to acquire a lock for key '" + key + "'.");
             }
 
+            if (options.ThrowUntilReleased)
+            {
+                lock (_semaphores)
+                {
+                    sempaphore.Throw = true;
+                }
+            }
+
             // Releasing runs under the dictionary lock so it cannot race Dispose. Dispose the
             // handle once, since a second Release on a count-1 SemaphoreSlim throws
             // SemaphoreFullException.
@@ -91,7 +99,7 @@ namespace ElneTia
                 {
                     if (_isDisposed)
                     {
-                        sempaphore.Dispose();
+                        sempaphore.Release();
                         return;
                     }
 
