@@ -25,6 +25,8 @@ namespace ElneTia.Utilities
             // Samples are sorted by time, and each one is treated as one second, so 60 samples
             // make a minute and 300 make five.
             IWorkoutData[] sortedSamplesArray = workoutData.OrderBy(wd => wd.Ticks).ToArray();
+            if (sortedSamplesArray.Length < 60)
+                return 0;
             double avgPower;
             double maxAvgPower = -1;
 
@@ -141,14 +143,15 @@ namespace ElneTia.Utilities
             int workoutBufferSeconds = 0;
 
             double slope;
+            double startFactor = 0.95;
             // Up to one hour, the plain TSS is returned. Longer workouts are scaled down from 0.95
             // as time passes.
             if (duration.TotalHours <= 1) { return (int)Math.Round(tss); }
             else if (duration.TotalHours > 1 && duration.TotalHours < 1.50) { workoutBufferSeconds = 3600; slope = 2.777777777777778e-05; }
-            else { workoutBufferSeconds = 5400; slope = 8.333333333333334e-06; }
+            else { workoutBufferSeconds = 5400; slope = 8.333333333333334e-06; startFactor = 0.95 - (1800 * 2.777777777777778e-05); }
 
             // For example, at 1.25 h the factor is 0.95 − 900 × 2.78e-5 = 0.925.
-            return (int)Math.Round(tss * (0.95 - ((duration.TotalSeconds - workoutBufferSeconds) * slope)));
+            return (int)Math.Round(tss * (startFactor - ((duration.TotalSeconds - workoutBufferSeconds) * slope)));
         }
     }
 }
