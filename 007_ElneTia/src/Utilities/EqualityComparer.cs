@@ -16,15 +16,15 @@ namespace ElneTia.Utilities
         public override int Compare(T x, T y) => _compare(x, y);
 
         /// <summary>
-        /// Equality means comparing as 0, but the hash comes from the object itself, so items that
-        /// are equal here can still have different hashes.
+        /// Equality means comparing as 0. The hash is constant, so items that are equal here
+        /// always have the same hash.
         /// </summary>
         public bool Equals(T x, T y) => this.Compare(x, y) == 0;
 
         /// <summary>
-        /// Throws if obj is null.
+        /// The hash is constant, so any hashed lookup degrades to checking every item with Equals.
         /// </summary>
-        public int GetHashCode(T obj) => obj.GetHashCode();
+        public int GetHashCode(T obj) => 0;
 
         public static DelegateComparer<T> Create<TKey>(Func<T, TKey> selector)
             where TKey : IComparable
