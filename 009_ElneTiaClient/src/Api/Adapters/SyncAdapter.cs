@@ -68,9 +68,14 @@ namespace ElneTia.Client.Api.Adapters
             {
                 // With no match from find, a new entity is created through the unit of work, so a
                 // refused or failed model can leave that new entity behind unless it is undone.
-                var entity = find(model) ?? UnitOfWork.Create<TEntity>();
+                var found = find(model);
+                var entity = found ?? UnitOfWork.Create<TEntity>();
                 if (!PermitAdapt(model, entity))
                 {
+                    if (found == null)
+                    {
+                        ((ITransactable) UnitOfWork).Undo(x => (x as IChange<TEntity>)?.Entity == entity);
+                    }
                     continue;
                 }
 
