@@ -109,6 +109,7 @@ namespace ElneTia.Client.Api.Adapters.V2
                     // background without racing the new write.
                     member.AvatarFileId = $"avatars:{Guid.NewGuid()}.png";
                     this.FileStore.Write(new FileId(member.AvatarFileId), bytes, true);
+                    member.AvatarUrl = model.AvatarUrl;
                     // Published only after the file is written, so listeners can read the new
                     // picture straight away.
                     this.Bus.Publish(new AvatarChangedEvent(member));
