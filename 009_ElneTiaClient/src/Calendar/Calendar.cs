@@ -88,7 +88,6 @@ namespace ElneTia.Client.Calendar
         {
             var dayItem = _viewModelFactory.GetDayModel(firstDay);
             var weekItem = _viewModelFactory.GetWeekModel(firstDay);
-            weekItem.AddDay(dayItem);
             CalendarItems.Add(_viewModelFactory.GetMonthModel(firstDay));
             CalendarItems.Add(weekItem);
             
