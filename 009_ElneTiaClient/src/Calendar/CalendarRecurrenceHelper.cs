@@ -236,9 +236,10 @@ namespace ElneTia.Client.Calendar
 
             protected override DateTime? NextOccurenceInternal(DateTime afterDate)
             {
-                // AddMonths clamps to the last day of the month, and later steps start from the
-                // clamped day. Example: Jan 31 becomes Feb 28, then Mar 28.
-                return afterDate.AddMonths(Period);
+                // AddMonths clamps to the last day of the month, but each step is counted from the
+                // start date, so the day is kept. Example: Jan 31 becomes Feb 28, then Mar 31.
+                var monthsFromStart = (afterDate.Year - StartDateInclusive.Year) * 12 + afterDate.Month - StartDateInclusive.Month;
+                return StartDateInclusive.AddMonths(monthsFromStart + Period);
             }
         }
         #endregion
