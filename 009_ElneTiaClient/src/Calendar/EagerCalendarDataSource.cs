@@ -70,6 +70,7 @@ namespace ElneTia.Client.Calendar
             _recurringWorkoutInstancesByDay = new Dictionary<DateTime, List<CalendarPlannedActivityData>>();
             DayOfFirstRide = null;
             DayOfLastPlannedActivity = null;
+            DayOfLastPlanItem = null;
 
             // With no member, every lookup is left empty and GetDay returns empty days. Today and
             // LeftBound keep whatever values they had before.
