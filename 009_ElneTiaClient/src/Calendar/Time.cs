@@ -36,9 +36,8 @@ namespace ElneTia.Client.Calendar
             }
 
             var converted = SafeConvertTime(time, member.TimeZone);
-            // The result only changes the kind of the input to Unspecified; the value in converted
-            // is not used for the return.
-            var unspecifiedTime = DateTime.SpecifyKind(time, DateTimeKind.Unspecified);
+            // The result is the converted time with its kind set to Unspecified.
+            var unspecifiedTime = DateTime.SpecifyKind(converted, DateTimeKind.Unspecified);
             return unspecifiedTime;
         }
     }
