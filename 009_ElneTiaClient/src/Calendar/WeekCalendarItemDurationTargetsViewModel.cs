@@ -9,8 +9,10 @@ namespace ElneTia.Client.Calendar
         }
 
         /// <summary>
-        /// The hh format shows hours within a day, so 26 h 5 min appears as "02:05".
+        /// Hours are shown as total hours, so 26 h 5 min appears as "26:05".
         /// </summary>
-        public override string FormattedValue => Actual.ToString(@"hh\:mm") + " / " + Prescribed.ToString(@"hh\:mm");
+        public override string FormattedValue => FormatHours(Actual) + " / " + FormatHours(Prescribed);
+
+        private static string FormatHours(TimeSpan span) => ((int)span.TotalHours).ToString("00") + ":" + Math.Abs(span.Minutes).ToString("00");
     }
 }
