@@ -17,7 +17,8 @@ namespace ElneTia.Client.Extensions
             return source.Changed
                 .Select(_ => Unit.Default)
                 .StartWith(Unit.Default)
-                .SelectMany(_ => source.Select(x => selector(x).Changed).Merge())
+                .Select(_ => source.Select(x => selector(x).Changed).Merge())
+                .Switch()
                 .Select(_ => Unit.Default)
                 .Merge(source.Changed.Select(_ => Unit.Default))
                 .StartWith(Unit.Default);
