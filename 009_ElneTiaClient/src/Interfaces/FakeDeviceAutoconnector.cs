@@ -37,11 +37,11 @@ namespace ElneTia.Client.Interfaces
                     }
 
                     // Removal happens whether or not Connect is called, so a device that is not
-                    // Connecting must be registered again.
+                    // Disconnected must be registered again.
                     _registeredForAutonnect.Remove(device.Id);
                 }
 
-                if (device.State == DeviceState.Connecting)
+                if (device.State == DeviceState.Disconnected)
                 {
                     device.Connect();
                 }
