@@ -22,9 +22,10 @@ namespace ElneTia.Client.Plots
 
                     // The point is transformed back to the screen so that the returned X lines up
                     // with the chart.
-                    var pointScreenPosition = _areaSeries.Transform(ptInChartCoordinateSpace);
+                    var tick = (int)Math.Round(ptInChartCoordinateSpace.X);
+                    var pointScreenPosition = _areaSeries.Transform(new DataPoint(tick, ptInChartCoordinateSpace.Y));
 
-                    return new NearestTickResult(pointScreenPosition.X, (int)Math.Round(ptInChartCoordinateSpace.X));
+                    return new NearestTickResult(pointScreenPosition.X, tick);
                 }
                 catch (Exception e)
                 {
