@@ -712,7 +712,14 @@ namespace ElneTia.Client.Plots
                 return;
             }
 
-            // Cadence points are not trimmed here, unlike heart rate, power and course.
+            // Cadence points are trimmed only when the cadence series exists.
+            if (_cadenceSeries != null)
+            {
+                lock (_cadenceSeries)
+                {
+                    _cadenceSeries.Points.RemoveAll(dp => dp.X > tick);
+                }
+            }
             lock (_heartRateSeries)
             {
                 _heartRateSeries.Points.RemoveAll(dp => dp.X > tick);
