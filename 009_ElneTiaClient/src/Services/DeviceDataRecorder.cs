@@ -154,9 +154,12 @@ namespace ElneTia.Client.Services
             if (writer == null)
                 throw new ArgumentNullException(nameof(writer));
 
-            // The writer receives the live dictionary, not a copy, and the call is made without
-            // taking _syncRoot.
-            writer.Invoke(_deviceInfo);
+            // The writer receives the live dictionary, not a copy, and the call is made while
+            // holding _syncRoot.
+            lock (_syncRoot)
+            {
+                writer.Invoke(_deviceInfo);
+            }
         }
 
         private void RegistrationChanged(IDevice device, bool isRegistered)
