@@ -88,14 +88,14 @@ namespace ElneTia.Client.Services
 
             // Subscribing before DiscoverDevices starts, so devices reported straight away are
             // still saved.
-            _deviceDiscoveryTracking.DeviceDiscovered.Subscribe(d => SaveDevice(d.DeviceInformation));
+            Register(_deviceDiscoveryTracking.DeviceDiscovered.Subscribe(d => SaveDevice(d.DeviceInformation)));
             DeviceService.DiscoverDevices();
 
             // Only the transition to available triggers a retry; a false value is filtered out.
-            DeviceService.AntAvailable.Where(connected => connected)
-                .Subscribe(_ => _deviceAutoconnector.RetryAutoconnections());
-            DeviceService.BluetoothAvailable.Where(connected => connected)
-                .Subscribe(_ => _deviceAutoconnector.RetryAutoconnections());
+            Register(DeviceService.AntAvailable.Where(connected => connected)
+                .Subscribe(_ => _deviceAutoconnector.RetryAutoconnections()));
+            Register(DeviceService.BluetoothAvailable.Where(connected => connected)
+                .Subscribe(_ => _deviceAutoconnector.RetryAutoconnections()));
         }
 
         private void OnCurrentMemberChanged(Domain.Member currentMember)
