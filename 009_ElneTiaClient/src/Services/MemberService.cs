@@ -192,6 +192,7 @@ namespace ElneTia.Client.Services
             // known one keeps its local data and is reconciled, apart from the username, which
             // always takes the server value.
             var member = UnitOfWork.Query<Member>().FirstOrDefault(x => x.Id == info.Model.Id);
+            var pushFailed = false;
             if (member == null)
             {
                 await Adapter.TryAdapt(info.Model, member = UnitOfWork.Create<Member>());
@@ -199,11 +200,20 @@ namespace ElneTia.Client.Services
             else
             {
                 member.Username = info.Model.Username;
-                await ReconcileRemoteAndLocal(info.Model, member);
+                pushFailed = !await ReconcileRemoteAndLocal(info.Model, member) && member.SynchronizationState != SynchronizationState.Synchronized;
             }
 
-            // This marks the member synchronized even when reconcile pushed or pulled nothing.
-            MarkAsSyncedAndSave(member);
+            // This marks the member synchronized even when reconcile pushed or pulled nothing. A
+            // failed push leaves it unsynchronized so the local edits are pushed later.
+            if (pushFailed)
+            {
+                UnitOfWork.Save(member);
+                UnitOfWork.Commit();
+            }
+            else
+            {
+                MarkAsSyncedAndSave(member);
+            }
 
             // Credentials are saved before CurrentMember changes, so subscribers already find the
             // stored account.
@@ -401,7 +411,10 @@ namespace ElneTia.Client.Services
 
                 await Adapter.TryAdapt(local, pushModel);
 
-                await UpdateCurrentMemberAsync(pushModel);
+                if (!(await PutMemberAsync(pushModel)).Item1)
+                {
+                    return false;
+                }
 
                 hasChanges = true;
             }
@@ -437,6 +450,14 @@ namespace ElneTia.Client.Services
 
         public async Task<MemberModel> UpdateCurrentMemberAsync(MemberModel model)
         {
+            return (await PutMemberAsync(model)).Item2;
+        }
+
+        /// <summary>
+        /// Item1 is false when the put failed with an error that was swallowed.
+        /// </summary>
+        private async Task<Tuple<bool, MemberModel>> PutMemberAsync(MemberModel model)
+        {
             try
             {
                 model = await ApiClientContext.Members.PutAsync(model);
@@ -447,7 +468,7 @@ namespace ElneTia.Client.Services
                 {
                     // These statuses end the session and are rethrown. Any other HTTP error, or
                     // any error while nobody is signed in, is swallowed, and the unchanged input
-                    // model is returned.
+                    // model is returned, flagged as not pushed.
                     if (HttpStatusCode.Forbidden == e.StatusCode || HttpStatusCode.Unauthorized == e.StatusCode || HttpStatusCode.Conflict == e.StatusCode)
                     {
                         LogWriter.WriteLine($"Logging out user due to {nameof(HttpException)} with status {e.StatusCode}", true);
@@ -455,9 +476,11 @@ namespace ElneTia.Client.Services
                         throw;
                     }
                 }
+
+                return Tuple.Create(false, model);
             }
 
-            return model;
+            return Tuple.Create(true, model);
         }
     }
 }
