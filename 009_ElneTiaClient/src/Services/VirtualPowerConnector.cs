@@ -41,6 +41,7 @@ namespace ElneTia.Client.Services
 			// new one.
 			_virtualPowerDiscovery.ConfiguredDevice
 				.DistinctUntilChanged()
+				.Where(device => device != null)
 				.Subscribe(virtualPowerDevice =>
 				{
 					IsACompetingPowerDeviceConnected
