@@ -234,6 +234,7 @@ namespace ElneTia.Client.Services
             {
                 if (Preamble.SequenceEqual(stream.Read(Preamble.Length)))
                     return false;
+                stream.Seek(0, SeekOrigin.Begin);
                 contentBytes = Encrypt(stream);
             }
 
