@@ -440,6 +440,8 @@ namespace ElneTia.Client.Services
 				// Writes go to a ".new" sibling first and are copied over the destination only
 				// when complete. A failed write leaves the existing file untouched.
 				var tempFileId = new FileId(destinationFileId.Container, destinationFileId.Name + ".new");
+				if (_fileStore.FileExists(tempFileId))
+					_fileStore.Delete(tempFileId);
 				Write(tempFileId, file);
 				_fileStore.Copy(tempFileId, destinationFileId, overwrite: true);
 				_logWriter.WriteLine("Copied workout record: " + destinationFileId.Id);
@@ -483,6 +485,8 @@ namespace ElneTia.Client.Services
 			{
 				var destinationFileId = file.Id;
 				var tempFileId = new FileId(destinationFileId.Container, destinationFileId.Name + ".new");
+				if (_fileStore.FileExists(tempFileId))
+					_fileStore.Delete(tempFileId);
 				await WriteAsync(tempFileId, file);
 				_fileStore.Copy(tempFileId, destinationFileId, overwrite: true);
 				_logWriter.WriteLine("Copied workout record: " + destinationFileId.Id);
@@ -600,11 +604,9 @@ namespace ElneTia.Client.Services
 			}
 
 			// Broadcast new ride event 
-			_bus
+			return displayImageSubject.Merge(_bus
 				.OfType<ImageChangedEvent<WorkoutRecord>>()
-				.Subscribe(x => displayImageSubject.OnNext(displayImageSubject.Value));
-
-			return displayImageSubject;
+				.Select(x => displayImageSubject.Value));
 		}
 
 		private async Task Download(string uri, IFileId fileId, DateTime updatedDate)
