@@ -65,8 +65,8 @@ namespace ElneTia.Client.Utilities
 
             _suppressCollectionChangedEvents = true;
 
-            // The Reset from Clear is suppressed, so listeners receive only the Add of the new
-            // list, even when the list is empty.
+            // The Reset from Clear is suppressed; listeners receive a single Reset once the new
+            // list is in place, even when the list is empty.
             Clear();
 
             foreach (T obj in list)
@@ -76,7 +76,7 @@ namespace ElneTia.Client.Utilities
 
             OnPropertyChanged(new PropertyChangedEventArgs(CountString));
             OnPropertyChanged(new PropertyChangedEventArgs(IndexerName));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, list));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void BatchReplace(Action action)
@@ -89,14 +89,14 @@ namespace ElneTia.Client.Utilities
             Clear();
 
             // Adds made inside the action raise no notices; the final notice then reports the
-            // whole collection as added.
+            // whole collection as reset.
             action.Invoke();
 
             _suppressCollectionChangedEvents = false;
 
             OnPropertyChanged(new PropertyChangedEventArgs(CountString));
             OnPropertyChanged(new PropertyChangedEventArgs(IndexerName));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, this));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
     }
 }
