@@ -128,6 +128,7 @@ namespace ElneTia.Devices.Windows.ANT
         {
           // This is a legacy ANT device not a newer ANT utility belt
           _legacyAntDeviceConnected.OnNext(true);
+          _antDevice.Dispose();
           _antDevice = null;
           return;
         }
@@ -145,8 +146,24 @@ namespace ElneTia.Devices.Windows.ANT
 
         _isAvailable.OnNext(true);
       }
-      catch
+      catch (Exception ex)
       {
+        TrackingLastFileLogger.Log(
+          $"Failed to create ANT device: {ex.Message}", nameof(ANTHardwareConnector));
+
+        var failedDevice = _antDevice;
+        _antDevice = null;
+        _channels.ForEach(channel =>
+        {
+          channel.channelResponse -= DeviceResponse;
+        });
+        _channels.Clear();
+        if (failedDevice != null)
+        {
+          failedDevice.deviceResponse -= DeviceResponse;
+          failedDevice.serialError -= SerialError;
+          failedDevice.Dispose();
+        }
       }
     }
 
