@@ -184,8 +184,16 @@ namespace ElneTia.Devices.Windows.Bluetooth
                 }
 
                 WriteLog("Connecting to FromIdAsync", methodName: nameof(ConnectDevice));
-                _nativeDevice = await BluetoothLEDevice.FromIdAsync(BluetoothLEDevice.GetDeviceSelectorFromBluetoothAddress(_deviceAddress)).AsTask();
-                _nativeDevice.ConnectionStatusChanged += NativeDeviceConnectionStatusChanged;
+                try
+                {
+                    _nativeDevice = await BluetoothLEDevice.FromIdAsync(BluetoothLEDevice.GetDeviceSelectorFromBluetoothAddress(_deviceAddress)).AsTask();
+                    if (_nativeDevice != null)
+                        _nativeDevice.ConnectionStatusChanged += NativeDeviceConnectionStatusChanged;
+                }
+                catch (Exception ex)
+                {
+                    WriteLog("Error while fetching native device", ex, nameof(ConnectDevice));
+                }
 
                 lock (_sync)
                 {
@@ -395,8 +403,6 @@ namespace ElneTia.Devices.Windows.Bluetooth
                         await ConnectDeviceCharacteristics(ser, service, cts);
                         LastSeen = DateTime.UtcNow;
                     }
-
-                    Device.OnDeviceConnected();
                 }
                 else
                 {
