@@ -54,8 +54,8 @@ namespace ElneTia.Devices.Windows.CompuTrainer
 
             lock (_syncRoot)
             {
-                // Arguments are passed only when more than one is given. Connect passes only the
-                // port, so the process gets an empty command line.
+                // Arguments are passed when at least one is given. Connect passes only the
+                // port.
                 var startInfo = new ProcessStartInfo
                 {
                     FileName = @"CTConsole.exe",
@@ -63,7 +63,7 @@ namespace ElneTia.Devices.Windows.CompuTrainer
                     RedirectStandardOutput = true,
                     RedirectStandardInput = true,
                     CreateNoWindow = true,
-                    Arguments = args != null && args.Length > 1 ? string.Join(" ", args) : ""
+                    Arguments = args != null && args.Length > 0 ? string.Join(" ", args) : ""
                 };
 
                 // The earlier process reference is overwritten without being stopped. Callers run
