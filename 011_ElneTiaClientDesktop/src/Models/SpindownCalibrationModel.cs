@@ -20,6 +20,7 @@ namespace ElneTia.Client.Desktop.Models
     {
         private SpindownTimeout _timeout;
         private LifetimeManager _lifetimeManager = new LifetimeManager();
+        private readonly LifetimeManager _timeoutLifetimeManager = new LifetimeManager();
         private readonly IAccessor _accessor;
         private readonly ISubject<SpindownResultModel> _calibrationCompleted = new Subject<SpindownResultModel>();
         private readonly ISubject<SpindownResultModel> _calibrationFailure = new Subject<SpindownResultModel>();
@@ -49,8 +50,8 @@ namespace ElneTia.Client.Desktop.Models
             _device = (ISpindownCalibratable)deviceModel.Device;
             _timeout = new SpindownTimeout();
             _timeout.SpindownTimeoutTriggered.ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(SpindownUnexpectedFailure).RegisterWith(_lifetimeManager);
-            _timeout.RegisterWith(_lifetimeManager);
+                .Subscribe(SpindownUnexpectedFailure).RegisterWith(_timeoutLifetimeManager);
+            _timeout.RegisterWith(_timeoutLifetimeManager);
 
             ReadySpeed = _device.CalibrateReadySpeed;
             _device.SpeedUpdated.ObserveOn(RxApp.MainThreadScheduler).Subscribe(speed => { Speed = speed.Value; });
@@ -161,9 +162,9 @@ namespace ElneTia.Client.Desktop.Models
 
         private void Cleanup()
         {
-            // Purge drops every subscription registered so far, including the timeout subscription
-            // made in the constructor, so a retry after Cleanup runs without that timeout feeding
-            // SpindownUnexpectedFailure.
+            // Purge drops the subscriptions of the current run; the timeout subscription made in
+            // the constructor is held separately, so a retry after Cleanup keeps that timeout
+            // feeding SpindownUnexpectedFailure.
             _lifetimeManager.Purge();
             IsRequestingCalibration = false;
             _timeout?.Reset();
@@ -200,6 +201,7 @@ namespace ElneTia.Client.Desktop.Models
         {
             _timeout?.Dispose();
             _lifetimeManager?.Dispose();
+            _timeoutLifetimeManager.Dispose();
             // Fields are nulled so that later Speed updates skip the timeout through the null
             // checks.
             _timeout = null;
