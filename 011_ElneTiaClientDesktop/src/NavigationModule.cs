@@ -384,7 +384,17 @@ namespace ElneTia.Client.Desktop
       // Values that fail the predicates are dropped. Each passing value starts its own Invoke
       // without waiting for earlier ones to finish.
       return _observableFunc(viewModel).Where(result => CanInvoke(viewModel, result))
-                                       .Subscribe(async result => await Invoke(viewModel, result));
+                                       .Subscribe(async result =>
+                                       {
+                                         try
+                                         {
+                                           await Invoke(viewModel, result);
+                                         }
+                                         catch (Exception exception)
+                                         {
+                                           ReportingService.LogAndReport("SubscriptionNavigationPath.Subscribe", exception);
+                                         }
+                                       });
     }
 
     #endregion
@@ -489,9 +499,8 @@ namespace ElneTia.Client.Desktop
         // must have assigned them before the first invoke.
         regionName = RegionNameFunc(viewModel, result);
 
-        // result.GetType() requires a non-null result. With a null result this throws, and the
-        // failure is wrapped below.
-        _logWriter.WriteLine($"Invoke [AppFlow] - Navigating: {typeof(TViewModel).Name.Replace("ViewModel", "")} -> {typeof(TTargetViewModel).Name.Replace("ViewModel", "")} ({regionName} region with {result.GetType().Name}).");
+        // A null result is logged as "null" instead of its type name.
+        _logWriter.WriteLine($"Invoke [AppFlow] - Navigating: {typeof(TViewModel).Name.Replace("ViewModel", "")} -> {typeof(TTargetViewModel).Name.Replace("ViewModel", "")} ({regionName} region with {result?.GetType().Name ?? "null"}).");
 
         var targetViewModel =
           Parent.PresentationEngine.Add<TTargetViewModel>(regionName, ReuseInfo, () => ModelFunc(viewModel, result), RemoveSiblings);
@@ -506,7 +515,14 @@ namespace ElneTia.Client.Desktop
                     .Subscribe(
                       async f =>
                       {
-                        await f(viewModel, targetViewModel, result);
+                        try
+                        {
+                          await f(viewModel, targetViewModel, result);
+                        }
+                        catch (Exception exception)
+                        {
+                          Parent.ReportingService.LogAndReport("NavigationPath.Invoke", exception);
+                        }
 
                         tcs.SetResult(true);
                       });
