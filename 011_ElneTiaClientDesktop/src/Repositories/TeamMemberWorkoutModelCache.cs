@@ -155,8 +155,7 @@ namespace ElneTia.Client.Desktop.Repositories
                 }),
                 OnEntitiesPersisted<TeamMember>().SequentialSubscribeAsync(m =>
                 {
-                    // Only memberships of the current member add teams; deleted memberships are
-                    // handled below without that check.
+                    // Only memberships of the current member add teams or remove their workouts.
                     var memberships = m.Created.Where(x => IsCurrentMember(x.MemberId)).ToArray();
 
                     var newModels = CreateModels(UnitOfWork.GetRepository<ITeamRepository, Team>()
@@ -176,14 +175,19 @@ namespace ElneTia.Client.Desktop.Repositories
                             // yield nothing.
                             var workoutMap = _models.Keys.GroupBy(x => x.TeamId).ToDictionary(g => g.Key, g => g.ToArray());
 
-                            var models = m.Deleted.Select(x => x.TeamId).Distinct()
+                            var models = m.Deleted.Where(x => IsCurrentMember(x.MemberId)).Select(x => x.TeamId).Distinct()
                                 .SelectMany(x => workoutMap.ContainsKey(x)
                                     ? workoutMap[x].Select(y => _models[y]).ToArray()
                                     : new TeamMemberWorkoutModel[0]).Exclude().ToArray();
 
-                            // Only the workout models leave the data here; the _models entries and
-                            // the team stay cached.
+                            // The workout models leave the data and the _models entries; the team
+                            // stays cached.
                             data.RemoveAll(models);
+
+                            foreach (var key in _models.Where(x => models.Contains(x.Value)).Select(x => x.Key).ToArray())
+                            {
+                                _models.Remove(key);
+                            }
                         }
                     });
                 }),
