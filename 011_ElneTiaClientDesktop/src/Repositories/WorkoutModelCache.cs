@@ -120,6 +120,7 @@ namespace ElneTia.Client.Desktop.Repositories
                 {
                     if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
                     {
+                        await UpdateDataAsync(data => RemoveUnprotected(data, _ => true));
                         await LoadData();
                     }
                     else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
