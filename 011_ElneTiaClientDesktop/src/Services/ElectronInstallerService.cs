@@ -125,6 +125,11 @@ namespace ElneTia.Client.Desktop.Services
             result.InstallerFullName = installerFullName;
 
             var installerFile = new FileInfo(installerFullName);
+            if (!installerFile.Exists)
+            {
+                result.Error = "InstallerDoesNotExist";
+                return result;
+            }
 
             // Opens the package through the system "open" command. Start failures are not caught
             // here, unlike the Windows path.
