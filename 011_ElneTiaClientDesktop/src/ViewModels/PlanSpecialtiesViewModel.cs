@@ -33,9 +33,9 @@ namespace ElneTia.Client.Desktop.ViewModels
                 return;
             }
 
-            // Assigned to the backing field, so no change notification is raised for Specialties
+            // Assigned through the property, so a change notification is raised for Specialties
             // here.
-            _specialties = new GetSpecialtiesQuery(UnitOfWork)
+            Specialties = new GetSpecialtiesQuery(UnitOfWork)
                 .Execute()
                 .OrderBy(x => x.SortOrder)
                 .Select(x => new PlanSpecialtyViewModel(x.Name, x.Description, x.UnreliableSpecialty, x.Id))
