@@ -41,7 +41,12 @@ namespace ElneTia.Client.Desktop.ViewModels
 				TimeOfDay = null;
 			}
 
-			// Model is dereferenced here without a null check, unlike the TimeOfDay branch above.
+			// Without a model there is nothing further to project.
+			if (Model == null)
+			{
+				return;
+			}
+
 			var distance = Model.DisplayDistance();
 			// Distance is rounded to a whole number, so 12.5 becomes 12 under banker's rounding
 			// and 13.6 becomes 14.
