@@ -460,6 +460,13 @@ namespace ElneTia.Client.Desktop.ViewModels
                             _courseSeries.Points.Add(new DataPoint(workoutData.Ticks, workoutData.StartTargetPower.Value));
                         _courseSeries.Points.Add(workoutData.TargetPower != null ? new DataPoint(workoutData.Ticks, workoutData.TargetPower.Value) : DataPoint.Undefined);
                     }
+                    if (ShowCadence)
+                    {
+                        lock (_cadenceSeries)
+                        {
+                            _cadenceSeries.Points.Add(workoutData.Cadence != null ? new DataPoint(workoutData.Ticks, workoutData.Cadence.Value) : DataPoint.Undefined);
+                        }
+                    }
                 }
             }
             else
@@ -477,6 +484,13 @@ namespace ElneTia.Client.Desktop.ViewModels
                 lock (_courseSeries)
                 {
                     _courseSeries.Points.RemoveAll(dp => dp.X > targetTick);
+                }
+                if (ShowCadence)
+                {
+                    lock (_cadenceSeries)
+                    {
+                        _cadenceSeries.Points.RemoveAll(dp => dp.X > targetTick);
+                    }
                 }
             }
             // Later forward moves and the AllowChangingTime setter work from this value.
