@@ -94,8 +94,8 @@ namespace ElneTia.Client.Desktop.ViewModels
 
             var tcs = new TaskCompletionSource<bool>();
 
-            // If saving fails the subscription has no error handler and the returned task never
-            // completes.
+            // If saving fails the returned task completes without navigating, so the command is
+            // enabled again.
             task.ToObservable()
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(async _ =>
@@ -117,7 +117,7 @@ namespace ElneTia.Client.Desktop.ViewModels
                     await Navigation.CompleteAsync(this, m);
 
                     tcs.SetResult(true);
-                });
+                }, _ => tcs.TrySetResult(false));
 
             return tcs.Task;
         }
