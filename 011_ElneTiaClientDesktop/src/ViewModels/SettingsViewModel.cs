@@ -106,9 +106,9 @@ namespace ElneTia.Client.Desktop.ViewModels
 
         public int IntervalBeepVolume
         {
-            // The model holds 0 to 1 and the view 0 to 100; 0.455 reads as 45 because the cast
-            // truncates, and setting 45 stores 0.45.
-            get => (int)(_intervalBeepVolume.Value * 100d);
+            // The model holds 0 to 1 and the view 0 to 100; the read is rounded to the nearest
+            // integer, and setting 45 stores 0.45.
+            get => (int)Math.Round(_intervalBeepVolume.Value * 100d);
             // Integer input divided by 100d, so 7 becomes 0.07 rather than 0 from integer
             // division.
             set => Current.IntervalBeepVolume = value / 100d;
