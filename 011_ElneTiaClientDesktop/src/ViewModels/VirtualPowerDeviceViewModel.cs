@@ -105,6 +105,7 @@ namespace ElneTia.Client.Desktop.ViewModels
                 {
                     // Same ordering as the manufacturer setter: resistance levels are refreshed
                     // before the model change is raised.
+                    TrainerResistanceLevel = null;
                     TrainerResistanceLevels = value == null ? new Trainer[] { } : GetResistanceLevels(value.Id);
                 }
                 this.RaiseAndSetIfChanged(ref _trainerModel, value);
