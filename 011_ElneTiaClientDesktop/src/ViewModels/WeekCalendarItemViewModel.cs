@@ -43,6 +43,11 @@ namespace ElneTia.Client.Desktop.ViewModels
             private set => this.RaiseAndSetIfChanged(ref _tss, value);
         }
 
+        private static string FormatHours(TimeSpan span)
+        {
+            return $"{(int)span.TotalHours}:{span.Minutes:00}";
+        }
+
         /// <summary>
         /// Totals the seven days starting at Item.Date; Item must not be null.
         /// </summary>
@@ -58,14 +63,14 @@ namespace ElneTia.Client.Desktop.ViewModels
             // prescribed, e.g. "1:30 / 2:00" and "85 / 120".
             if (_calendar.Today < Item.Date)
             {
-                // The h:mm format drops whole days, so a 25-hour week shows as 1:00.
-                Duration = $@"{prescribedDuration:h\:mm}";
+                // Hours are shown as a total including whole days, so a 25-hour week shows as 25:00.
+                Duration = FormatHours(prescribedDuration);
                 Tss = $@" {days.Sum(x => x.PrescribedTss):N0}";
             }
             else
             {
                 var actualDuration = TimeSpan.FromTicks(days.Sum(x => x.ActualDuration.Ticks));
-                Duration = $@"{actualDuration:h\:mm} / {prescribedDuration:h\:mm}";
+                Duration = $"{FormatHours(actualDuration)} / {FormatHours(prescribedDuration)}";
                 Tss = $@"{days.Sum(x => x.ActualTss):N0} / {days.Sum(x => x.PrescribedTss):N0}";
             }
         }
