@@ -66,7 +66,7 @@ namespace ElneTia.Client.Desktop.ViewModels
             // stream fires, so adding or removing a team assignment updates the list without a new
             // collection being assigned. The Changed value is ignored; only the current collection
             // is projected to team names.
-            tm.CombineLatest(cpy.WhenAnyObservable(vm => vm.Model.TeamMemberWorkoutModels.Changed), (x, _) => x.Select(m => m.TeamModel.Name).ToList())
+            tm.CombineLatest(cpy.WhenAnyObservable(vm => vm.Model.TeamMemberWorkoutModels.Changed).Select(_ => Unit.Default).StartWith(Unit.Default), (x, _) => x.Select(m => m.TeamModel.Name).ToList())
                 .ToProperty(this, vm => vm.Teams, out _teams)
                 .RegisterWith(this);
 
