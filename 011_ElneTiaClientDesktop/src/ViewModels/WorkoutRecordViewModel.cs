@@ -258,8 +258,8 @@ namespace ElneTia.Client.Desktop.ViewModels
 
         private Task<bool> NavigateToNotesAsync()
         {
-            // This writes the field directly, so no property change is raised for ShowNotes here.
-            _showNotes = true;
+            // Set through the property so the bound view is notified.
+            ShowNotes = true;
             return Task.FromResult(true);
         }
 
