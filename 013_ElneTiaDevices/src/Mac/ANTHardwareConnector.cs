@@ -237,6 +237,7 @@ namespace ElneTia.Devices.Mac
                 {
                     ElneTia.TrackingLastFileLogger.Log("Legacy ANT connection available", "ANT");
                     _legacyAntDeviceConnected.OnNext(true);
+                    _antDevice.Dispose();
                     _antDevice = null;
                     return;
                 }
@@ -277,6 +278,7 @@ namespace ElneTia.Devices.Mac
             catch(Exception ex)
             {
                 ElneTia.TrackingLastFileLogger.Log("CreateAntDevice threw unexpected error: " + ex, "ANT");
+                Close();
             }
         }
 
