@@ -30,7 +30,7 @@ namespace ElneTia.Devices.Mac.CompuTrainer
             public static extern long writeSerialPort(int fileDescriptor, byte[] byteBuffer, uint bufferSize);
 
             [DllImport("libSerialPort.dylib", EntryPoint = "readSerialPort")]
-            public static extern long readSerialPort(int fileDescriptor, out byte[] byteBuffer, uint bufferSize);
+            public static extern long readSerialPort(int fileDescriptor, [Out] byte[] byteBuffer, uint bufferSize);
 
             [DllImport("libSerialPort.dylib", EntryPoint = "flushSerialPort")]
             public static extern void flushSerialPort(int fileDescriptor);
@@ -97,7 +97,7 @@ namespace ElneTia.Devices.Mac.CompuTrainer
                     return null;
                 }
                 var readBytes = new byte[readBufferSize];
-                var result = LibSerialPort.readSerialPort(_fileDescriptor.Value, out readBytes, (uint) readBufferSize);
+                var result = LibSerialPort.readSerialPort(_fileDescriptor.Value, readBytes, (uint) readBufferSize);
                 // A zero or negative result yields null; only a lost port also releases the
                 // descriptor, so later calls return early.
                 if (result < 1)
@@ -110,6 +110,7 @@ namespace ElneTia.Devices.Mac.CompuTrainer
                     return null;
                 }
 
+                Array.Resize(ref readBytes, (int) Math.Min(result, readBufferSize));
                 return readBytes;
             }
             catch (Exception e)
@@ -134,8 +135,8 @@ namespace ElneTia.Devices.Mac.CompuTrainer
                     return false;
                 }
 
-                // Any nonzero result, including a negative error code, is reported as success.
-                return LibSerialPort.writeSerialPort(_fileDescriptor.Value, bytes, (uint) bytes.Length) != 0;
+                // Only a positive result is reported as success; zero or a negative error code is failure.
+                return LibSerialPort.writeSerialPort(_fileDescriptor.Value, bytes, (uint) bytes.Length) > 0;
             }
             catch (Exception e)
             {
