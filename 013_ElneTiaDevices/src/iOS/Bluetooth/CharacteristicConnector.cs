@@ -147,8 +147,8 @@ namespace ElneTia.Devices.iOS.Bluetooth
         {
             if (_currentWrite == null && _writeQueue.Any())
             {
-                // The counter goes up on every start and is reset only by a successful write
-                // acknowledgement. It is therefore the number of sends of the current write,
+                // The counter goes up on every start and is reset by a successful write
+                // acknowledgement or when a write gives up. It is therefore the number of sends of the current write,
                 // including retries.
                 _attemptsOfCurrentWrite++;
                 _currentWrite = _writeQueue.First();
@@ -241,6 +241,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
                     } else
                     {
                         LogWithPrefix($"Exceeded retry limit writing value {Helper.ByteArrayToHexString(_currentWrite.Data ?? new byte[] { })} limit {_currentWrite.MaxAttempts}");
+                        _attemptsOfCurrentWrite = 0;
                     }
                 }
                 else if (_currentWrite == null)
