@@ -197,7 +197,7 @@ namespace ElneTia.Devices.iOS.Bluetooth
                             )
                         )
                     )
-                    .Where(c => c.ServiceUuid.Reverse().SequenceEqual(e.Service.UUID.Data.ToArray()))
+                    .Where(c => c.ServiceUuid.SequenceEqual(e.Service.UUID.Data.ToArray()))
                     .ToArray();
 
             foreach (var characteristic in rememberedChacteristics)
