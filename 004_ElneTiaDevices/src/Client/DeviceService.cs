@@ -64,8 +64,8 @@ namespace ElneTia.Devices.Client
         protected readonly IFileLogger FileLogger;
         protected readonly IDeviceScheduler DeviceScheduler;
         protected readonly ICompuTrainerConnector CompuTrainerConnector;
-        private IDisposable _compuTrainerDisconnectionWatcher;
-        private IDisposable _compuTrainerConnectionWatcher;
+        protected IDisposable CompuTrainerDisconnectionWatcher;
+        protected IDisposable CompuTrainerConnectionWatcher;
 
         public DeviceService(
             IDeviceDiscoveryTracking deviceDiscoveryTracking,
@@ -187,8 +187,8 @@ namespace ElneTia.Devices.Client
             _bluegigaAdapter?.Dispose();
 
             Log("Disposing CompuTrainer connector...");
-            _compuTrainerDisconnectionWatcher?.Dispose();
-            _compuTrainerConnectionWatcher?.Dispose();
+            CompuTrainerDisconnectionWatcher?.Dispose();
+            CompuTrainerConnectionWatcher?.Dispose();
             CompuTrainerConnector?.Dispose();
 
             Log("Disposing ANT connector...");
@@ -334,8 +334,8 @@ namespace ElneTia.Devices.Client
         /// </summary>
         protected virtual void WatchCompuTrainerForDisconnection()
         {
-            _compuTrainerDisconnectionWatcher?.Dispose();
-            _compuTrainerDisconnectionWatcher = Observable.Timer(
+            CompuTrainerDisconnectionWatcher?.Dispose();
+            CompuTrainerDisconnectionWatcher = Observable.Timer(
                 TimeSpan.Zero,
                 TimeSpan.FromSeconds(.5),
                 DeviceScheduler.GetTaskPoolScheduler())
@@ -357,8 +357,8 @@ namespace ElneTia.Devices.Client
         /// </summary>
         protected virtual void WatchForCompuTrainerConnection()
         {
-            _compuTrainerConnectionWatcher?.Dispose();
-            _compuTrainerConnectionWatcher = Observable.Timer(
+            CompuTrainerConnectionWatcher?.Dispose();
+            CompuTrainerConnectionWatcher = Observable.Timer(
                 TimeSpan.Zero,
                 TimeSpan.FromSeconds(.5),
                 DeviceScheduler.GetTaskPoolScheduler())
