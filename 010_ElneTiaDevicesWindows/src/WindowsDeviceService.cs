@@ -69,7 +69,8 @@ namespace ElneTia.Devices.Windows
         /// </summary>
         protected override void WatchCompuTrainerForDisconnection()
         {
-            Observable
+            CompuTrainerDisconnectionWatcher?.Dispose();
+            CompuTrainerDisconnectionWatcher = Observable
                 .Timer(TimeSpan.Zero, TimeSpan.FromSeconds(3), DeviceScheduler.GetTaskPoolScheduler())
                 .Select(_ => _deviceDiscoveryTracking.DiscoveredDevices.FirstOrDefault(d => d is WindowsCompuTrainerDevice))
                 .Where(c => c != null && c.State == DeviceState.Connected)
@@ -100,7 +101,8 @@ namespace ElneTia.Devices.Windows
         /// </summary>
         protected override void WatchForCompuTrainerConnection()
         {
-            Observable
+            CompuTrainerConnectionWatcher?.Dispose();
+            CompuTrainerConnectionWatcher = Observable
                 .Timer(TimeSpan.Zero, TimeSpan.FromSeconds(3), DeviceScheduler.GetTaskPoolScheduler())
                 .Where(_ => !_deviceDiscoveryTracking.DiscoveredDevices.Any(d => d is WindowsCompuTrainerDevice) && CompuTrainerConnector.Locate())
                 .Subscribe(c =>
