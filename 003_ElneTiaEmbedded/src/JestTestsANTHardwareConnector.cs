@@ -339,6 +339,17 @@ namespace ElneTia.Embedded
             }
             catch
             {
+                // A half-made device is let go, so the next status poll tries again.
+                var failedDevice = _antDevice;
+                _antDevice = null;
+                _channels.ForEach(channel => channel.channelResponse -= DeviceResponseHandler);
+                _channels.Clear();
+                if (failedDevice != null)
+                {
+                    failedDevice.deviceResponse -= DeviceResponseHandler;
+                    failedDevice.serialError -= SerialError;
+                    failedDevice.Dispose();
+                }
             }
         }
 
