@@ -212,6 +212,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 				// Completed update.
 				IDisposable error = fecCalibrateCommand.Error.Subscribe(delegate
 				{
+					IsCalibrating = false;
 					observer.OnError(new CalibrationRequestFailedException());
 				});
 				// Amb takes whichever of completion or failure fires first, and FirstAsync ends
