@@ -48,7 +48,7 @@ namespace ElneTia.Client.Services
 
             // Subscribed for the object's whole life; switching members drops all connections so
             // one member's sensors never stay attached to the next.
-            MemberService.CurrentMemberChanged.Subscribe(OnCurrentMemberChanged);
+            Register(MemberService.CurrentMemberChanged.Subscribe(OnCurrentMemberChanged));
         }
 
         protected ElneTia.Devices.Client.Interfaces.IDeviceController DeviceController { get; }

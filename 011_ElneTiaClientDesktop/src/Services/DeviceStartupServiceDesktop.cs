@@ -25,8 +25,8 @@ namespace ElneTia.Client.Desktop.Services
                    messageBus, schedulerProvider, unitOfWork, devicePersistence, deviceAutoconnector)
         {
             MemberModelCache = memberModelCache;
-            memberModelCache.WhenAnyValue(cache => cache.Current.WheelCircumference).Subscribe(wheel => deviceController.SetWheelCircumference(wheel));
-            memberModelCache.WhenAnyValue(cache => cache.Current.WeightKg).Subscribe(deviceController.SetRiderWeight);
+            Register(memberModelCache.WhenAnyValue(cache => cache.Current.WheelCircumference).Subscribe(wheel => deviceController.SetWheelCircumference(wheel)),
+                memberModelCache.WhenAnyValue(cache => cache.Current.WeightKg).Subscribe(deviceController.SetRiderWeight));
         }
 
         protected MemberModelCache MemberModelCache { get; }
