@@ -96,9 +96,9 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
         protected override IEnumerable<IDisposable> SubscribeToSubjects(DeviceController deviceController)
         {
             // Mode changes are applied on the task pool rather than the caller's thread, and the
-            // controller's current mode is re-read instead of taking the event value. Cadence
-            // updates are not forwarded to the controller.
+            // controller's current mode is re-read instead of taking the event value.
             yield return deviceController.TrainerModeChanged.ObserveOn(_deviceScheduler.GetTaskPoolScheduler()).Subscribe(_ => SetTrainerMode(deviceController.TrainerMode));
+            yield return CadenceUpdated.Subscribe(deviceController.SendDeviceCadenceUpdate);
             yield return PowerUpdated.Subscribe(deviceController.SendDevicePowerUpdate);
             yield return SpeedUpdated.Subscribe(deviceController.SendDeviceSpeedUpdate);
         }
