@@ -332,8 +332,8 @@ namespace ElneTia.Client.Desktop.ViewModels
             if (mode is IResistanceMode resistanceMode)
             {
                 // Scale is a fraction and the picker works in whole percent, e.g. 0.35 becomes 35.
-                // The cast truncates, so 0.357 becomes 35.
-                CurrentResistanceLevel = (int) (resistanceMode.Scale * 100);
+                // It is rounded, so a level the picker set as a float fraction reads back the same.
+                CurrentResistanceLevel = (int)Math.Round(resistanceMode.Scale * 100);
             }
 
             if (mode is IStandardMode standardMode)
