@@ -70,5 +70,11 @@ namespace ElneTia.Tests
             Assert.Equal(116, Calculations.EstimateTss(10, TimeSpan.FromHours(1.25)));
             Assert.Equal(0, Calculations.EstimateTss(11, TimeSpan.FromHours(1)));
         }
+
+        [Fact]
+        public void RampTestEndedBeforeAMinuteGivesAnInvalidFtp()
+        {
+            Assert.False(Calculations.IsFtpValid(Calculations.CalculateFtpFromRampTest(250, new IWorkoutData[0])));
+        }
     }
 }

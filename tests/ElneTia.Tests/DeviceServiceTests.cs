@@ -95,6 +95,21 @@ namespace ElneTia.Tests
                 await Send(socket, new {commandType = "Session.ActivateDeviceSessionCommand"});
                 var message = await ReceiveUntil(socket, "Device_NetworkAvailability");
                 Assert.Contains("\"BluetoothAvailable\":false", message);
+
+                // A client whose request is no HTTP fails its handshake; the next client is still accepted.
+                var port = int.Parse(Regex.Match(console.ToString(), @"Server started at 127\.0\.0\.1:(\d+)").Groups[1].Value);
+                using (var plain = new System.Net.Sockets.TcpClient())
+                {
+                    await plain.ConnectAsync(System.Net.IPAddress.Loopback, port);
+                    await plain.GetStream().WriteAsync(Encoding.ASCII.GetBytes("nonsense\r\n\r\n"));
+                    await plain.GetStream().ReadAsync(new byte[1024]);
+                }
+                using (var second = new ClientWebSocket())
+                {
+                    await second.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
+                    await Send(second, new {commandType = "Session.ActivateDeviceSessionCommand"});
+                    await ReceiveUntil(second, "Device_NetworkAvailability");
+                }
             }
         }
 
