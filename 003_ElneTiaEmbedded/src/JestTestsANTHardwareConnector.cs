@@ -388,7 +388,7 @@ namespace ElneTia.Embedded
             {
                 // Disposal is moved to the task pool, so the device is never disposed from inside
                 // its own serial error callback.
-                _deviceScheduler.GetTaskPoolScheduler().Schedule(string.Empty, (_1, _2) =>
+                _deviceScheduler.GetTaskPoolScheduler().Schedule(string.Empty, (_, _) =>
                 {
                     antdeviceToDispose.Dispose();
                     return System.Reactive.Disposables.Disposable.Empty;

@@ -21,17 +21,17 @@ namespace ElneTia.Devices
 
         public IDisposable Schedule<TState>(TState state, Func<IScheduler, TState, IDisposable> action)
         {
-            return _scheduler.Schedule(state, (_1, _2) => RunInDispatcherAndWrapDispose(() => action(this, _2)));
+            return _scheduler.Schedule(state, (_, innerState) => RunInDispatcherAndWrapDispose(() => action(this, innerState)));
         }
 
         public IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
         {
-            return _scheduler.Schedule(state, dueTime, (_1, _2) => RunInDispatcherAndWrapDispose(() => action(this, _2)));
+            return _scheduler.Schedule(state, dueTime, (_, innerState) => RunInDispatcherAndWrapDispose(() => action(this, innerState)));
         }
 
         public IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action)
         {
-            return _scheduler.Schedule(state, dueTime, (_1, _2) => RunInDispatcherAndWrapDispose(() => action(this, _2)));
+            return _scheduler.Schedule(state, dueTime, (_, innerState) => RunInDispatcherAndWrapDispose(() => action(this, innerState)));
         }
 
         public DateTimeOffset Now

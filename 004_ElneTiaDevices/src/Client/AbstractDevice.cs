@@ -193,7 +193,7 @@ namespace ElneTia.Devices.Client
         {
             // Runs about 250 ms later on the task pool and cannot be cancelled, so the device can
             // end up Connected even if it was disconnected or interrupted in the meantime.
-            _deviceScheduler.GetTaskPoolScheduler().Schedule((string)null, TimeSpan.FromSeconds(0.25), (_1, _2) => TransitionToConnected());
+            _deviceScheduler.GetTaskPoolScheduler().Schedule((string)null, TimeSpan.FromSeconds(0.25), (_, _) => TransitionToConnected());
         }
 
         protected virtual bool TransitionToConnected()
@@ -245,7 +245,7 @@ namespace ElneTia.Devices.Client
 
         protected void ScheduleTransitionToDisconnected()
         {
-            _deviceScheduler.GetTaskPoolScheduler().Schedule((string)null, TimeSpan.FromSeconds(0.25), (_1, _2) => TransitionToDisconnected());
+            _deviceScheduler.GetTaskPoolScheduler().Schedule((string)null, TimeSpan.FromSeconds(0.25), (_, _) => TransitionToDisconnected());
         }
 
         protected virtual bool TransitionToDisconnected()

@@ -19,7 +19,7 @@ namespace ElneTia.Devices.Client
                     .Schedule(
                         String.Empty,
                         TimeSpan.FromSeconds(0.5),
-                        (_1, _2) =>
+                        (_, _) =>
                         {
                             observer.OnError(new CalibrationRequestFailedException());
                             return Disposable.Empty;

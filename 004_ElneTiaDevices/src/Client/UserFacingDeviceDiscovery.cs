@@ -94,7 +94,7 @@ namespace ElneTia.Devices.Client
             // Runs on the shared event looper like every other handler, so the lists and
             // _blockCount are touched from one thread only. The lock guards only the reads made
             // from outside through DiscoveredDevices and IsDeviceDiscovered.
-            _eventPool.Schedule(string.Empty, TimeSpan.Zero, (_1, _2) =>
+            _eventPool.Schedule(string.Empty, TimeSpan.Zero, (_, _) =>
             {
                 _blockCount++;
 
@@ -115,7 +115,7 @@ namespace ElneTia.Devices.Client
 
             return Disposable.Create(() =>
             {
-                _eventPool.Schedule(string.Empty, TimeSpan.Zero, (_1, _2) =>
+                _eventPool.Schedule(string.Empty, TimeSpan.Zero, (_, _) =>
                 {
                     // Disposing the same handle twice must not decrement the count twice, or a
                     // block still held by someone else would be released early.

@@ -198,7 +198,7 @@ namespace ElneTia.Devices.Windows.ANT
       if (antdeviceToDispose != null)
       {
         // The device is disposed on the task pool instead of inside its own error callback.
-        _deviceScheduler.GetTaskPoolScheduler().Schedule(string.Empty, (_1, _2) =>
+        _deviceScheduler.GetTaskPoolScheduler().Schedule(string.Empty, (_, _) =>
         {
           antdeviceToDispose.Dispose();
           return Disposable.Empty;

@@ -60,7 +60,7 @@ namespace ElneTia.Devices.Windows.Bluegiga
     {
       // Each attempt schedules only the next one, after DongleDetectionInterval, rather than using
       // a repeating timer, so attempts never overlap.
-      _currentSubscription = _deviceScheduler.GetSharedEventLooperScheduler().Schedule(string.Empty, BluegigaParameters.DongleDetectionInterval, (_1, _2) =>
+      _currentSubscription = _deviceScheduler.GetSharedEventLooperScheduler().Schedule(string.Empty, BluegigaParameters.DongleDetectionInterval, (_, _) =>
       {
         var dongleConnection = TryToOpenPort();
         if (dongleConnection == null)

@@ -41,7 +41,7 @@ namespace ElneTia.Devices.Platform.ANT {
                 // A single pending summary at a time. SendSummary clears _summaryScheduled, so the
                 // next report schedules a new one.
                 _summaryScheduled = _deviceScheduler.GetSharedEventLooperScheduler().Schedule(string.Empty,
-                    ReportingInterval, (_1, _2) => SendSummary());
+                    ReportingInterval, (_, _) => SendSummary());
             }
         }
 

@@ -68,10 +68,10 @@ namespace ElneTia.Devices.Platform.AndroidAnt
 
                 // The background scan is paused on the task pool, and access is requested only
                 // after that, on the main thread.
-                _deviceScheduler.GetTaskPoolScheduler().Schedule(string.Empty, (_1, _2) =>
+                _deviceScheduler.GetTaskPoolScheduler().Schedule(string.Empty, (_, _) =>
                 {
                     _antScanController.PauseBackgroundScan();
-                    return _deviceScheduler.GetMainThreadScheduler().Schedule(string.Empty, (_3, _4) =>
+                    return _deviceScheduler.GetMainThreadScheduler().Schedule(string.Empty, (_, _) =>
                     {
                         PccRequestAccess();
                         return Disposable.Empty;
@@ -94,7 +94,7 @@ namespace ElneTia.Devices.Platform.AndroidAnt
                     _scanningTimeout = _deviceScheduler.GetTaskPoolScheduler().Schedule(
                         (string)null,
                         TimeSpan.FromSeconds(3),
-                        (_1, _2) =>
+                        (_, _) =>
                         {
                             // This runs only if searching lasts three seconds without another
                             // state arriving, since any other state disposes the timer.

@@ -89,7 +89,7 @@ namespace ElneTia.Devices.Platform.AndroidAnt
         {
             // Connector creation and Connect are moved to the main thread, so the caller returns
             // before the connection starts.
-            _deviceScheduler.GetMainThreadScheduler().Schedule(string.Empty, (_1, _2) =>
+            _deviceScheduler.GetMainThreadScheduler().Schedule(string.Empty, (_, _) =>
             {
                 GetOrCreateConnector(device).Connect();
                 return Disposable.Empty;

@@ -428,7 +428,7 @@ namespace ElneTia.Devices.Platform.Bluegiga
                     var delayedFlush = Observable.Create<Unit>(observer =>
                         _deviceScheduler.GetSharedEventLooperScheduler()
                             .Schedule(string.Empty, TimeSpan.FromMilliseconds(2000),
-                                (_1, _2) =>
+                                (_, _) =>
                                 {
                                     observer.OnNext(Unit.Default);
                                     return Disposable.Empty;

@@ -29,7 +29,7 @@ namespace ElneTia.Embedded.WebSocketDevice.Commands.DeviceService
             {
                 // The tilt is applied one second later on the shared event loop, and only if the
                 // device is connected by then.
-                _deviceScheduler.GetSharedEventLooperScheduler().Schedule(string.Empty, TimeSpan.FromSeconds(1), (_1, _2) =>
+                _deviceScheduler.GetSharedEventLooperScheduler().Schedule(string.Empty, TimeSpan.FromSeconds(1), (_, _) =>
                 {
                     if (device.State == DeviceState.Connected)
                     {
