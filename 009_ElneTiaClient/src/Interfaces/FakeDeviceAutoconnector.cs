@@ -11,7 +11,7 @@ namespace ElneTia.Client.Interfaces
     public class FakeDeviceAutoconnector : IDeviceAutoconnector
     {
         private readonly IUserFacingDeviceDiscovery _userFacingDeviceDiscovery;
-        private List<string> _registeredForAutonnect = new List<string>();
+        private List<string> _registeredForAutoconnect = new List<string>();
 
         public FakeDeviceAutoconnector
         (
@@ -29,16 +29,16 @@ namespace ElneTia.Client.Interfaces
 
                 // Discovery callbacks and registration can run on different threads, so the list
                 // is locked for both.
-                lock (_registeredForAutonnect)
+                lock (_registeredForAutoconnect)
                 {
-                    if (!_registeredForAutonnect.Contains(device.Id))
+                    if (!_registeredForAutoconnect.Contains(device.Id))
                     {
                         return;
                     }
 
                     // Removal happens whether or not Connect is called, so a device that is not
                     // Disconnected must be registered again.
-                    _registeredForAutonnect.Remove(device.Id);
+                    _registeredForAutoconnect.Remove(device.Id);
                 }
 
                 if (device.State == DeviceState.Disconnected)
@@ -50,9 +50,9 @@ namespace ElneTia.Client.Interfaces
 
         public void RegisterDeviceForAutoconnect(string deviceId)
         {
-            lock (_registeredForAutonnect)
+            lock (_registeredForAutoconnect)
             {
-                _registeredForAutonnect.Add(deviceId);
+                _registeredForAutoconnect.Add(deviceId);
             }
         }
 
