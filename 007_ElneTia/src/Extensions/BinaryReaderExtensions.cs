@@ -5,7 +5,7 @@ namespace ElneTia.Extensions
 {
     public static class BinaryReaderExtensions
     {
-        public static short ReadLittleEndianInt16(this BinaryReader binaryReader)
+        public static short ReadBigEndianInt16(this BinaryReader binaryReader)
         {
             var data = new byte[2];
             for (var i = 0; i < 2; i++)
@@ -17,7 +17,7 @@ namespace ElneTia.Extensions
             return BitConverter.ToInt16(data, 0);
         }
 
-        public static int ReadLittleEndianInt32(this BinaryReader binaryReader)
+        public static int ReadBigEndianInt32(this BinaryReader binaryReader)
         {
             var data = new byte[4];
             for (var i = 0; i < 4; i++)
