@@ -83,19 +83,19 @@ namespace ElneTia.Devices.Client
 			{
 				// A step is half the mean difference, capped at MaxStepSize. E.g. differences
 				// averaging 14 give 7, capped to 5.
-				double num = Math.Round((double)_differenceHistory.Average() / 2.0, 0);
-				if (Math.Abs(num) > (double)MaxStepSize)
+				double step = Math.Round(_differenceHistory.Average() / 2.0, 0);
+				if (Math.Abs(step) > MaxStepSize)
 				{
-					if (num >= 0.0)
+					if (step >= 0.0)
 					{
-						num = MaxStepSize;
+						step = MaxStepSize;
 					}
 					else
 					{
-						num = MaxStepSize * -1;
+						step = MaxStepSize * -1;
 					}
 				}
-				Offset += (int)num;
+				Offset += (int)step;
 			}
 		}
 

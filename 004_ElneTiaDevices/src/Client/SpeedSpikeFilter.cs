@@ -50,10 +50,10 @@ namespace ElneTia.Devices.Client
 			{
 				if (value.Value > 10.0)
 				{
-					double? num = CalculateAverageSpeed();
-					if (num.HasValue && value > num * 1.1)
+					double? averageSpeed = CalculateAverageSpeed();
+					if (averageSpeed.HasValue && value > averageSpeed * 1.1)
 					{
-						deviceUpdate = DeviceController.GenerateSpeedUpdate(speedUpdate.Device, num);
+						deviceUpdate = DeviceController.GenerateSpeedUpdate(speedUpdate.Device, averageSpeed);
 					}
 				}
 			}

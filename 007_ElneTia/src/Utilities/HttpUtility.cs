@@ -138,19 +138,19 @@ namespace ElneTia.Utilities
         /// </summary>
         private void FillFromString(string query, bool urlencoded)
         {
-            int num = (query != null) ? query.Length : 0;
-            for (int i = 0; i < num; i++)
+            int length = (query != null) ? query.Length : 0;
+            for (int i = 0; i < length; i++)
             {
-                int num2 = i;
-                int num3 = -1;
-                while (i < num)
+                int start = i;
+                int equalsIndex = -1;
+                while (i < length)
                 {
                     char ch = query[i];
                     if (ch == '=')
                     {
-                        if (num3 < 0)
+                        if (equalsIndex < 0)
                         {
-                            num3 = i;
+                            equalsIndex = i;
                         }
                     }
                     else if (ch == '&')
@@ -161,15 +161,15 @@ namespace ElneTia.Utilities
                 }
                 string key = null;
                 string value = null;
-                if (num3 < 0)
+                if (equalsIndex < 0)
                 {
-                    value = query.Substring(num2, i - num2);
+                    value = query.Substring(start, i - start);
                 }
                 else
                 {
-                    key = query.Substring(num2, num3 - num2);
+                    key = query.Substring(start, equalsIndex - start);
                     // For example, "a=b=c" gives key "a" and value "b=c".
-                    value = query.Substring(num3 + 1, (i - num3) - 1);
+                    value = query.Substring(equalsIndex + 1, (i - equalsIndex) - 1);
                 }
                 if (urlencoded)
                 {
@@ -181,7 +181,7 @@ namespace ElneTia.Utilities
                     this.Add(key, value);
                 }
                 // A trailing '&' adds one final pair with a null key and an empty value.
-                if (i == (num - 1) && query[i] == '&')
+                if (i == (length - 1) && query[i] == '&')
                 {
                     this.Add(null, string.Empty);
                 }

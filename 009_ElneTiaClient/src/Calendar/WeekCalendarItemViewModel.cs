@@ -54,9 +54,9 @@ namespace ElneTia.Client.Calendar
             var fromSeconds = TimeSpan.FromSeconds(Days.Select(day => day.TotalActualDuration.TotalSeconds).Sum());
             var fromSeconds2 = TimeSpan.FromSeconds(Days.Select(day => day.TotalPrescribedDuration.TotalSeconds).Sum());
             DurationTargets = new WeekCalendarItemDurationTargetsViewModel(fromSeconds, fromSeconds2);
-            var num = Days.Select(day => day.TotalActualTss).Sum();
-            var num2 = Days.Select(day => day.TotalPrescribedTss).Sum();
-            TssTargets = new WeekCalendarItemTssTargetsViewModel(num, num2);
+            var actualTss = Days.Select(day => day.TotalActualTss).Sum();
+            var prescribedTss = Days.Select(day => day.TotalPrescribedTss).Sum();
+            TssTargets = new WeekCalendarItemTssTargetsViewModel(actualTss, prescribedTss);
         }
 
         public void Dispose()

@@ -26,38 +26,38 @@ namespace ElneTia.Model.JsonConverters
 		{
 			// Assumes the reader holds an integer token, boxed by the JSON reader as long; e.g.
 			// 40000 becomes 32767.
-			var num = (long) reader.Value;
-			if (num > short.MaxValue)
-				num = short.MaxValue;
-			else if (num < short.MinValue)
-				num = short.MinValue;
+			var clamped = (long) reader.Value;
+			if (clamped > short.MaxValue)
+				clamped = short.MaxValue;
+			else if (clamped < short.MinValue)
+				clamped = short.MinValue;
 
 			// The result type follows existingValue, so it must not be null here.
 			var t = existingValue.GetType();
 
 			if (t == typeof(long))
 			{
-				return Convert.ToInt64(num);
+				return Convert.ToInt64(clamped);
 			}
 			if (t == typeof(ulong))
 			{
-				return Convert.ToUInt64(num);
+				return Convert.ToUInt64(clamped);
 			}
 			if (t == typeof(int))
 			{
-				return Convert.ToInt32(num);
+				return Convert.ToInt32(clamped);
 			}
 			if (t == typeof(uint))
 			{
-				return Convert.ToUInt32(num);
+				return Convert.ToUInt32(clamped);
 			}
 			if (t == typeof(ushort))
 			{
-				return Convert.ToUInt16(num);
+				return Convert.ToUInt16(clamped);
 			}
 
 			// Any type not matched above falls through to short.
-			return Convert.ToInt16(num);
+			return Convert.ToInt16(clamped);
 		}
 
 		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

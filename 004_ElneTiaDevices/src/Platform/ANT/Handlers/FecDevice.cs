@@ -350,10 +350,10 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 		public void UpdatePower(int? power)
 		{
 			// Power is adjusted by the product behavior, but is published only while connected.
-			int? num = _productSpecific.Power(_manufacturerData, power);
-			if (base.State == DeviceState.Connected)
+			int? adjustedPower = _productSpecific.Power(_manufacturerData, power);
+			if (State == DeviceState.Connected)
 			{
-				_powerUpdatedSubject.OnNext(DeviceController.GeneratePowerUpdate(this, num));
+				_powerUpdatedSubject.OnNext(DeviceController.GeneratePowerUpdate(this, adjustedPower));
 			}
 		}
 
