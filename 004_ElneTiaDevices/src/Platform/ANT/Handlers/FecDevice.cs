@@ -130,7 +130,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 			// response after failure or cancellation is dropped.
 			if (IsCalibrating)
 			{
-				IsCalibrationReadySubject.OnNext(value: false);
+				IsCalibrationReadySubject.OnNext(false);
 				IsCalibrating = false;
 				OnCalibrationSuccess(result);
 				CalibrationCompletedSubject.OnNext(result);
@@ -202,7 +202,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 				});
 				IDisposable success = fecCalibrateCommand.Success.Subscribe(delegate
 				{
-					IsCalibrationReadySubject.OnNext(value: true);
+					IsCalibrationReadySubject.OnNext(true);
 					observer.OnNext(new SpindownUpdate
 					{
 						Status = SpindownUpdateStatus.InProgress
@@ -219,7 +219,6 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 				// after that single result. The observer then gets one Completed update and
 				// OnCompleted.
 				IDisposable completed = (from result in Observable.Amb(SpindownCompleted, SpindownFailure).FirstAsync()
-					select result into result
 					select new SpindownUpdate
 					{
 						Result = result,
@@ -482,7 +481,7 @@ namespace ElneTia.Devices.Platform.ANT.Handlers
 		internal void DoCalibrationFailure(IFecCalibrationResult? result)
 		{
 			// Not guarded by IsCalibrating, so cancelling while idle still emits a failure.
-			IsCalibrationReadySubject.OnNext(value: false);
+			IsCalibrationReadySubject.OnNext(false);
 			IsCalibrating = false;
 			CalibrationFailureSubject.OnNext(result);
 		}

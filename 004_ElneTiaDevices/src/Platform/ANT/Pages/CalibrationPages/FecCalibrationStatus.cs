@@ -13,7 +13,7 @@ namespace ElneTia.Devices.Platform.ANT.Pages.CalibrationPages
 			FecZeroOffsetStatus = (FecZeroOffsetCalibrationStatusType)((dataPayload[1] & 128) >> 7);
 			TemperatureCondition = (FecTemperatureCondition)((dataPayload[2] & 48) >> 4);
 			SpeedCondition = (FecSpeedCondition)((dataPayload[2] & 192) >> 6);
-			Temperature = (float)((double)dataPayload[3] * 0.5 - 25.0);
+			Temperature = (float)(dataPayload[3] * 0.5 - 25.0);
 			// For example 10000 mm/s gives 36 km/h.
 			Speed = (dataPayload[4] | dataPayload[5] << 8) / 1000f * 60f * 60f / 1000f; // millimeters per second => kilometers per hour
 			Time = (dataPayload[6] | dataPayload[7] << 8);

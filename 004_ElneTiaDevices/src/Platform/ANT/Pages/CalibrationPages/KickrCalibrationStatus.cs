@@ -12,7 +12,7 @@ namespace ElneTia.Devices.Platform.ANT.Pages.CalibrationPages
 			KickrSpindowStatus = (KickrSpindownCalibrationStatusType)((dataPayload[1] & 64) >> 6);
 			TemperatureCondition = (KickrTemperatureCondition)((dataPayload[2] & 48) >> 4);
 			SpeedCondition = (KickrSpeedCondition)((dataPayload[2] & 192) >> 6);
-			Temperature = (float)((double)dataPayload[3] * 0.5 - 25.0);
+			Temperature = (float)(dataPayload[3] * 0.5 - 25.0);
 			// The speed field is in millimetres per second, so 5000 gives 18 km/h.
 			Speed = (dataPayload[4] | dataPayload[5] << 8) / 1000f * 60f * 60f / 1000f; // millimeters per second => kilometers per hour
 			// Status and Offset are never set here, so they keep their default values.
