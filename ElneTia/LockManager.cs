@@ -12,7 +12,7 @@ namespace ElneTia
     /// </summary>
     public class LockManager : IDisposable
     {
-        private readonly Dictionary<string, Sempahore> _semaphores = new Dictionary<string, Sempahore>();
+        private readonly Dictionary<string, LockSemaphore> _semaphores = new Dictionary<string, LockSemaphore>();
         private bool _isDisposed;
 
         public void Dispose()
@@ -52,32 +52,32 @@ namespace ElneTia
                 throw new ArgumentNullException(nameof(key));
             }
 
-            Sempahore sempaphore;
+            LockSemaphore semaphore;
             lock (_semaphores)
             {
                 if (!_semaphores.ContainsKey(key))
                 {
-                    _semaphores.Add(key, new Sempahore());
+                    _semaphores.Add(key, new LockSemaphore());
                 }
 
-                sempaphore = _semaphores[key];
+                semaphore = _semaphores[key];
                 // A holder that took the lock with ThrowUntilReleased makes later calls for the
                 // key fail at once rather than wait.
-                if (sempaphore.Throw)
+                if (semaphore.Throw)
                 {
                     throw new InvalidOperationException("Unable to acquire a lock for key '" + key + "'.");
                 }
 
                 // Set under the dictionary lock before waiting, so concurrent callers see it.
-                sempaphore.Throw = options.ThrowUntilReleased;
+                semaphore.Throw = options.ThrowUntilReleased;
             }
 
             // With no timeout, the call waits indefinitely.
             if (options.Timeout == null)
             {
-                sempaphore.Wait();
+                semaphore.Wait();
             }
-            else if (!sempaphore.Wait(options.Timeout.Value))
+            else if (!semaphore.Wait(options.Timeout.Value))
             {
                 throw new TimeoutException("Unable to acquire a lock for key '" + key + "'.");
             }
@@ -86,7 +86,7 @@ namespace ElneTia
             {
                 lock (_semaphores)
                 {
-                    sempaphore.Throw = true;
+                    semaphore.Throw = true;
                 }
             }
 
@@ -99,12 +99,12 @@ namespace ElneTia
                 {
                     if (_isDisposed)
                     {
-                        sempaphore.Release();
+                        semaphore.Release();
                         return;
                     }
 
-                    sempaphore.Release();
-                    sempaphore.Throw = false;
+                    semaphore.Release();
+                    semaphore.Throw = false;
                 }
             });
         }
@@ -112,9 +112,9 @@ namespace ElneTia
         /// <summary>
         /// SemaphoreSlim has no owning thread, so the handle may be released from another thread.
         /// </summary>
-        private class Sempahore : SemaphoreSlim
+        private class LockSemaphore : SemaphoreSlim
         {
-            public Sempahore()
+            public LockSemaphore()
                 : base(1, 1)
             {
                 // Nothing to do.
