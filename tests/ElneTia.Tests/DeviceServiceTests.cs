@@ -38,11 +38,13 @@ namespace ElneTia.Tests
         private static async Task<ClientWebSocket> StartAndConnect(IKernel kernel, StringWriter console)
         {
             await kernel.Get<IWebsocketDeviceService>().Start(CancellationToken.None);
-            var port = Regex.Match(console.ToString(), @"Server started at 127\.0\.0\.1:(\d+)").Groups[1].Value;
             var socket = new ClientWebSocket();
-            await socket.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), CancellationToken.None);
+            await socket.ConnectAsync(new Uri($"ws://127.0.0.1:{Port(console)}/"), CancellationToken.None);
             return socket;
         }
+
+        private static int Port(StringWriter console) =>
+            int.Parse(Regex.Match(console.ToString(), @"Server started at 127\.0\.0\.1:(\d+)").Groups[1].Value);
 
         private static Task Send(ClientWebSocket socket, object message) =>
             socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message))), WebSocketMessageType.Text, true, CancellationToken.None);
@@ -97,7 +99,7 @@ namespace ElneTia.Tests
                 Assert.Contains("\"BluetoothAvailable\":false", message);
 
                 // A client whose request is no HTTP fails its handshake; the next client is still accepted.
-                var port = int.Parse(Regex.Match(console.ToString(), @"Server started at 127\.0\.0\.1:(\d+)").Groups[1].Value);
+                var port = Port(console);
                 using (var plain = new System.Net.Sockets.TcpClient())
                 {
                     await plain.ConnectAsync(System.Net.IPAddress.Loopback, port);
