@@ -212,13 +212,16 @@ namespace ElneTia.Tests
             Assert.Equal((265, 70.0), (pushed.Ftp, pushed.WeightKg));
             Assert.Equal(265, kernel.Get<IUnitOfWork>().Query<Member>().Single().Ftp);
             await WaitFor(() => tacx.RiderWeight == 70);
-            var speed = new List<double?>();
-            ((ISpeedDevice)wheel).SpeedUpdated.Subscribe(update => speed.Add(update.Value));
-            // One wheel revolution in 1024/1024 s: 2.3 m/s.
-            var measurement = wheel.AllCharacteristics.OfType<CyclingSpeedCadenceMeasurement>().Single();
-            measurement.HandleAttributeReceived(new ElneTia.Devices.Platform.Bluetooth.Interfaces.Attribute(new byte[] { 0x01, 0x10, 0, 0, 0, 0x00, 0x04 }));
-            measurement.HandleAttributeReceived(new ElneTia.Devices.Platform.Bluetooth.Interfaces.Attribute(new byte[] { 0x01, 0x11, 0, 0, 0, 0x00, 0x08 }));
-            Assert.Equal(8.28, speed.Last().Value, 4);
+            // One wheel revolution in 1024/1024 s: 2.3 m/s, on the speed sensor and on the trainer's own wheel.
+            foreach (var device in new[] { wheel, (AbstractBluetoothDevice)tacx })
+            {
+                var speed = new List<double?>();
+                ((ISpeedDevice)device).SpeedUpdated.Subscribe(update => speed.Add(update.Value));
+                var measurement = device.AllCharacteristics.OfType<CyclingSpeedCadenceMeasurement>().Single();
+                measurement.HandleAttributeReceived(new ElneTia.Devices.Platform.Bluetooth.Interfaces.Attribute(new byte[] { 0x01, 0x10, 0, 0, 0, 0x00, 0x04 }));
+                measurement.HandleAttributeReceived(new ElneTia.Devices.Platform.Bluetooth.Interfaces.Attribute(new byte[] { 0x01, 0x11, 0, 0, 0, 0x00, 0x08 }));
+                Assert.Equal(8.28, speed.Last().Value, 4);
+            }
 
             // The subscription screen loads, then cancels and continues once the rider confirms.
             await profile.ViewSubscriptionCommand.Execute(null);

@@ -20,6 +20,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
     /// </summary>
     public class EliteKura : AbstractCyclingPower, ICadenceDevice, IOptionalCadenceOnlyDevice
     {
+        private readonly CyclingSpeedCadenceMeasurement _speedCadenceMeasurement;
         public bool OutputCadenceOnly { get; set; }
 
         public EliteKura(string deviceId, string name, DeviceService deviceService, IBluegigaAdapter hardwareConnector, IDeviceScheduler deviceScheduler) :
@@ -32,7 +33,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
             // Negative power readings are clamped to zero; zero and positive values pass through
             // unchanged.
             CyclingPowerMeasurement.PowerUpdated.Subscribe(power => PowerUpdatedSubject.OnNext(DeviceController.GeneratePowerUpdate(this, power > 0 ? power : 0)));
-            var speedCadenceMeasurement = new CyclingSpeedCadenceMeasurement(wheelCircumference);
+            var speedCadenceMeasurement = _speedCadenceMeasurement = new CyclingSpeedCadenceMeasurement(wheelCircumference);
             speedCadenceMeasurement.SpeedUpdated.Subscribe(speed => SpeedUpdatedSubject.OnNext(DeviceController.GenerateSpeedUpdate(this, speed)));
             speedCadenceMeasurement.CadenceUpdated.Subscribe(cadence => CadenceUpdatedSubject.OnNext(DeviceController.GenerateCadenceUpdate(this, cadence)));
 
@@ -52,6 +53,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
             // Callers pass a real wheel circumference; it is scaled here, so passing an already
             // scaled value would scale it twice.
             base.SetWheelCircumference(GetAdjustedCircumference(value));
+            _speedCadenceMeasurement.WheelCircumference = WheelCircumference;
         }
 
         /// <summary>

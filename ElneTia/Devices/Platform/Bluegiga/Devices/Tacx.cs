@@ -41,6 +41,11 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
         private IDisposable _speedCadenceBehavior;
 
         /// <summary>
+        /// Turns wheel revolutions into speed, so the WheelCircumference setter keeps it in step.
+        /// </summary>
+        private readonly TacxCyclingSpeedCadenceMeasurement _tacxCyclingSpeedCadenceCharacteristic;
+
+        /// <summary>
         /// Stable speed stream for consumers, so swapping the source underneath never makes them
         /// resubscribe.
         /// </summary>
@@ -86,7 +91,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
             tacxFecNotifyCharacteristic.FecDevice = _fecDevice;
             tacxFecNotifyCharacteristic.TacxAntHardwareConnector = hardwareConnectorAnt;
             // Takes the circumference at construction time, from the FecDevice created above.
-            var tacxCyclingSpeedCadenceCharacteristic = new TacxCyclingSpeedCadenceMeasurement(WheelCircumference);
+            var tacxCyclingSpeedCadenceCharacteristic = _tacxCyclingSpeedCadenceCharacteristic = new TacxCyclingSpeedCadenceMeasurement(WheelCircumference);
 
             // NEO-style units trust the speed-cadence characteristic alone.
             if (UsesNeoBehavior)
@@ -171,7 +176,7 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
         public double WheelCircumference
         {
             get => _fecDevice.WheelCircumference;
-            set => _fecDevice.WheelCircumference = value;
+            set => _fecDevice.WheelCircumference = _tacxCyclingSpeedCadenceCharacteristic.WheelCircumference = value;
         }
 
         public DateTime LastCalibration => _fecDevice.LastCalibration;

@@ -18,15 +18,18 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
     /// </summary>
     public class WattBike : AbstractCyclingPower, IOptionalCadenceOnlyDevice
     {
+        private readonly CyclingSpeedCadenceMeasurement _cyclingSpeedCadenceMeasurement;
+
         public WattBike(string deviceId, string name, DeviceService deviceService, IBluegigaAdapter hardwareConnector, IDeviceScheduler deviceScheduler) : base(deviceId, name, deviceService, hardwareConnector, 
             SensorType.Power, DeviceCategory.Power, deviceScheduler)
         {
-            // Both measurements take the circumference once, at construction.
+            // Both measurements take the circumference at construction; SetWheelCircumference keeps
+            // them in step.
             CyclingPowerMeasurement = new CyclingPowerMeasurement(WheelCircumference);
             CyclingPowerMeasurement.PowerUpdated.Subscribe(power =>
                 PowerUpdatedSubject.OnNext(DeviceController.GeneratePowerUpdate(this, power)));
 
-            var cyclingSpeedCadenceMeasurement = new CyclingSpeedCadenceMeasurement(WheelCircumference);
+            var cyclingSpeedCadenceMeasurement = _cyclingSpeedCadenceMeasurement = new CyclingSpeedCadenceMeasurement(WheelCircumference);
             cyclingSpeedCadenceMeasurement.SpeedUpdated.Subscribe(speed =>
                 SpeedUpdatedSubject.OnNext(DeviceController.GenerateSpeedUpdate(this, speed)));
 
@@ -40,6 +43,12 @@ namespace ElneTia.Devices.Platform.Bluegiga.Devices
                 CyclingPowerMeasurement,
                 cyclingSpeedCadenceMeasurement
             };
+        }
+
+        public override void SetWheelCircumference(double value)
+        {
+            base.SetWheelCircumference(value);
+            _cyclingSpeedCadenceMeasurement.WheelCircumference = value;
         }
 
         protected override IEnumerable<IDisposable> SubscribeToSubjects(DeviceController deviceController)

@@ -19,6 +19,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
     /// </summary>
     public class EliteKura : AbstractCyclingPower, ICadenceDevice, IOptionalCadenceOnlyDevice, IPowerDevice
     {
+        private readonly CyclingSpeedCadenceMeasurement _speedCadenceMeasurement;
         public bool OutputCadenceOnly { get; set; }
 
         public EliteKura(string deviceId, string name, string advertisingName, DeviceService deviceService, IBluetoothAdapter hardwareConnector, IDeviceScheduler deviceScheduler)
@@ -31,7 +32,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
             // Negative power readings are clamped to zero before they are published.
             CyclingPowerMeasurement.PowerUpdated.Subscribe(power => PowerUpdatedSubject.OnNext(DeviceController.GeneratePowerUpdate(this, power > 0 ? power : 0)));
 
-            var speedCadenceMeasurement = new CyclingSpeedCadenceMeasurement(circumference);
+            var speedCadenceMeasurement = _speedCadenceMeasurement = new CyclingSpeedCadenceMeasurement(circumference);
             speedCadenceMeasurement.SpeedUpdated.Subscribe(speed => SpeedUpdatedSubject.OnNext(DeviceController.GenerateSpeedUpdate(this, speed)));
             speedCadenceMeasurement.CadenceUpdated.Subscribe(cadence => CadenceUpdatedSubject.OnNext(DeviceController.GenerateCadenceUpdate(this, cadence)));
 
@@ -51,6 +52,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
             // Callers pass the real wheel circumference; dividing here keeps WheelCircumference on
             // the same scale as the constructor's value.
             base.SetWheelCircumference(GetAdjustedCircumference(value));
+            _speedCadenceMeasurement.WheelCircumference = WheelCircumference;
         }
 
         private static double GetAdjustedCircumference(double circumference)

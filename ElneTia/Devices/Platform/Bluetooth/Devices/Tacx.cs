@@ -25,6 +25,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
     {
         private readonly FecDevice _fecDevice;
         private IDisposable _speedCadenceBehavior;
+        private readonly TacxCyclingSpeedCadenceMeasurement _cyclingSpeedCadence;
         private readonly ISubject<IDeviceUpdate<ISpeedDevice, double?>> _speedUpdatedSubject = new Subject<IDeviceUpdate<ISpeedDevice, double?>>();
         private readonly ISubject<ITrainerMode> _trainerModeChangedSubject = new Subject<ITrainerMode>();
 
@@ -63,8 +64,8 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
             tacxFecNotify.FecDevice = _fecDevice;
             tacxFecNotify.TacxAntHardwareConnector = hardwareConnector1;
             // This reads WheelCircumference from _fecDevice, so it must come after _fecDevice is
-            // assigned.
-            var cyclingSpeedCadence = new TacxCyclingSpeedCadenceMeasurement(WheelCircumference);
+            // assigned. The WheelCircumference setter keeps it in step afterwards.
+            var cyclingSpeedCadence = _cyclingSpeedCadence = new TacxCyclingSpeedCadenceMeasurement(WheelCircumference);
             if (UsesNeoBehavior)
             {
                 // No fallback is wired in this mode, and this subscription is never stored, so the
@@ -144,7 +145,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
         public double WheelCircumference
         {
             get => _fecDevice.WheelCircumference;
-            set => _fecDevice.WheelCircumference = value;
+            set => _fecDevice.WheelCircumference = _cyclingSpeedCadence.WheelCircumference = value;
         }
         public DateTime LastCalibration => _fecDevice.LastCalibration;
         public bool? IsCalibrationSupported => _fecDevice.IsCalibrationSupported;

@@ -12,6 +12,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
 {
     public class WattBike : AbstractCyclingPower, IOptionalCadenceOnlyDevice
     {
+        private readonly CyclingSpeedCadenceMeasurement _cyclingSpeedCadenceMeasurement;
 
         /// <summary>
         /// Reports as a power-category device of sensor type Strength, exposing power, speed and
@@ -24,7 +25,7 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
             CyclingPowerMeasurement = new CyclingPowerMeasurement(WheelCircumference, false);
             CyclingPowerMeasurement.PowerUpdated.Subscribe(power => { PowerUpdatedSubject.OnNext(DeviceController.GeneratePowerUpdate(this, power)); });
 
-            var cyclingSpeedCadenceMeasurement = new CyclingSpeedCadenceMeasurement(WheelCircumference);
+            var cyclingSpeedCadenceMeasurement = _cyclingSpeedCadenceMeasurement = new CyclingSpeedCadenceMeasurement(WheelCircumference);
             cyclingSpeedCadenceMeasurement.SpeedUpdated.Subscribe(speed => { SpeedUpdatedSubject.OnNext(DeviceController.GenerateSpeedUpdate(this, speed)); });
             cyclingSpeedCadenceMeasurement.CadenceUpdated.Subscribe(cadence => { CadenceUpdatedSubject.OnNext(DeviceController.GenerateCadenceUpdate(this, cadence)); });
             Characteristics = new List<ICharacteristic>()
@@ -46,6 +47,15 @@ namespace ElneTia.Devices.Platform.Bluetooth.Devices
             });
         }
 
+
+        /// <summary>
+        /// Keeps the speed-cadence measurement in step with the power measurement.
+        /// </summary>
+        public override void SetWheelCircumference(double value)
+        {
+            base.SetWheelCircumference(value);
+            _cyclingSpeedCadenceMeasurement.WheelCircumference = value;
+        }
 
         /// <summary>
         /// Each subscription is yielded lazily, so nothing is subscribed until the caller
