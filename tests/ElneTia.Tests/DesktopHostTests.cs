@@ -24,6 +24,7 @@ using ElneTia.Devices.Platform.Bluetooth;
 using ElneTia.Devices.Platform.Bluetooth.Devices.Characteristics;
 using ElneTia.Devices.Platform.Bluetooth.Interfaces;
 using ElneTia.Interfaces;
+using ElneTia.Shared.Services.Interfaces.Enums;
 using Ninject;
 using Xunit;
 using static ElneTia.Tests.DesktopStartTests;
@@ -161,8 +162,14 @@ namespace ElneTia.Tests
             Assert.All(Calibrations("meter"), c => Assert.Equal(-200, c.Offset));
             Assert.False(meter.DidCalibrationFail);
 
-            // Spindown: the trainer is put in spindown mode, and its result is kept and shown.
+            // Resistance picked on the trainer's screen stays resistance.
             var trainer = await Open("trainer");
+            trainer.CurrentTrainerMode = TrainerMode.Resistance;
+            await WaitFor(() => trainer.Model.CurrentTrainerMode is IResistanceMode);
+            await Task.Delay(600);
+            Assert.Equal(TrainerMode.Resistance, trainer.CurrentTrainerMode);
+
+            // Spindown: the trainer is put in spindown mode, and its result is kept and shown.
             await WaitFor(() => trainer.IsSpindownCalibratable);
             await trainer.SpindownCalibrate.Execute(null);
             Assert.IsType<SpindownViewModel>(Assert.Single(presentation.ItemsInRegion(RegionNames.Modal)));

@@ -6,11 +6,12 @@ namespace ElneTia.Client.Extensions
     public static class TrainerModeExtensions
     {
         /// <summary>
-        /// Any mode that is neither resistance nor standard is treated as SIM.
+        /// Any mode that is neither ERG, resistance nor standard is treated as SIM.
         /// </summary>
         public static TrainerMode ToTrainerMode(this ITrainerMode mode)
         {
-            if (mode is IResistanceMode) return TrainerMode.Erg;
+            if (mode is IErgMode) return TrainerMode.Erg;
+            if (mode is IResistanceMode) return TrainerMode.Resistance;
             if (mode is IStandardMode) return TrainerMode.Standard;
             return TrainerMode.Sim;
         }
