@@ -65,7 +65,9 @@ namespace ElneTia.Devices.Windows
 
         /// <summary>
         /// Polls every three seconds, starting at once, and acts only while a CompuTrainer is in
-        /// the discovered list and in the Connected state.
+        /// the discovered list, in the Connected state, and its port can no longer be located.
+        /// While the port stays listed, Locate answers without a handshake and the live helper
+        /// process is left alone.
         /// </summary>
         protected override void WatchCompuTrainerForDisconnection()
         {
@@ -73,7 +75,7 @@ namespace ElneTia.Devices.Windows
             CompuTrainerDisconnectionWatcher = Observable
                 .Timer(TimeSpan.Zero, TimeSpan.FromSeconds(3), DeviceScheduler.GetTaskPoolScheduler())
                 .Select(_ => _deviceDiscoveryTracking.DiscoveredDevices.FirstOrDefault(d => d is WindowsCompuTrainerDevice))
-                .Where(c => c != null && c.State == DeviceState.Connected)
+                .Where(c => c != null && c.State == DeviceState.Connected && !CompuTrainerConnector.Locate())
                 .Subscribe(c =>
                 {
                     // The helper process is stopped before Locate, so the port is released for the
