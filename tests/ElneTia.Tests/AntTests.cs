@@ -25,12 +25,12 @@ namespace ElneTia.Tests
             public static T Of<T>() => Create<T, Fake>();
         }
 
-        private static AbstractAntNonAndroidDevice.SharedCreationParameters Params() => new AbstractAntNonAndroidDevice.SharedCreationParameters(
+        internal static AbstractAntNonAndroidDevice.SharedCreationParameters Params() => new AbstractAntNonAndroidDevice.SharedCreationParameters(
             Fake.Of<IDeviceService>(), Fake.Of<IDeviceScheduler>(), new NullAntDeviceIdentityChangedListener(), Fake.Of<IAntChannelTracker>(),
             Fake.Of<IAntConnector>(), Fake.Of<IANTHardwareConnector>(), Fake.Of<IANTCommandQueue>(), Fake.Of<IDeviceDiscoveryTracking>(), Fake.Of<IActionTracker>());
 
         /// <summary>An extended broadcast (0x5D): channel, channel id (number, type, transmission), 8 payload bytes.</summary>
-        private static AntResponse Broadcast(byte deviceType, params byte[] payload)
+        internal static AntResponse Broadcast(byte deviceType, params byte[] payload)
         {
             var data = new List<byte> { 0, 0x01, 0x02, deviceType, 5 };
             data.AddRange(payload.Length == 0 ? new byte[8] : payload);

@@ -7,7 +7,10 @@ using System.Reactive.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
+using ElneTia.Client.Desktop.Interfaces;
+using ElneTia.Client.Desktop.Models;
 using ElneTia.Client.Desktop.Repositories;
+using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;
 using ElneTia.Client.Services;
@@ -15,6 +18,8 @@ using ElneTia.Devices.Client;
 using ElneTia.Devices.Client.Interfaces;
 using ElneTia.Devices.Client.Interfaces.Enum;
 using ElneTia.Devices.HAL.Bluetooth.Interfaces;
+using ElneTia.Devices.Platform.ANT.Handlers;
+using ElneTia.Devices.Platform.ANT.Util;
 using ElneTia.Devices.Platform.Blue;
 using ElneTia.Devices.Platform.Bluetooth;
 using ElneTia.Interfaces;
@@ -80,6 +85,34 @@ namespace ElneTia.Tests
                 radio.Ready.OnNext(advertising);
 
                 Assert.Equal("hr1", (await radio.Connected.Task.WaitAsync(Wait)).Id);
+            }
+        }
+
+        [Fact]
+        public async Task PowerBeamProCalibrationStartsAtSpeedAndReportsItsOutcomeOnce()
+        {
+            using (var kernel = Kernel(null, new Device[0].AsQueryable()))
+            {
+                var device = (PowerBeamDevice)new PowerBeamHandler().CreateDevice(AntTests.Params(), "513:24:5");
+                device.Connect();
+                device.DoDeviceChannelOpened();
+                var calibration = kernel.Get<PowerBeamProCalibrationViewModel>();
+                var failures = new List<SpindownResultModel>();
+                var accepted = new List<SpindownResultModel>();
+                calibration.CalibrationFailure.Subscribe(failures.Add);
+                calibration.CalibrationResultAccepted.Subscribe(accepted.Add);
+                calibration.Model = new PowerBeamProCalibrationModel(kernel.Get<IAccessor>(), kernel.Get<IPhysicalDeviceModelFactory>().Create(device));
+
+                // 36 km/h is past the warm-up's minimum, so the calibration starts; the trainer then gives up.
+                var page = PowerBeamEncryption.EncyptMessage(513, 0x01, new byte[] { 0x01, 0, 0, 0, 0x03, 0xE8, 0x00, 0xFA });
+                device.HandlePage(AntTests.Broadcast(24, page), page);
+                await DesktopStartTests.WaitFor(() => device.IsCalibrating);
+                device.CancelSpindown();
+                await DesktopStartTests.WaitFor(() => failures.Count == 1);
+                await failures[0].Accept.Execute();
+                await DesktopStartTests.WaitFor(() => accepted.Count > 0);
+                await Task.Delay(200);
+                Assert.Single(accepted);
             }
         }
 

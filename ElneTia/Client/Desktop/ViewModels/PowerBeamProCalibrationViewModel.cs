@@ -50,8 +50,8 @@ namespace ElneTia.Client.Desktop.ViewModels
                 Units = SpeedUnitText;
             });
 
-            // This merged subscription and the two below each attach handlers to the same results,
-            // so one Accept can publish CalibrationResultAccepted more than once.
+            // This merged subscription relays Accept; the two below report each outcome through
+            // CalibrationSuccess or CalibrationFailure. All three clear HasStarted on Retry.
             this.WhenAnyValue(vm => vm.Model)
                 .Where(model => model != null)
                 .Subscribe(model =>
@@ -81,11 +81,7 @@ namespace ElneTia.Client.Desktop.ViewModels
                 {
                     model.CalibrationCompleted.Subscribe(result =>
                     {
-                        result.Accept.FirstAsync().Subscribe(_ =>
-                        {
-                            _calibrationResultAccepted.OnNext(result);
-                        }
-                    );
+                        _calibrationSuccessSubject.OnNext(result);
 
                         result.Retry.FirstAsync().Subscribe(_ =>
                         {
@@ -100,11 +96,7 @@ namespace ElneTia.Client.Desktop.ViewModels
                 {
                     model.CalibrationFailure.Subscribe(result =>
                     {
-                        result.Accept.FirstAsync().Subscribe(_ =>
-                        {
-                            _calibrationResultAccepted.OnNext(result);
-                        }
-                    );
+                        _calibrationFailureSubject.OnNext(result);
 
                         result.Retry.FirstAsync().Subscribe(_ =>
                         {
