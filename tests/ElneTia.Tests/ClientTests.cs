@@ -118,10 +118,11 @@ namespace ElneTia.Tests
         }
 
         [Fact]
-        public void AndJoinsTwoSeparatelyWrittenPredicates()
+        public void AndAndOrJoinTwoSeparatelyWrittenPredicates()
         {
             System.Linq.Expressions.Expression<Func<int, bool>> even = x => x % 2 == 0;
             Assert.Equal(new[] { 4 }, new[] { 1, 2, 3, 4 }.Where(ElneTia.Client.Extensions.ExpressionExtensions.And(even, x => x > 2).Compile()));
+            Assert.Equal(new[] { 2, 3, 4 }, new[] { 1, 2, 3, 4 }.Where(ElneTia.Client.Extensions.ExpressionExtensions.Or(even, x => x > 2).Compile()));
         }
     }
 }

@@ -31,7 +31,8 @@ namespace ElneTia.Client.Extensions
             if (left.IsConstant(false)) return right;
             if (right.IsConstant(false)) return left;
 
-            var result = Expression.Lambda<Func<T, bool>>(Expression.OrElse(left.Body, right.Body), left.Parameters);
+            // Right is invoked with left's parameter, as in And.
+            var result = Expression.Lambda<Func<T, bool>>(Expression.OrElse(left.Body, Expression.Invoke(right, left.Parameters)), left.Parameters);
 
             return result;
         }
