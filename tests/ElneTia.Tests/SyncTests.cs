@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Ninject;
 using SkiaSharp;
 using ElneTia.Client.Desktop.ViewModels;
 using ElneTia.Client.Domain;
 using ElneTia.Client.Interfaces;
+using ElneTia.Client.Interfaces.Events;
 using ElneTia.Client.Services;
 using ElneTia.Interfaces;
 using ElneTia.Interfaces.Repository;
@@ -45,10 +47,14 @@ namespace ElneTia.Tests
                 Assert.False(screen.IsComplete);
                 Assert.Equal(new[] {"Old", "Gone"}, store.Query<PlanCategory>().Select(c => c.Name));
 
+                // The completion event tells the new category from the changed and the removed one.
+                SyncInfo<PlanCategory> categories = null;
+                kernel.Get<IMessageBus>().OfType<SynchronizationCompletedEvent<PlanCategory>>().Subscribe(e => categories = e.Item);
                 sync.ReturnDisableSyncToken(token);
                 await sync.Sync();
                 await DesktopStartTests.WaitFor(() => screen.IsComplete);
                 Assert.Equal(new[] {(12, "Base"), (30, "Sample Base")}, store.Query<PlanCategory>().ToArray().Select(c => (c.Id, c.Name)).OrderBy(c => c.Id));
+                Assert.Equal(new[] {30, 12, 99}, new[] {categories.Added, categories.Changed, categories.Removed}.Select(g => Assert.Single(g).Id));
                 Assert.Equal(SynchronizingState.None, sync.State);
             }
         }

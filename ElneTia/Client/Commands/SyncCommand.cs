@@ -185,6 +185,9 @@ namespace ElneTia.Client.Commands
 
                     await Initialize();
 
+                    // Taken before the saves add pulled and pushed records to the lookup.
+                    var known = new HashSet<TKey>(Lookup.Entities.Keys);
+
                     var result = await Pull();
 
                     var deleted = new List<TEntity>(result.Deleted);
@@ -198,10 +201,10 @@ namespace ElneTia.Client.Commands
                         merged.AddRange(pushResult.Merged);
                     }
 
-                    // Merged entities are split on whether their id is in the lookup. The false
-                    // group is passed as the first SyncInfo argument and the true group as the
-                    // second, and a group with no items is passed as null.
-                    var lookup = merged.GroupBy(x => Lookup.Entities.ContainsKey(x.Id))
+                    // Merged entities are split on whether their id was known before the sync. The
+                    // false group is passed as the first SyncInfo argument and the true group as
+                    // the second, and a group with no items is passed as null.
+                    var lookup = merged.GroupBy(x => known.Contains(x.Id))
                         .ToDictionary(x => x.Key);
 
                     var synced = new SyncInfo<TEntity>(
