@@ -50,8 +50,8 @@ namespace ElneTia.Client.Desktop.ViewModels
                 Units = SpeedUnitText;
             });
 
-            // This merged subscription relays Accept; the two below report each outcome through
-            // CalibrationSuccess or CalibrationFailure. All three clear HasStarted on Retry.
+            // This merged subscription relays Accept and Retry; the two below report each outcome
+            // through CalibrationSuccess or CalibrationFailure.
             this.WhenAnyValue(vm => vm.Model)
                 .Where(model => model != null)
                 .Subscribe(model =>
@@ -79,30 +79,14 @@ namespace ElneTia.Client.Desktop.ViewModels
                 .Where(model => model != null)
                 .Subscribe(model =>
                 {
-                    model.CalibrationCompleted.Subscribe(result =>
-                    {
-                        _calibrationSuccessSubject.OnNext(result);
-
-                        result.Retry.FirstAsync().Subscribe(_ =>
-                        {
-                            HasStarted = false;
-                        });
-                    });
+                    model.CalibrationCompleted.Subscribe(_calibrationSuccessSubject.OnNext);
                 });
 
             this.WhenAnyValue(vm => vm.Model)
                 .Where(model => model != null)
                 .Subscribe(model =>
                 {
-                    model.CalibrationFailure.Subscribe(result =>
-                    {
-                        _calibrationFailureSubject.OnNext(result);
-
-                        result.Retry.FirstAsync().Subscribe(_ =>
-                        {
-                            HasStarted = false;
-                        });
-                    });
+                    model.CalibrationFailure.Subscribe(_calibrationFailureSubject.OnNext);
                 });
 
             // CanStartCalibration and the guard in StartCalibration keep repeated speed updates
